@@ -1,0 +1,12 @@
+namespace CardMaker.Common
+{
+    /// <summary>
+    /// None leaves the colour unchanged, and Saturation adjusts it.
+    /// </summary>
+    public enum ColorControl
+    {
+        None,
+
+        Saturation
+    }
+}

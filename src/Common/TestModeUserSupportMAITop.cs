@@ -1,0 +1,9 @@
+namespace CardMaker.Common
+{
+    /// <summary>
+    /// Adds nothing to TestModePage; all behaviour is inherited unchanged.
+    /// </summary>
+    public class TestModeUserSupportMAITop : TestMode.TestModePage
+    {
+    }
+}
