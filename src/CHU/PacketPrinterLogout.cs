@@ -1,6 +1,6 @@
 using CardMaker.Common;
 using AMDaemon.Allnet;
-using AMDaemon.System;
+using static AMDaemon.System;
 
 namespace CardMaker.CHU {
     /// <summary>

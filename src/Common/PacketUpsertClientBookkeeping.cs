@@ -1,5 +1,5 @@
 using AMDaemon.Allnet;
-using AMDaemon.System;
+using static AMDaemon.System;
 
 namespace CardMaker.Common
 {

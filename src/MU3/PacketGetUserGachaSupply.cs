@@ -3,7 +3,7 @@ using CardMaker.Card;
 using CardMaker.Common;
 using CardMaker.MU3.DataStudio;
 using AMDaemon;
-using AMDaemon.System;
+using static AMDaemon.System;
 
 namespace CardMaker.MU3
 {
