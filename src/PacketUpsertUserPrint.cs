@@ -66,13 +66,13 @@ namespace CardMaker
                 userPrintParameter.choKaikaDate = NetPacketUtil.toString(userCard.ChoKaikaDate);
 
                 //システム使用料追加時のレスポンスに依存する処理は無しなのでQuery自前で
-                UpsertUserPrint query = new UpsertUserPrint();
-                query.request_.userId = user_.UserID;
-                query.request_.orderId = 0;
-                query.request_.userPrintReserve = userPrintReserve;
-                query.request_.userPrintDetail = userPrintDetail;
-                query.request_.userPrintParameter = userPrintParameter;
-                create(query);
+                UpsertUserPrint impl = new UpsertUserPrint();
+                impl.request_.userId = user_.UserID;
+                impl.request_.orderId = 0;
+                impl.request_.userPrintReserve = userPrintReserve;
+                impl.request_.userPrintDetail = userPrintDetail;
+                impl.request_.userPrintParameter = userPrintParameter;
+                create(impl);
             }
 
             public MU3PrintQueue.MU3Query PrintQuery

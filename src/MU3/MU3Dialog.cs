@@ -1454,7 +1454,7 @@ namespace CardMaker.MU3 {
 
             if (CommonContext.Exists) {
                 CommonContext.Instance.SoundManager.play(
-                        CardMaker.Common.Sound.SoundManager.Project.MU3, (int)MU3SoundManager.Cue.COMMON_SE, 1.0f, false, CardMaker.Common.Sound.Priority.SE);
+                        CardMaker.Common.Sound.SoundManager.Project.MU3, (int)SoundID.MU3.COMMON_SE, 1.0f, false, CardMaker.Common.Sound.Priority.SE);
             }
         }
 
@@ -1530,7 +1530,7 @@ namespace CardMaker.MU3 {
 
                 default:
                     CommonContext.Instance.SoundManager.play(
-                            CardMaker.Common.Sound.SoundManager.Project.MU3, (int)MU3SoundManager.Cue.SUB_SE, 1.0f, false, CardMaker.Common.Sound.Priority.SE);
+                            CardMaker.Common.Sound.SoundManager.Project.MU3, (int)SoundID.MU3.SUB_SE, 1.0f, false, CardMaker.Common.Sound.Priority.SE);
                     break;
                 }
             }
@@ -1572,7 +1572,7 @@ namespace CardMaker.MU3 {
             time_ = timeout_;
 
             animator_.SetTrigger(CommonStatic.AnimID_GrpIn);
-            CommonContext.Instance.SoundManager.play(CardMaker.Common.Sound.SoundManager.Project.MU3, (int)MU3SoundManager.Cue.COMMON_SE, 1.0f, false, CardMaker.Common.Sound.Priority.SE);
+            CommonContext.Instance.SoundManager.play(CardMaker.Common.Sound.SoundManager.Project.MU3, (int)SoundID.MU3.COMMON_SE, 1.0f, false, CardMaker.Common.Sound.Priority.SE);
         }
 
         /// <summary>
@@ -1596,7 +1596,7 @@ namespace CardMaker.MU3 {
         void GrpEnd_Init()
         {
             animator_.SetTrigger(CommonStatic.AnimID_GrpOut);
-            CommonContext.Instance.SoundManager.play(CardMaker.Common.Sound.SoundManager.Project.MU3, (int)MU3SoundManager.Cue.SUB_SE, 1.0f, false, CardMaker.Common.Sound.Priority.SE);
+            CommonContext.Instance.SoundManager.play(CardMaker.Common.Sound.SoundManager.Project.MU3, (int)SoundID.MU3.SUB_SE, 1.0f, false, CardMaker.Common.Sound.Priority.SE);
         }
 
         /// <summary>
@@ -1614,7 +1614,7 @@ namespace CardMaker.MU3 {
         {
             // The Aime dialog's entry state has no countdown, so it never answers by itself.
             animator_.SetTrigger(CommonStatic.AnimID_EntryIn);
-            CommonContext.Instance.SoundManager.play(CardMaker.Common.Sound.SoundManager.Project.MU3, (int)MU3SoundManager.Cue.COMMON_SE, 1.0f, false, CardMaker.Common.Sound.Priority.SE);
+            CommonContext.Instance.SoundManager.play(CardMaker.Common.Sound.SoundManager.Project.MU3, (int)SoundID.MU3.COMMON_SE, 1.0f, false, CardMaker.Common.Sound.Priority.SE);
         }
 
         /// <summary>
@@ -1642,7 +1642,7 @@ namespace CardMaker.MU3 {
             animator_.SetTrigger(CommonStatic.AnimID_EcoIn);
 
             if (CommonContext.Instance) {
-                CommonContext.Instance.SoundManager.play(CardMaker.Common.Sound.SoundManager.Project.MU3, (int)MU3SoundManager.Cue.COMMON_SE, 1.0f, false, CardMaker.Common.Sound.Priority.SE);
+                CommonContext.Instance.SoundManager.play(CardMaker.Common.Sound.SoundManager.Project.MU3, (int)SoundID.MU3.COMMON_SE, 1.0f, false, CardMaker.Common.Sound.Priority.SE);
             }
 
         }
@@ -1856,7 +1856,7 @@ namespace CardMaker.MU3 {
 
             // 電子マネーによる操作を有効化！
             enableEMoney(true);
-            commonContext.SoundManager.play(CardMaker.Common.Sound.SoundManager.Project.MU3, (int)MU3SoundManager.Cue.JINGLE_SE, 1.0f, false, CardMaker.Common.Sound.Priority.SE);
+            commonContext.SoundManager.play(CardMaker.Common.Sound.SoundManager.Project.MU3, (int)SoundID.MU3.JINGLE_SE, 1.0f, false, CardMaker.Common.Sound.Priority.SE);
             // The starting count is kept so that only credit inserted while the dialog is open
             // extends the header timer.
             int prevCredit = commonContext.AMManager.Credit.Count;
@@ -1875,7 +1875,7 @@ namespace CardMaker.MU3 {
                     // frame. They are removed as soon as the shortfall reaches zero.
                     if (null == creditInfo) {
                         creditInfo = Utility.Instantiate(prefabCreditInfo_, transCreditInfo);
-                        commonContext.SoundManager.play(CardMaker.Common.Sound.SoundManager.Project.MU3, (int)MU3SoundManager.Cue.GAME_SE, 1.0f, false, CardMaker.Common.Sound.Priority.SE);
+                        commonContext.SoundManager.play(CardMaker.Common.Sound.SoundManager.Project.MU3, (int)SoundID.MU3.GAME_SE, 1.0f, false, CardMaker.Common.Sound.Priority.SE);
                     }
 
                     if (availEMoney) {

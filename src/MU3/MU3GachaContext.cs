@@ -3,9 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using CardMaker.Card.MU3;
-using CardMaker.Card.Utility;
-using CardMaker.Card.Gacha;
 using CardMaker.MU3.DataStudio;
 using CardMaker.Common;
 

@@ -1,4 +1,3 @@
-using CardMaker.Card.MU3;
 using CardMaker.MU3.DataStudio;
 using System.Collections.Specialized;
 using System.Linq;

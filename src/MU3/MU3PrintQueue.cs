@@ -46,7 +46,7 @@ public class MU3PrintQueue : MonoBehaviour
 		public int flags_;
 		public PrintQuery printQuery_;
 
-		public bool check(int flag)
+		public bool check(uint flag)
 		{
 			// True only when every bit of flag is set, so passing a combined mask requires all of
 			// its bits, not any one of them.
@@ -62,6 +62,27 @@ public class MU3PrintQueue : MonoBehaviour
 				flags_ &= ~flag;
 			}
 		}
+	}
+
+	/// <summary>
+	/// Print options of the print detail sent to the server. Holograph, Autograph and the two kaika
+	/// options are the bits of MU3Query's flags; MU3 never sets the others.
+	/// </summary>
+	public enum PrintOption : uint
+	{
+		Holograph = MU3Query.Flag_Holo,
+		Autograph = MU3Query.Flag_Sign,
+		KaikaDatePrint = MU3Query.Flag_KaikaInThisTime,
+		ChoKaikaDatePrint = MU3Query.Flag_ChoKaikaInThisTime,
+		COM = 1u << 14,
+		WideStamp = 1u << 15,
+		Tekitou = 1u << 16,
+		CharProf = 1u << 17,
+		ResistMail = 1u << 18,
+		Auction = 1u << 19,
+		Nightmare = 1u << 20,
+		SlumpCard = 1u << 21,
+		GoldStamp = 1u << 22,
 	}
 
 	public enum State
@@ -371,7 +392,7 @@ public class MU3PrintQueue : MonoBehaviour
 			timer.State = CommonTimer.Type.Hide;
 
 			CommonContext commonContext = CommonContext.Instance;
-			commonContext.SoundManager.play(SoundManager.Project.MU3, MU3SoundID.ID_SE_CARD_CHARGE_CARD_STREAM, 1.0f, false, Priority.SE);
+			commonContext.SoundManager.play(SoundManager.Project.MU3, SoundID.MU3.ID_SE_CARD_CHARGE_CARD_STREAM, 1.0f, false, Priority.SE);
 
 			if (null != animator_) {
 				animator_.SetTrigger(MU3Static.AnimID_Accept);
@@ -522,8 +543,8 @@ public class MU3PrintQueue : MonoBehaviour
 	{
 		CommonContext commonContext = CommonContext.Instance;
 		if (commonContext) {
-			commonContext.SoundManager.play(SoundManager.Project.MU3, MU3SoundID.ID_SE_CARD_CHARGE_CARD_OUT, 1.0f, false, Priority.SE);
-			commonContext.SoundManager.play(SoundManager.Project.MU3, MU3SoundID.ID_SE_CARD_IN, 1.0f, false, Priority.SE);
+			commonContext.SoundManager.play(SoundManager.Project.MU3, SoundID.MU3.ID_SE_CARD_CHARGE_CARD_OUT, 1.0f, false, Priority.SE);
+			commonContext.SoundManager.play(SoundManager.Project.MU3, SoundID.MU3.ID_SE_CARD_IN, 1.0f, false, Priority.SE);
 		}
 		if (null == animator_) {
 			onStateChanged_.Invoke();

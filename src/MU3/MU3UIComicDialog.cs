@@ -304,7 +304,7 @@ namespace CardMaker.MU3
             {
                 return;
             }
-            ContextBase<CommonContext>.Instance.SoundManager.play(SoundManager.Project.MU3, MU3Static.CueType.COMMON_PAGE_SWITCH, 1.0f, false, Priority.SE);
+            ContextBase<CommonContext>.Instance.SoundManager.play(SoundManager.Project.MU3, SoundID.MU3.COMMON_PAGE_SWITCH, 1.0f, false, Priority.SE);
             createPage(currentPage_ - 1);
         }
 
@@ -314,7 +314,7 @@ namespace CardMaker.MU3
             {
                 return;
             }
-            ContextBase<CommonContext>.Instance.SoundManager.play(SoundManager.Project.MU3, MU3Static.CueType.COMMON_PAGE_SWITCH, 1.0f, false, Priority.SE);
+            ContextBase<CommonContext>.Instance.SoundManager.play(SoundManager.Project.MU3, SoundID.MU3.COMMON_PAGE_SWITCH, 1.0f, false, Priority.SE);
             createPage(currentPage_ + 1);
         }
 

@@ -262,7 +262,7 @@ namespace CardMaker.MU3
             // Cancel stays off during the slide. onFinishMove re-enables it together with the
             // arrows and the index.
             buttonCancel_.Enable = false;
-            ContextBase<CommonContext>.Instance.SoundManager.play(Common.Sound.SoundManager.Project.MU3, MU3Static.CueType.COMMON_PAGE_SWITCH, 1.0f, false, Common.Sound.Priority.SE);
+            ContextBase<CommonContext>.Instance.SoundManager.play(Common.Sound.SoundManager.Project.MU3, SoundID.MU3.COMMON_PAGE_SWITCH, 1.0f, false, Common.Sound.Priority.SE);
             if (left)
             {
                 page0_.transform.localPosition = PagePositionLeft;

@@ -74,16 +74,16 @@ namespace CardMaker.MU3
 			{
 				case RarityType.N:
 				case RarityType.R:
-					soundID = (int)MU3Sound.SE_Common.TRAIN_RARITY01;
+					soundID = (int)SoundID.MU3.TRAIN_RARITY01;
 					break;
 				case RarityType.SR:
 				case RarityType.SRPlus:
-					soundID = (int)MU3Sound.SE_Common.TRAIN_RARITY02;
+					soundID = (int)SoundID.MU3.TRAIN_RARITY02;
 					break;
 				// Any rarity not listed is treated like SSR, here and in playCut.
 				default:
 				case RarityType.SSR:
-					soundID = (int)MU3Sound.SE_Common.TRAIN_RARITY03;
+					soundID = (int)SoundID.MU3.TRAIN_RARITY03;
 					break;
 			}
 			se_ = commonContext.SoundManager.play(SoundManager.Project.MU3, soundID, 1.0f, false, Priority.SE);
@@ -98,7 +98,7 @@ namespace CardMaker.MU3
 			}
 			animator_.SetTrigger(MU3Static.AnimID_In);
 			CommonContext commonContext = CommonContext.Instance;
-			se_ = commonContext.SoundManager.play(SoundManager.Project.MU3, (int)MU3Sound.SE_Common.TRAIN_RARITY01, 1.0f, false, Priority.SE);
+			se_ = commonContext.SoundManager.play(SoundManager.Project.MU3, (int)SoundID.MU3.TRAIN_RARITY01, 1.0f, false, Priority.SE);
 			state_ = State.OpenNoCut;
 		}
 

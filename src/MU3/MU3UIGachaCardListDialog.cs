@@ -7,12 +7,9 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-using CardMaker.Config;
 using CardMaker.Common;
-using CardMaker.Static;
 using CardMaker.MU3;
 using CardMaker.MU3.DataStudio;
-using CardMaker.Common.CustomCardMaker;
 
 namespace CardMaker.MU3
 {

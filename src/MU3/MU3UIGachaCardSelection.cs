@@ -1,9 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using CardMaker.Py;
 using CardMaker.MU3.DB;
-using CardMaker.MU3.Scriptable;
-using BaseParamID = CardMaker.MU3.DB.BaseParamID;
 using CardMaker.Common.Sound;
 
 namespace CardMaker.MU3 {
@@ -137,7 +134,7 @@ public class MU3UIGachaCardSelection : MonoBehaviour {
 	// Start is called before the first frame update
 	private void Start() {
 		Common.ContextBase<Common.CommonContext>.Instance.SoundManager.play(
-				Common.Sound.SoundManager.Project.MU3, (int)Cue.MU3_009_M, 1.0f, false, Priority.SE);
+				Common.Sound.SoundManager.Project.MU3, (int)SoundID.MU3.MU3_009_M, 1.0f, false, Priority.SE);
 	}
 
 	// Update is called once per frame
@@ -350,7 +347,7 @@ public class MU3UIGachaCardSelection : MonoBehaviour {
 			var bonusUI = Common.Utility.Instantiate<MU3UIBonusDialog>(prefabBonusDialog_, canvas.transform)
 				.GetComponent<MU3UIBonusDialog>();
 			bonusUI.initializeEcoBonus(prevAlmity_, addAlmity_, false, onEndEcoBonusDialog);
-			cc.SoundManager.play(CardMaker.Common.Sound.SoundManager.Project.MU3, (int)Cue.MU3_026_M, 1.0f, false, Priority.SE);
+			cc.SoundManager.play(CardMaker.Common.Sound.SoundManager.Project.MU3, (int)SoundID.MU3.MU3_026_M, 1.0f, false, Priority.SE);
 			mode_.set(State.EcoBonus);
 		} else {
 			onEndEcoBonusDialog();
@@ -482,7 +479,7 @@ public class MU3UIGachaCardSelection : MonoBehaviour {
 	private void playVoice() {
 		stopVoice();
 		seHandle_ = Common.ContextBase<Common.CommonContext>.Instance.SoundManager.play(
-				Common.Sound.SoundManager.Project.MU3, (int)Cue.MU3_0021_M, 1.0f, false, Priority.SE);
+				Common.Sound.SoundManager.Project.MU3, (int)SoundID.MU3.MU3_0021_M, 1.0f, false, Priority.SE);
 	}
 
 	private void stopVoice() {

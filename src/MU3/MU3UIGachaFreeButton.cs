@@ -4,9 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using CardMaker.Common;
-using CardMaker.Static;
 using CardMaker.MU3;
-using CardMaker.MU3.Resource;
 
 namespace CardMaker.MU3
 {

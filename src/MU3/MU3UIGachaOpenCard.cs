@@ -164,7 +164,7 @@ namespace CardMaker.MU3 {
 			// The animator state is the card count, which picks the 1, 5 or 11 card intro; the In
 			// state waits for the matching loop clip.
 			animator_.SetInteger(MU3Static.AnimID_State, gachaRollInfo_.NumCards);
-			CommonContext.Instance.SoundManager.play(SoundManager.Project.MU3, Sheets.SoundDB.SoundID.VO_COM0389);
+			CommonContext.Instance.SoundManager.play(SoundManager.Project.MU3, SoundID.MU3.VO_COM0389);
 		}
 
 		private void Update() {
@@ -538,7 +538,7 @@ namespace CardMaker.MU3 {
 				var dialog = Utility.Instantiate(prefabBonusDialog_, parent.transform).GetComponent<MU3UIBonusDialog>();
 				dialog.initializeEcoBonus(gachaRollInfo_.PrevAlmityJewel, bonus, true, onEndEcoBonusDialog, selectPoint, gachaRollInfo_.PrevSelectPoints);
 
-				context.SoundManager.play(SoundManager.Project.MU3, Sheets.SoundDB.SoundID.SE_CMN303);
+				context.SoundManager.play(SoundManager.Project.MU3, SoundID.MU3.SE_CMN303);
 			}
 		}
 

@@ -36,7 +36,7 @@ namespace CardMaker.MU3 {
 					animator_.SetTrigger(MU3Static.AnimID_In);
 
 					var context = CommonContext.Instance;
-					context.SoundManager.play(SoundManager.Project.MU3, Sheets.SoundDB.SoundID.SE_CMN046);
+					context.SoundManager.play(SoundManager.Project.MU3, SoundID.MU3.SE_CMN046);
 				}
 
 				card_.setNoPrintCover(!on_);

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 
 using CardMaker.Common;
-using CardMaker.Static;
 using CardMaker.MU3;
 
 namespace CardMaker.MU3

@@ -50,7 +50,7 @@ public class MU3UITipsDialog : MonoBehaviour {
 	}
 
 	private void Start() {
-		ContextBase<CommonContext>.Instance.SoundManager.play(SoundManager.Project.MU3, SoundNoID.SE_SYS_CARDCOVER, 1.0f, false, Priority.SE);
+		ContextBase<CommonContext>.Instance.SoundManager.play(SoundManager.Project.MU3, SoundID.MU3.SE_SYS_CARDCOVER, 1.0f, false, Priority.SE);
 		animator_.SetTrigger(MU3Static.AnimID_In);
 	}
 

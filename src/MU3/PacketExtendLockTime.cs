@@ -1,5 +1,4 @@
 using UnityEngine;
-using CardMaker.Card;
 using CardMaker.Common;
 using CardMaker.MU3.DataStudio;
 using AMDaemon;

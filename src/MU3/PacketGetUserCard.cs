@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using UnityEngine;
-using CardMaker.Card;
 using CardMaker.Common;
 using CardMaker.MU3.DataStudio;
 using AMDaemon;

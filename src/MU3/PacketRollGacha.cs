@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using CardMaker.Card;
 using CardMaker.Common;
 using CardMaker.MU3.DataStudio;
 using AMDaemon;

@@ -5,13 +5,9 @@ using System.Collections.Specialized;
 using CardMaker.Common.AM;
 using CardMaker.Common.AM.Credit;
 using CardMaker.Common;
-using CardMaker.Common.Api;
-using CardMaker.Common.Debugging;
 using CardMaker.Common.Scenes;
 using CardMaker.Common.Sound;
 using CardMaker.MU3.DB;
-using CardMaker.MU3.DB.Types;
-using CardMaker.MU3.Sound;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
@@ -251,7 +247,7 @@ namespace CardMaker.MU3
             Utility.unloadUnusedAssets();
             mode_ = new Mode<Scene_MU3CardList, State>(this);
             CommonContext context = CommonContext.Instance;
-            context.playMusicAsBGM(Sound.SoundManager.Project.MU3, (int) CuesheetId.BGM_2);
+            context.playMusicAsBGM(Sound.SoundManager.Project.MU3, (int) SoundID.MU3.BGM_2);
             ContextUI contextUI = context.ContextUI;
             contextUI.Background = ContextUI.BackType.No00;
             canvas_.worldCamera = contextUI.MainCamera;
@@ -634,7 +630,7 @@ namespace CardMaker.MU3
             if (change && !prevNull)
             {
                 CommonContext.Instance.SoundManager.play(Sound.SoundManager.Project.MU3,
-                    (int)CuesheetId.SE_Card_Change_C, 1.0f, false, Priority.SE);
+                    (int)SoundID.MU3.SE_Card_Change_C, 1.0f, false, Priority.SE);
             }
             setSelected(true, change, prevNull);
             select();
@@ -731,7 +727,7 @@ namespace CardMaker.MU3
             filterSortMenu_.OnUpdate = onUpdateFilterSort;
             filterSortMenu_.OnState = onStateChangedFilterSort;
             CommonContext.Instance.SoundManager.play(Sound.SoundManager.Project.MU3,
-                     (int)CuesheetId.SE_MU_Sortfilter_motion, 1.0f, false, Priority.SE);
+                     (int)SoundID.MU3.SE_MU_Sortfilter_motion, 1.0f, false, Priority.SE);
             mode_.@set(State.Proc);
         }
 
@@ -1186,7 +1182,7 @@ namespace CardMaker.MU3
             if (button == null)
             {
                 context.SoundManager.play(Sound.SoundManager.Project.MU3,
-                     (int)CuesheetId.SE_Card_Print_Open, 1.0f, false, Priority.SE);
+                     (int)SoundID.MU3.SE_Card_Print_Open, 1.0f, false, Priority.SE);
             }
             endDialog();
             // Fixed at one credit per print, so the credit dialog appears only when the machine

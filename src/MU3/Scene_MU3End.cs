@@ -78,8 +78,8 @@ namespace CardMaker.MU3
 			isExitScene_ = false;
 
 			SoundManager soundManager = commonContext.SoundManager;
-			soundManager.play(SoundManager.Project.MU3, (int)MU3Sound.SE_Common.UI_OUT, 1.0f, false, Priority.SE);
-			soundManager.play(SoundManager.Project.MU3, (int)MU3Sound.SE_Common.SE_11_MU3_EXIT, 1.0f, false, Priority.SE);
+			soundManager.play(SoundManager.Project.MU3, (int)SoundID.MU3.UI_OUT, 1.0f, false, Priority.SE);
+			soundManager.play(SoundManager.Project.MU3, (int)SoundID.MU3.SE_11_MU3_EXIT, 1.0f, false, Priority.SE);
 		}
 
 		private void Update()

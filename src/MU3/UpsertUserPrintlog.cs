@@ -10,6 +10,14 @@ namespace CardMaker.MU3
     [Serializable]
     public class UserPrintlog
     {
+        /// <summary>
+        /// カード種別 (0:通常 1:枚数なし)
+        /// </summary>
+        public enum CardType
+        {
+            Normal = 0,
+            WithoutCount = 1,
+        }
 		
         /// <summary>
         /// 印刷ID

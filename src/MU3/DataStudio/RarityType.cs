@@ -11,6 +11,10 @@ namespace CardMaker.MU3.DataStudio
 		/// </summary>
 		N,
 		/// <summary>
+		///　ホワイト (N)
+		/// </summary>
+		white = N,
+		/// <summary>
 		///　R
 		/// </summary>
 		R,

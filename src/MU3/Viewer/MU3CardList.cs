@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Delegate = System.Delegate;
 using System;
 using CardMaker.MU3.DataStudio;
-using CardMaker.Card;
 using CardMaker.MU3;
 using CardMaker.Common;
 

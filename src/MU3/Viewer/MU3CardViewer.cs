@@ -1400,7 +1400,7 @@ namespace CardMaker.MU3.Viewer
 			var ownCount = Mathf.RoundToInt(value);
 			switch (selectedCard_.cardData_.Rarity)
 			{
-				case RarityType.DN:
+				case RarityType.N:
 					ownCount = Mathf.Clamp(ownCount, 0, 11);
 					break;
 				default:
