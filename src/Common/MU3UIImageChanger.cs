@@ -14,6 +14,13 @@ namespace CardMaker.Common
     [AddComponentMenu("MU3UI/MU3UIImageChanger", 14)]
     public class MU3UIImageChanger : BaseMeshEffect
     {
+        /// <summary>MU3の画面が使うパターン番号 (画像群の添字)</summary>
+        public enum Patterns { Pattern0 = 0, Pattern1 = 1, Non = 0, Kaika = 1, Tancho = 2 }
+        /// <summary>トップメニューのボタン (印刷とガチャで同じ画像群)</summary>
+        public enum TextureState { Default_0, Default_1, None, EnableNone, EnableGacha }
+        /// <summary>ガチャのカード一覧のヘッダー (0:ピックアップ+セレクト 1:ピックアップ 2:セレクト の次)</summary>
+        public enum GachaCardHeaderState { Select = 2, HaveCard = 3 }
+
         #region パラメーター
         /// <summary>切り替える画像群</summary>
         [SerializeField] private Sprite[] _sprites = null;

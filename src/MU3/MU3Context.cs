@@ -299,7 +299,7 @@ namespace CardMaker.MU3
         /* Shared */
         public static void unloadUnusedResources()
         {
-            AssetBundleDB.getInstance(AssetBundleDB.Title.MU3).unloadAll(unloadAllLoadedObjects: false);
+            AssetBundleDB.getInstance(AssetBundleDB.Title.MU3).unloadAll(unloadLoaded: false);
             Utility.unloadUnusedAssets();
         }
 
@@ -359,9 +359,9 @@ namespace CardMaker.MU3
             if (PrintQueue.IsPrintAllEnd)
             {
                 CommonTimer timer = UIHeader.Timer;
-                if (CommonTimer.State.PLAY != timer.State)
+                if (CommonTimer.State_Visible != timer.State)
                 {
-                    timer.State = CommonTimer.State.PLAY;
+                    timer.State = CommonTimer.State_Visible;
                 }
                 if (timer.Pause)
                 {
@@ -407,11 +407,11 @@ namespace CardMaker.MU3
                 DB.TextID errorTextID =
                     PrintQueue.IsPrintAllEnd
                     ? DB.TextID.ErrorNetServer
-                    : DB.TextID.ErrorAlertNet;
+                    : DB.TextID.ErrorNetServerWaitPrint;
 
                 dialog.initialize(
                         errorTextID,
-                        (int)UI_CMN_Dialog_01.Style.OkButtonBig,
+                        MU3Dialog.Num1,
                         onClick, -1.0f, 3, onUpdateNetworkErrorDialog
                         );
                 // OK stays inactive until onUpdateNetworkErrorDialog sees that the queue has

@@ -36,6 +36,12 @@ namespace CardMaker.MU3 {
         /// </summary>
         public const int Result_OK = 0;
 
+        /// <summary>
+        /// ボタンの数
+        /// </summary>
+        public const int Num1 = 1;
+        public const int Num2 = 2;
+
         public const string NameOK = "Bt_OK";
         public const string NameYes = "Bt_Yes";
         public const string NameNo = "Bt_No";
@@ -114,6 +120,21 @@ namespace CardMaker.MU3 {
         #endregion constants
 
         #region types
+        /// <summary>
+        /// 結果 (Result_Yes, Result_No) と同じ値
+        /// </summary>
+        public enum ConfirmState { OK = Result_Yes, Cancel = Result_No }
+
+        /// <summary>
+        /// 必要なクレジット数として渡し、結果 (Result_OK, Result_No) として受け取る
+        /// </summary>
+        public enum CreditState { Enough = Result_OK, Insert = Result_No }
+
+        /// <summary>
+        /// 印刷上限ダイアログのボタン数
+        /// </summary>
+        public enum PrintLimitState { Max = Num1 }
+
         public enum Type {
 
             /// <summary>
@@ -331,7 +352,7 @@ namespace CardMaker.MU3 {
         /// ダイアログ処理を終了します
         /// </summary>
         /// <param name="clearCallback">終了時に返事のコールバックを取り消すなら true</param>
-        public void end(bool clearCallback)
+        public void end(bool clearCallback = false)
         {
             // With true the dialog closes without anyone being told the answer.
             if (clearCallback) {
@@ -400,7 +421,7 @@ namespace CardMaker.MU3 {
         /// <param name="onClick">ボタン押下時の処理</param>
         /// <param name="timeout">制限時間</param>
         /// <param name="flags">実行時のオプション</param>
-        public void initialize(Type type, int numButtons, Action<MU3Dialog, int> onClick, float timeout, int flags)
+        public void initialize(Type type, int numButtons, Action<MU3Dialog, int> onClick, float timeout, int flags = Flag_AutoDestroy | Flag_DelayClick)
         {
             onClick_ = onClick;
             type_ = type;
@@ -490,7 +511,7 @@ namespace CardMaker.MU3 {
         /// <param name="onClick">ボタン押下時の処理</param>
         /// <param name="timeout">制限時間</param>
         /// <param name="flags">実行時のオプション</param>
-        public void initialize(string msg, int numButtons, Action<MU3Dialog, int> onClick, float timeout, int flags = Flag_AutoDestroy, Action<MU3Dialog> onUpdate = null)
+        public void initialize(string msg, int numButtons, Action<MU3Dialog, int> onClick, float timeout = -1.0f, int flags = Flag_AutoDestroy, Action<MU3Dialog> onUpdate = null)
         {
             onClick_ = onClick;
             type_ = Type.Error;
@@ -1297,8 +1318,8 @@ namespace CardMaker.MU3 {
 
             // The message depends on whether any cards were drawn and on whether there are two
             // buttons. The two-button versions use the jewel-reset texts.
-            TextID nextJewelReset = printNum <= 0 ? (numButtons < 2 ? TextID.NextGachaGetJewel : TextID.NextJewelReset) :
-                                                    (numButtons < 2 ? TextID.GachaGet : TextID.GachaJewelReset);
+            TextID nextJewelReset = printNum <= 0 ? (numButtons < 2 ? TextID.NoPrints : TextID.AskNoPrints) :
+                                                    (numButtons < 2 ? TextID.Prints : TextID.AskPrints);
 
 
             content.text = TextIDEnum.getText(nextJewelReset);

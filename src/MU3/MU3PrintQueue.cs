@@ -4,8 +4,8 @@ using UnityEngine.SceneManagement;
 using CardMaker.MU3.DB;
 using CardMaker.Common;
 using CardMaker.Common.AM;
-using CardMaker.Common.Scenes;
-using CardMaker.Common.PrintLib;
+using Scene = CardMaker.Common.Scenes.Scene;
+using static CardMaker.Common.PrintLib;
 using CardMaker.Common.Sound;
 using Future;
 
@@ -389,7 +389,7 @@ public class MU3PrintQueue : MonoBehaviour
 
 			CommonTimer timer = context.UIHeader.Timer;
 			timer.Pause2 = true;
-			timer.State = CommonTimer.Type.Hide;
+			timer.State = CommonTimer.State_Hide;
 
 			CommonContext commonContext = CommonContext.Instance;
 			commonContext.SoundManager.play(SoundManager.Project.MU3, SoundID.MU3.ID_SE_CARD_CHARGE_CARD_STREAM, 1.0f, false, Priority.SE);
@@ -593,7 +593,7 @@ public class MU3PrintQueue : MonoBehaviour
 			CommonTimer timer = MU3Context.Instance.UIHeader.Timer;
 			timer.Pause2 = false;
 			if (timer.IsHide == false) {
-				timer.State = CommonTimer.Type.Start;
+				timer.State = CommonTimer.State_Visible;
 			}
 			mode_.set(State.Ready);
 		}

@@ -143,7 +143,7 @@ namespace CardMaker.MU3 {
 			}
 
 			selectPoint_.Initialize(selectPoint);
-			MU3UIGachaSelectPoint.AnimState state = (inited) ? MU3UIGachaSelectPoint.AnimState.In : MU3UIGachaSelectPoint.AnimState.InStatic;
+			MU3UIGachaSelectPoint.AnimState state = (inited) ? MU3UIGachaSelectPoint.AnimState.Loop : MU3UIGachaSelectPoint.AnimState.Idle;
 			selectPoint_.PlayAnimation(state);
 		}
 

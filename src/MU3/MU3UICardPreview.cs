@@ -125,7 +125,7 @@ namespace CardMaker.MU3
         /// Closes through the same path as a tap. With clearCallback true, the dialog closes
         /// without calling onFinish.
         /// </summary>
-        public void end(bool clearCallback)
+        public void end(bool clearCallback = false)
         {
             if (clearCallback)
             {

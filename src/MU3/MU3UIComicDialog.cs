@@ -205,16 +205,16 @@ namespace CardMaker.MU3
             // both are always active.
             if (pageIndex_.Total <= 1)
             {
-                aLeft.SetInteger(MU3Static.AnimID_State, (int)ArrowState.Normal);
+                aLeft.SetInteger(MU3Static.AnimID_State, MU3UIButton.State_Disable);
                 buttonArrowLeft_.interactable = false;
-                aRight.SetInteger(MU3Static.AnimID_State, (int)ArrowState.Normal);
+                aRight.SetInteger(MU3Static.AnimID_State, MU3UIButton.State_Disable);
                 buttonArrowRight_.interactable = false;
             }
             else
             {
-                aLeft.SetInteger(MU3Static.AnimID_State, (int)ArrowState.Selectable);
+                aLeft.SetInteger(MU3Static.AnimID_State, MU3UIButton.State_Enable);
                 buttonArrowLeft_.interactable = true;
-                aRight.SetInteger(MU3Static.AnimID_State, (int)ArrowState.Selectable);
+                aRight.SetInteger(MU3Static.AnimID_State, MU3UIButton.State_Enable);
                 buttonArrowRight_.interactable = true;
             }
             if (buttonArrowLeft_.interactable && buttonArrowRight_.interactable)
@@ -320,7 +320,7 @@ namespace CardMaker.MU3
 
         private void onSwipe(Swipe.Axis axis, float distance)
         {
-            if (axis != Swipe.Axis.X)
+            if (axis != Swipe.Axis.Horizontal)
             {
                 return;
             }

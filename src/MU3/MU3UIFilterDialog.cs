@@ -163,7 +163,7 @@ namespace CardMaker.MU3
 
         private void onSwipe(Swipe.Axis axis, float distance)
         {
-            if (axis != Swipe.Axis.X)
+            if (axis != Swipe.Axis.Horizontal)
             {
                 return;
             }
@@ -216,24 +216,24 @@ namespace CardMaker.MU3
             var aRight = buttonArrowRight_.GetComponent<Animator>();
             if ((nextPage_ <= 0) || (pageIndex_.Total <= 1))
             {
-                aLeft.SetInteger(MU3Static.AnimID_State, (int)ArrowState.Normal);
+                aLeft.SetInteger(MU3Static.AnimID_State, MU3UIButton.State_Disable);
                 buttonArrowLeft_.interactable = false;
             }
             else
             {
-                aLeft.SetInteger(MU3Static.AnimID_State, (int)ArrowState.Selectable);
+                aLeft.SetInteger(MU3Static.AnimID_State, MU3UIButton.State_Enable);
                 buttonArrowLeft_.interactable = true;
             }
 
             int lastPage = pageIndex_.Total - 1;
             if ((lastPage <= nextPage_) || (pageIndex_.Total <= 1))
             {
-                aRight.SetInteger(MU3Static.AnimID_State, (int)ArrowState.Normal);
+                aRight.SetInteger(MU3Static.AnimID_State, MU3UIButton.State_Disable);
                 buttonArrowRight_.interactable = false;
             }
             else
             {
-                aRight.SetInteger(MU3Static.AnimID_State, (int)ArrowState.Selectable);
+                aRight.SetInteger(MU3Static.AnimID_State, MU3UIButton.State_Enable);
                 buttonArrowRight_.interactable = true;
             }
 

@@ -531,7 +531,7 @@ namespace CardMaker.MU3 {
 				// roll was not a select print.
 				bool selectUsed = (null != userGacha) ? 0 < userGacha.UseSelectPoint : false;
 				bool enableSelect = ceilingGacha && !selectUsed && !gachaRollInfo_.SelectPrint;
-				var state = (enableSelect) ? MU3UIGachaSelectPoint.State.Empty : MU3UIGachaSelectPoint.State.Disable;
+				var state = (enableSelect) ? MU3UIGachaSelectPoint.State.Display : MU3UIGachaSelectPoint.State.Hide;
 				int point = (ceilingGacha && (null != userGacha)) ? userGacha.SelectPoint : 0;
 				var parent = context.ContextUI.getCanvas(CommonStatic.CanvasLayer.Dialog, true);
 				var selectPoint = new MU3UIGachaSelectPoint.SelectPoint(state, point, gacha.MaxSelectPoint);

@@ -341,7 +341,7 @@ namespace CardMaker.MU3
       int num1 = userGacha == null ? 1 : 0;
       bool flag1 = num1 == 0 && userGacha.UseSelectPoint > 0;
       bool flag2 = gacha.IsCeiling && !flag1;
-      MU3UIGachaSelectPoint.State state1 = flag2 ? MU3UIGachaSelectPoint.State.Recieving : MU3UIGachaSelectPoint.State.CanNotGet;
+      MU3UIGachaSelectPoint.State state1 = flag2 ? MU3UIGachaSelectPoint.State.Display : MU3UIGachaSelectPoint.State.Hide;
       // A value of 2 means points were already used. Otherwise the state is Recieving for a
       // ceiling draw and CanNotGet for any other.
       MU3UIGachaSelectPoint.State state = (MU3UIGachaSelectPoint.State) (flag1 ? 2 : (int) state1);
@@ -425,7 +425,7 @@ namespace CardMaker.MU3
       MU3UIHeader uiHeader = MU3Context.Instance.UIHeader;
       uiHeader.OnGameEnd = (Action) null;
       uiHeader.EnableGameOver = false;
-      uiHeader.Timer.OnTimeOut = (Action) null;
+      uiHeader.Timer.OnTimeOut = null;
       // Menu timeout and game-over are turned off while a draw is sent, so a send is never
       // interrupted.
       uiHeader.Timer.Pause = true;
@@ -447,7 +447,7 @@ namespace CardMaker.MU3
       gachaRollInfo.SSRBox = false;
       gachaRollInfo.SelectPrint = this.isSelectPrint_;
       // Clear data left from any earlier roll, so that a stale card list is never reused.
-      gachaRollInfo.setRawGachaCards((byte[]) null);
+      gachaRollInfo.setRawGachaCards(null);
       gachaRollInfo.IsCeiling = isSupply ? false : gacha.IsCeiling;
       gachaRollInfo.PrevSelectPoints = userGacha != null ? userGacha.SelectPoint : 0;
       if (this.isSelectPrint_)

@@ -422,8 +422,8 @@ namespace CardMaker.MU3
 				buttonLeft_.gameObject.SetActive(true);
 				buttonRight_.gameObject.SetActive(true);
 
-				buttonLeft_.GetComponent<Animator>().SetInteger(MU3Static.AnimID_State, (int)Button_ArrowLeft.AnimState.Enable);
-				buttonRight_.GetComponent<Animator>().SetInteger(MU3Static.AnimID_State, (int)Button_ArrowRight.AnimState.Enable);
+				buttonLeft_.GetComponent<Animator>().SetInteger(MU3Static.AnimID_State, MU3UIButton.State_Enable);
+				buttonRight_.GetComponent<Animator>().SetInteger(MU3Static.AnimID_State, MU3UIButton.State_Enable);
 			}
 		}
 

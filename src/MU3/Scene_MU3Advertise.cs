@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 using CardMaker.Common;
-using CardMaker.Common.Scenes;
+using Scene = CardMaker.Common.Scenes.Scene;
 
 
 

@@ -6,6 +6,8 @@ using CardMaker.MU3.DB;
 using CardMaker.MU3.DataStudio;
 
 using DialogType = CardMaker.MU3.MU3Dialog.Type;
+using Sound = CardMaker.Common.Sound;
+using Version = CardMaker.Common.Version;
 
 namespace CardMaker.MU3 {
     /// <summary>
@@ -437,9 +439,9 @@ namespace CardMaker.MU3 {
                         if (!Version.equals(currentVersion, cardVersion)) {
                             TextID textId;
                             if (currentVersion < cardVersion) {
-                                textId = TextID.ErrorMuchNewVersion;
+                                textId = TextID.ErrorVersion0;
                             } else {
-                                textId = TextID.ErrorOldVersion;
+                                textId = TextID.ErrorVersion1;
                             }
                             this.createLoginError(DialogType.MultiLineError, textId);
                         } else {

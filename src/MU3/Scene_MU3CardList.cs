@@ -3,9 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using CardMaker.Common.AM;
-using CardMaker.Common.AM.Credit;
+using static CardMaker.Common.AM.Credit;
 using CardMaker.Common;
-using CardMaker.Common.Scenes;
+using Scene = CardMaker.Common.Scenes.Scene;
 using CardMaker.Common.Sound;
 using CardMaker.MU3.DB;
 using UnityEngine;
@@ -13,6 +13,7 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Priority = CardMaker.Common.Sound.Priority;
+using Sound = CardMaker.Common.Sound;
 
 namespace CardMaker.MU3
 {
@@ -247,7 +248,7 @@ namespace CardMaker.MU3
             Utility.unloadUnusedAssets();
             mode_ = new Mode<Scene_MU3CardList, State>(this);
             CommonContext context = CommonContext.Instance;
-            context.playMusicAsBGM(Sound.SoundManager.Project.MU3, (int) SoundID.MU3.BGM_2);
+            context.playBGM(Sound.SoundManager.Project.MU3, SoundID.MU3.BGM_2);
             ContextUI contextUI = context.ContextUI;
             contextUI.Background = ContextUI.BackType.No00;
             canvas_.worldCamera = contextUI.MainCamera;
@@ -435,9 +436,9 @@ namespace CardMaker.MU3
         {
             switch (sort)
             {
-                case (int) MU3UIFilterSortMenu.SortType.AWAKE:
+                case MU3Static.SortType_Awake:
                 {
-                    if (sortOrder == (int) MU3UIFilterSortMenu.SortOrder.Ascend)
+                    if (sortOrder == MU3Static.Order_Ascend)
                     {
                         Array.Sort(cards_, 0, numFilteredCards_, new CompareAwakeAscend());
                     }
@@ -447,9 +448,9 @@ namespace CardMaker.MU3
                     }
                     break;
                 }
-                case (int) MU3UIFilterSortMenu.SortType.RARITY:
+                case MU3Static.SortType_Rarity:
                 {
-                    if (sortOrder == (int) MU3UIFilterSortMenu.SortOrder.Ascend)
+                    if (sortOrder == MU3Static.Order_Ascend)
                     {
                         Array.Sort(cards_, 0, numFilteredCards_, new CompareRarityAscend());
                     }
@@ -459,9 +460,9 @@ namespace CardMaker.MU3
                     }
                     break;
                 }
-                case (int) MU3UIFilterSortMenu.SortType.POWER:
+                case MU3Static.SortType_Power:
                 {
-                    if (sortOrder == (int) MU3UIFilterSortMenu.SortOrder.Ascend)
+                    if (sortOrder == MU3Static.Order_Ascend)
                     {
                         Array.Sort(cards_, 0, numFilteredCards_, new ComparePowerAscend());
                     }
@@ -471,9 +472,9 @@ namespace CardMaker.MU3
                     }
                     break;
                 }
-                case (int) MU3UIFilterSortMenu.SortType.MAX_POWER:
+                case MU3Static.SortType_MaxPower:
                 {
-                    if (sortOrder == (int) MU3UIFilterSortMenu.SortOrder.Ascend)
+                    if (sortOrder == MU3Static.Order_Ascend)
                     {
                         Array.Sort(cards_, 0, numFilteredCards_, new CompareMaxPowerAscend());
                     }
@@ -483,9 +484,9 @@ namespace CardMaker.MU3
                     }
                     break;
                 }
-                case (int) MU3UIFilterSortMenu.SortType.LEVEL:
+                case MU3Static.SortType_Level:
                 {
-                    if (sortOrder == (int) MU3UIFilterSortMenu.SortOrder.Ascend)
+                    if (sortOrder == MU3Static.Order_Ascend)
                     {
                         Array.Sort(cards_, 0, numFilteredCards_, new CompareLevelAscend());
                     }
@@ -495,9 +496,9 @@ namespace CardMaker.MU3
                     }
                     break;
                 }
-                case (int) MU3UIFilterSortMenu.SortType.MAX_LEVEL:
+                case MU3Static.SortType_MaxLevel:
                 {
-                    if (sortOrder == (int) MU3UIFilterSortMenu.SortOrder.Ascend)
+                    if (sortOrder == MU3Static.Order_Ascend)
                     {
                         Array.Sort(cards_, 0, numFilteredCards_, new CompareMaxLevelAscend());
                     }
@@ -509,7 +510,7 @@ namespace CardMaker.MU3
                 }
                 default:
                 {
-                    if (sortOrder == (int) MU3UIFilterSortMenu.SortOrder.Ascend)
+                    if (sortOrder == MU3Static.Order_Ascend)
                     {
                         Array.Sort(cards_, 0, numFilteredCards_, new CompareCardIdAscend());
                     }
@@ -721,7 +722,7 @@ namespace CardMaker.MU3
             mu3Context.UIHeader.OnGameEnd = onClickGameEnd;
             mu3Context.UIHeader.Timer.OnTimeOut = onTimeOutCardList;
             mu3Context.UIHeader.Timer.Pause = false;
-            mu3Context.UIHeader.Timer.State = (int)MU3UIHeader.Timer.TimeState.Running;
+            mu3Context.UIHeader.Timer.State = CommonTimer.State_Visible;
             mu3Context.UIHeader.DispGameOver = true;
             cardList_.Enable = true;
             filterSortMenu_.OnUpdate = onUpdateFilterSort;
@@ -838,7 +839,7 @@ namespace CardMaker.MU3
             MU3Context mu3Context = MU3Context.Instance;
             // The session timer is stopped so it cannot run out while the bloom animation is
             // playing.
-            mu3Context.UIHeader.Timer.State = (int)MU3UIHeader.Timer.TimeState.Stop;
+            mu3Context.UIHeader.Timer.State = CommonTimer.State_Hide;
             context.stopBGM();
         }
 
@@ -1209,7 +1210,7 @@ namespace CardMaker.MU3
             MU3Context mu3Context = MU3Context.Instance;
             switch (selected)
             {
-                case MU3Dialog.Confirm:
+                case MU3Dialog.Result_Yes:
                 {
                     // Leaves the Proc state only when the user can pay for one print; otherwise
                     // the dialog just closes and the list stays usable.
@@ -1225,7 +1226,7 @@ namespace CardMaker.MU3
                     }
                     break;
                 }
-                case MU3Dialog.Cancel:
+                case MU3Dialog.Result_No:
                 {
                     onPrintStateChanged();
                     break;
@@ -1239,7 +1240,7 @@ namespace CardMaker.MU3
             cardList_.Enable = true;
             switch (selected)
             {
-                case MU3Dialog.Ok:
+                case MU3Dialog.Result_OK:
                 {
                     if (mode_.@get() != (int)State.Proc)
                     {
@@ -1285,7 +1286,7 @@ namespace CardMaker.MU3
                     }
                     break;
                 }
-                case MU3Dialog.Cancel:
+                case MU3Dialog.Result_No:
                 {
                     onPrintStateChanged();
                     break;

@@ -109,7 +109,7 @@ namespace CardMaker.MU3
 
             var contextCommon = Common.CommonContext.Instance;
 
-            MU3GachaRollInfo rollInfo = Common.ContextBase<MU3Context>.Instance.User.GachaRollInfo;
+            MU3GachaRollInfo rollInfo = MU3Context.Instance.User.GachaRollInfo;
 
             // Free draws skip print selection and go straight home.
             if (rollInfo.FreeGacha)

@@ -170,7 +170,7 @@ namespace CardMaker.MU3
         {
             time_ = 0f;
 
-            topMenuHeader_.State = MU3_Topmenu_Header.PageState.Init;
+            topMenuHeader_.State = MU3_Topmenu_Header.State_Init;
             topMenuTop_.initialize();
             topMenuGacha_.initialize(topMenuHeader_);
             topMenuTop_.Enable = false;
@@ -744,7 +744,7 @@ namespace CardMaker.MU3
         /// </summary>
         private void ToGacha_Init()
         {
-            topMenuHeader_.State = MU3_Topmenu_Header.PageState.LogoRight;
+            topMenuHeader_.State = MU3_Topmenu_Header.State_Gacha;
             //ガチャページへ
             topMenuTop_.Visible = false;
             topMenuTop_.Enable = false;
@@ -783,7 +783,7 @@ namespace CardMaker.MU3
         /// </summary>
         private void ToTop_Init()
         {
-            topMenuHeader_.State = MU3_Topmenu_Header.PageState.LogoLeft;
+            topMenuHeader_.State = MU3_Topmenu_Header.State_Top;
             //トップページへ
             topMenuGacha_.Visible = false;
             topMenuGacha_.Enable = false;
@@ -822,8 +822,8 @@ namespace CardMaker.MU3
             // The header animation depends on the destination: going back to the card list versus
             // forward to another scene.
             topMenuHeader_.State = context.CurrentScene == Common.Scenes.Scene.MU3CardList
-                ? MU3_Topmenu_Header.PageState.LogoBack
-                : MU3_Topmenu_Header.PageState.LogoNext;
+                ? MU3_Topmenu_Header.State_End
+                : MU3_Topmenu_Header.State_EndImmediate;
             topMenuTop_.end();
             topMenuGacha_.end();
             animBackground_.SetTrigger(MU3Static.AnimID_Out);
@@ -847,7 +847,7 @@ namespace CardMaker.MU3
         /// </summary>
         private void GameEnd_Init()
         {
-            topMenuHeader_.State = MU3_Topmenu_Header.PageState.LogoBack;
+            topMenuHeader_.State = MU3_Topmenu_Header.State_End;
             topMenuTop_.end();
             topMenuGacha_.end();
             animBackground_.SetTrigger(MU3Static.AnimID_Out);
@@ -899,7 +899,7 @@ namespace CardMaker.MU3
             topMenuTop_.Enable = false;
             switch (result)
             {
-                case MU3_Topmenu_Top.Result.CardList:
+                case MU3_Topmenu_Top.Result.PrintCard:
                     {
                         //カードリストの次シーン
                         mu3Context.startPlay();
@@ -1067,7 +1067,7 @@ namespace CardMaker.MU3
                         topMenuHeader_.Enable = true;
                         // Continuing re-enables whichever page the header currently shows, with
                         // LogoLeft meaning the top page.
-                        if (topMenuHeader_.State == MU3_Topmenu_Header.PageState.LogoLeft)
+                        if (topMenuHeader_.State == MU3_Topmenu_Header.State_Top)
                         {
                             topMenuTop_.Enable = true;
                         }
