@@ -1,0 +1,16 @@
+// Stands in for the Unity engine's TextMeshPro package (TMPro): text components that keep their text and draw nothing.
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+	public abstract class TMP_Text : MaskableGraphic
+	{
+		[SerializeField] protected string m_text = "";
+
+		public virtual string text { get { return m_text; } set { value = value ?? ""; if (m_text != value) { m_text = value; SetVerticesDirty(); SetLayoutDirty(); } } }
+		public float fontSize { get; set; } = 36f;
+	}
+
+	public class TextMeshProUGUI : TMP_Text { }
+}
