@@ -408,13 +408,13 @@ namespace CardMaker.CHU
             
             // エラー分類
             switch(aime.AimeErrorInfo.Category) {
-            // A reader-level error restarts scanning silently with no dialog; read errors can be
+            // No error category restarts scanning silently with no dialog; read errors can be
             // retried, while a database access error is fatal.
-            case AimeErrorCategory.Aime: {
+            case AimeErrorCategory.None: {
                 mode_.set(State.AimeStart);
                 break;
             }
-            case AimeErrorCategory.Read: {
+            case AimeErrorCategory.Reader: {
                 aime.pushErrorLED();
 
                 createAimeError(CommonAimeDialog.Type.MultiLineError, TextID.ErrorAimeRead, false);

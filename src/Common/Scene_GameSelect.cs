@@ -200,11 +200,11 @@ namespace CardMaker.Common
                 textID = TextID.ErrorAime;
 				type = CommonAimeDialog.Type.OneLineError;
                 break;
-			case AimeErrorCategory.LibOther:
+			case AimeErrorCategory.Reader:
                 textID = TextID.ErrorAimeRead;
                 type = CommonAimeDialog.Type.MultiLineError;
                 break;
-			case AimeErrorCategory.AimedbAccess:
+			case AimeErrorCategory.DBAccess:
 				textID = TextID.ErrorAimeDBAccess;
                 type = CommonAimeDialog.Type.MultiLineError;
                 break;

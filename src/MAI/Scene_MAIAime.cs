@@ -326,10 +326,10 @@ namespace CardMaker.MAI
 			// error is the only fatal case.
 			switch (aime.AimeErrorInfo.Category)
 			{
-				case AMDaemon.AimeErrorCategory.NoError:
+				case AMDaemon.AimeErrorCategory.None:
 					mode_.set(State.AimeStart);
 					break;
-				case AMDaemon.AimeErrorCategory.MifareRead:
+				case AMDaemon.AimeErrorCategory.Reader:
 					aime.pushErrorLED();
 					createAimeError(CommonAimeDialog.Type.MultiLineError, TextID.ErrorAimeRead, false);
 					break;

@@ -313,7 +313,7 @@ namespace CardMaker.MU3 {
                     this.createAimeError(DialogType.MultiLineError, TextID.ErrorAimeRead, false);
                 }
                 break;
-            case AMDaemon.AimeErrorCategory.AIMEDBConnection: {
+            case AMDaemon.AimeErrorCategory.DBAccess: {
                     aime.pushErrorLED();
                     this.createAimeError(DialogType.MultiLineError, TextID.ErrorAimeDBAccess, true);
                 }

@@ -1,0 +1,43 @@
+// Stand-in for AMDaemon.Core: the daemon's life cycle, ready after a few Execute calls.
+namespace AMDaemon
+{
+    public enum NextProcess
+    {
+        Normal,
+    }
+
+    public static class Core
+    {
+        const int ExecutesUntilReady = 3;
+
+        static int executeCount_;
+
+        public static bool IsReady { get { return ExecutesUntilReady <= executeCount_; } }
+
+        public static bool IsRebootRequested { get; private set; }
+
+        public static NextProcess? KillRequested { get; private set; }
+
+        /// <summary>One tick of the daemon: counts towards ready and lets the card reader units work.</summary>
+        public static void Execute()
+        {
+            if (!IsReady) {
+                executeCount_++;
+                return;
+            }
+            foreach (AimeUnit unit in Aime.Units) {
+                unit.execute();
+            }
+        }
+
+        public static void Reboot()
+        {
+            IsRebootRequested = true;
+        }
+
+        public static void Kill(NextProcess next)
+        {
+            KillRequested = next;
+        }
+    }
+}
