@@ -87,7 +87,7 @@ namespace CardMaker.MAI
             query.request_.userId = user.UserID;
             // Place and client IDs come from the cabinet's own authentication and keychip, not
             // from the player.
-            query.request_.placeId = (int)Allnet.Auth.LocationId;
+            query.request_.placeId = (int)AMDaemon.Allnet.Auth.LocationId;
             query.request_.clientId = AMDaemon.System.KeychipId.ShortValue;
             query.request_.serialId = serialId;
 

@@ -72,7 +72,7 @@ namespace CardMaker.MAI
             // serialIdはサーバで取得してくため初期値は空欄で良い
             serialId = string.Empty;
 
-            placeId = (int)Allnet.Auth.LocationId;
+            placeId = (int)AMDaemon.Allnet.Auth.LocationId;
             clientId = AMDaemon.System.KeychipId.ShortValue;
 
             userCard = printQuery.getPacketUserCard();

@@ -43,7 +43,7 @@ namespace CardMaker.MAI
             // reserved print date.
             printDate = NetPacketUtil.toLogTimeString(NetPacketUtil.LocalNow);
             serialId = printQuery.SerialId;
-            placeId = (int)Allnet.Auth.LocationId;
+            placeId = (int)AMDaemon.Allnet.Auth.LocationId;
             clientId = AMDaemon.System.KeychipId.ShortValue;
             printerSerialId = printerSerial;
             // Validity dates come from the common query times, so they reflect whatever
