@@ -1065,7 +1065,7 @@ namespace CardMaker.CHU
         {
             EMoney eMoney = CommonContext.Instance.EMoney;
 
-            if (EMoney.Status.Inactive == eMoney.getStatus())
+            if (EMoney.Status.Idle == eMoney.getStatus())
             {
                 enableEMoney(false);
 

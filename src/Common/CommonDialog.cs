@@ -992,13 +992,13 @@ namespace CardMaker.Common
             MU3.MU3Context.Instance.UIHeader.Timer.Pause = true;
         }
         /// <summary>
-        /// Leaves this state only when the e-money status reads InError. It then clears the e-money
+        /// Leaves this state only when the e-money status reads Idle. It then clears the e-money
         /// flag, unpauses the header timer and starts the close animation.
         /// </summary>
         void WaitCancel_Proc()
         {
             EMoney EMoney = ContextBase<CommonContext>.Instance.EMoney;
-            if (EMoney.getStatus() == EMoney.Status.InError)
+            if (EMoney.getStatus() == EMoney.Status.Idle)
             {
                 enableEMoney(false);
 

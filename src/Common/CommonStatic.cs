@@ -141,6 +141,13 @@ namespace CardMaker.Common {
         public static readonly int AnimID_Off = Animator.StringToHash("off");
         public static readonly int AnimID_State = Animator.StringToHash("state");
 
+        /// <summary>
+        /// Card previews take the owned count; a card shown from a gacha's list counts as one copy.
+        /// </summary>
+        public static class CardPreviewMode {
+            public const int Gacha = 1;
+        }
+
         public enum NetStatus {
             NotConnect,
             Connect,

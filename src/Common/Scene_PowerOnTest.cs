@@ -593,7 +593,7 @@ namespace CardMaker.Common
             // Holds at least one second so the initialising message is seen even if loading ends
             // sooner.
             if (1000 <= this._timer.ElapsedMilliseconds &&
-                this._commonLoader.Result != CommonDataLoader.Status.Working)
+                this._commonLoader.Result != CommonDataLoader.Status.Loading)
             {
                 if (this._commonLoader.Result == CommonDataLoader.Status.Success)
                 {

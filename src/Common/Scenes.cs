@@ -1,4 +1,3 @@
-using CardMaker.Debug;
 
 
 using UnityEngine;

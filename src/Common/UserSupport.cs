@@ -69,7 +69,7 @@ namespace CardMaker.Common
         public static bool CheckSerial(Win32.DriveInfo driveInfo, string volume, string serial, string serialKey, string initialVector)
         {
             // リムーバブルドライブ以外はダメ
-            if(driveInfo.type_ != Win32.Drive_TYPE.REMOVABLE)
+            if(driveInfo.type_ != (uint)Win32.DriveType.DRIVE_REMOVABLE)
             {
                 return false;
             }

@@ -646,7 +646,7 @@ namespace CardMaker.MAI
 		void WaitCancel_Proc()
 		{
 			var emoney = ContextBase<CommonContext>.Instance.EMoney;
-			if (EMoney.State.Wait == emoney.getStatus())
+			if (EMoney.Status.Idle == emoney.getStatus())
 			{
 				enableEMoney(false);
 

@@ -1494,11 +1494,11 @@ namespace CardMaker.MU3 {
         /// </summary>
         void WaitCancel_Proc()
         {
-            // Holds the dialog open until the e-money status returns to None, so that closing
+            // Holds the dialog open until the e-money status returns to Idle, so that closing
             // never cuts off a payment in progress.
             EMoney context = CommonContext.Instance.EMoney;
 
-            if (EMoney.Status.None == context.getStatus()) {
+            if (EMoney.Status.Idle == context.getStatus()) {
                 enableEMoney(false);
 
                 if (!check(Flag_DelayClick) && null != onClick_) {

@@ -196,6 +196,11 @@ namespace CardMaker.Common.Sound
             return handle;
         }
 
+        public HandleInfo play(Project project, uint id, float volume = 1.0f, bool isLoop = false, Priority priority = Priority.SE)
+        {
+            return play(project, (int)id, volume, isLoop, priority);
+        }
+
         public HandleInfo playCharaVoice(Project project, int id, int charaId)
         {
             if (!_isReady) { return HandleInfo.Invalid; }
@@ -590,6 +595,15 @@ namespace CardMaker.Common.Sound
         private List<int> _playedRecords = new List<int>();
 
         private Dictionary<AisacID, AisacControl> _globalAisacControls = new Dictionary<AisacID, AisacControl>();
+
+        /// <summary>
+        /// Alert cues of the MU3 bank that the Aime dialog plays.
+        /// </summary>
+        public enum UI : uint
+        {
+            Alert001 = 1,
+            Alert002 = 2,
+        }
 
         /// <summary>
         /// Max is the count and sizes the per-project arrays. Keep it last.
