@@ -142,7 +142,8 @@ namespace CardMaker.Common
                 }
                 // Waits up to about 32 ms for the update thread to leave the Running state (a
                 // sleeping thread reports WaitSleepJoin, so the loop usually ends on the first
-                // check); only if it still reports Running is it aborted.
+                // check); only if it still reports Running is it waited for, as it leaves on its
+                // next pass.
                 bool abort = true;
                 for (int ii = 0; ii < 32; ++ii)
                 {
@@ -155,7 +156,7 @@ namespace CardMaker.Common
                 }
                 if (abort)
                 {
-                    thread_.Abort();
+                    thread_.Join();
                 }
                 // The library is terminated under the lock so it cannot be torn down while the
                 // update thread is inside HTTP_procSocket.
