@@ -252,9 +252,9 @@ public class SurfboardCast : Graphic {
     base.Awake();
   }
   protected override void OnPopulateMesh(VertexHelper vh) {
-    // With a None cast type the mesh is emptied, so nothing is drawn even while the component is
+    // With a NullCast type the mesh is emptied, so nothing is drawn even while the component is
     // enabled.
-    if (castType == SbuCastType.None) {
+    if (castType == SbuCastType.NullCast) {
       vh.Clear();
       return;
     }
@@ -328,9 +328,9 @@ public class SurfboardCast : Graphic {
     // A hidden element disables the component. Its transform and the rest of this method still
     // run.
     enabled = GlobalDisplay;
-    // None and ReferenceCast elements carry no mesh of their own, so size, colour, crop and
+    // NullCast and ReferenceCast elements carry no mesh of their own, so size, colour, crop and
     // billboard handling are skipped for them.
-    if (castType != SbuCastType.None && castType != SbuCastType.ReferenceCast) {
+    if (castType != SbuCastType.NullCast && castType != SbuCastType.ReferenceCast) {
       bool rebuild = false;
       if (animSize.x != width) {
         width = animSize.x;
@@ -394,7 +394,7 @@ public class SurfboardCast : Graphic {
       }
       assignColor();
       if (BillboardType != SbuBillboardType.None) {
-        if (BillboardType == SbuBillboardType.Plane) {
+        if (BillboardType == SbuBillboardType.Screen) {
           if (Layer3D) {
             if (canvas != null && canvas.worldCamera != null) {
               Camera cam = canvas.worldCamera;

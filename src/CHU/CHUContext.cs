@@ -183,9 +183,9 @@ namespace CardMaker.CHU
 			if (PrintQueue.IsPrintAllEnd)
 			{
 				CommonTimer timer = UIHeader.Timer;
-				if (CommonTimer.State.Idle != timer.State)
+				if (CommonTimer.State_Visible != timer.State)
 				{
-					timer.State = CommonTimer.State.Idle;
+					timer.State = CommonTimer.State_Visible;
 				}
 				if (timer.Pause)
 				{

@@ -186,7 +186,7 @@ namespace CardMaker.CHU
             /// </summary>
             public bool hasSomeError()
             {
-                return CmnQuery.Result != PrintError.Success;
+                return CmnQuery.Result != PrintError.Normal;
             }
 
             /// <summary>
@@ -547,7 +547,7 @@ namespace CardMaker.CHU
             // Stops the session countdown while printing. Wait_Proc restarts it after the last
             // card.
             timer.Pause2 = true;
-            timer.State = CommonTimer.TimeState.Stop;
+            timer.State = CommonTimer.State_InPrinting;
 
             CommonContext cmCxt = CommonContext.Instance;
             cmCxt.SoundManager.play(SoundManager.Project.CHU, CHUSound.Se.IDCardPrinting1 , 1.0f, false, Priority.SE);
@@ -589,7 +589,7 @@ namespace CardMaker.CHU
 
             // If the library refuses the request, the state stays the same and it is tried again
             // next frame.
-            if (PrintLib.addRequest(out future_, query_.CmnQuery) == PrintError.Success)
+            if (PrintLib.addRequest(out future_, query_.CmnQuery) == PrintLib.Result.Success)
             {
                 mode_.set(State.Print);
             }
@@ -607,7 +607,7 @@ namespace CardMaker.CHU
 
             if (future_.IsReady)
             {
-                if (query_.CmnQuery.Result == PrintError.Success)
+                if (query_.CmnQuery.Result == PrintError.Normal)
                 {
                     if (query_.CmnQuery.isHolo_)
                     {
@@ -747,7 +747,7 @@ namespace CardMaker.CHU
                 // A hidden timer stays stopped and is only unpaused.
                 if (!timer.IsHide)
                 {
-                    timer.State = CommonTimer.TimeState.Countdown;
+                    timer.State = CommonTimer.State_Visible;
                 }
                 mode_.set(State.Ready);
             }
@@ -789,7 +789,7 @@ namespace CardMaker.CHU
                     // Printer APIs older than Ver1_6 cannot resume by themselves, so the same
                     // query is reset and sent again. Newer ones finish the card on the printer, so
                     // it is treated as done.
-                    if (query_ != null && (int)query_.CmnQuery.API < (int)PrintLib.APIModel.Ver1_6)
+                    if (query_ != null && (int)query_.CmnQuery.API < (int)PrintLib.APIVersion.Ver_1_6)
                     {
                         query_.CmnQuery.reset();
                         mode_.set(State.Restart);
@@ -830,7 +830,7 @@ namespace CardMaker.CHU
         /// </summary>
         private void Restart_Proc()
         {
-            if (PrintLib.addRequest(out future_, query_.CmnQuery) == PrintError.Success)
+            if (PrintLib.addRequest(out future_, query_.CmnQuery) == PrintLib.Result.Success)
             {
                 mode_.set(State.Print);
             }

@@ -597,12 +597,12 @@ namespace CardMaker.CHU
 		{
 			switch( state)
 			{
-			// On a load error the state stays at End, so this scene is not unloaded.
-			case (int)SceneLoader.ResultCode.Error:
+			// Until the load completes the state stays at End, so this scene is not unloaded.
+			case SceneLoader.State_Preload:
 				// エラー
 				break;
 
-			case (int)SceneLoader.ResultCode.Ok:
+			case SceneLoader.State_Completed:
 				mode_.set( State.GameEnd);
 				break;
 			}

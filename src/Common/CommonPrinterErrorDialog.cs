@@ -1,7 +1,7 @@
 namespace CardMaker.Common
 {
     using CardMaker.Common.DB;
-    using CardMaker.Common.Future;
+    using Future;
     using System;
     using System.Collections.Generic;
     using System.Text;

@@ -1,4 +1,3 @@
-using MU3UI;
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;

@@ -135,7 +135,7 @@ namespace CardMaker.Common
             var result = baseMaterial;
 
             var settings = new MU3UIMaterial.Settings(
-                _saturateControl ? ColorControl.Saturate : ColorControl.None,
+                _saturateControl ? ColorControl.Saturation : ColorControl.None,
                 _saturateStrength,
                 _blendControl,
                 _colorAsAlpha);

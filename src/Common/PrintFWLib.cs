@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 
 using UnityEngine;
-using PrintLib;
+using static CardMaker.Common.PrintLib;
 
 namespace CardMaker.Common {
 //===============================================================

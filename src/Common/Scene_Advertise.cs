@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Scenes;
+using static CardMaker.Common.Scenes;
 
 namespace CardMaker.Common
 {

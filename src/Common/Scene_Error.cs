@@ -1,5 +1,5 @@
 using UnityEngine;
-using Scenes;
+using static CardMaker.Common.Scenes;
 using CardMaker.Common.Error;
 
 namespace CardMaker.Common

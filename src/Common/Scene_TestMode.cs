@@ -5,7 +5,7 @@ using CardMaker.CHU;
 using CardMaker.MAI;
 using CardMaker.MU3;
 
-using PrintLib;
+using static CardMaker.Common.PrintLib;
 
 using System.Collections;
 
@@ -164,7 +164,7 @@ namespace CardMaker.Common {
 					// accepted.
 					this.time_ = UpdateTime;
 					var rt = printLib.addRequest(out this.future_, queryGetInfo_);
-					if(rt == AddRequestResult.RequestAccepted) {
+					if(rt == PrintLib.Result.Success) {
 						this.time_ = 0.0f;
 						this.alreadyQueried_ = true;
 					}

@@ -84,7 +84,7 @@ namespace CardMaker.Common
                         // addRequest is retried on every update until it returns Success, and only
                         // then does the state move to waiting on the future.
                         var result = ContextBase<CommonContext>.Instance.PrintLib.addRequest(out future_, query_);
-                        if (PrintLib.ResultCode.Success == result)
+                        if (PrintLib.Result.Success == result)
                         {
                             state_ = State_Print;
                         }

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using URFramework;
 
 namespace CardMaker.Common
 {

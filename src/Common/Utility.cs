@@ -63,7 +63,7 @@ namespace CardMaker.Common {
         }
 
         // 生成
-        public static GameObject Instantiate( GameObject prefab, Transform parent, string name = null ) {
+        public static GameObject Instantiate( GameObject prefab, Transform parent = null, string name = null ) {
             var instance = Object.Instantiate<GameObject>( prefab );
             // Setting the name avoids the "(Clone)" suffix Unity adds, so lookups by prefab name
             // still match.
@@ -202,7 +202,7 @@ namespace CardMaker.Common {
             return value;
         }
 
-        public static Transform findChildRecursive( Transform t, string name ) {
+        public static Transform findChildRecursive( this Transform t, string name ) {
             // Transform.Find looks only at direct children, so each level is searched before
             // descending. The first match in depth-first child order wins.
             Transform ret = t.Find( name );
@@ -216,7 +216,7 @@ namespace CardMaker.Common {
             }
             return null;
         }
-        public static T findChildRecursive<T>( Transform t, string name ) where T : Component {
+        public static T findChildRecursive<T>( this Transform t, string name ) where T : Component {
             var ret = (T)null;
 
             Transform ts = t.Find( name );
@@ -269,7 +269,7 @@ namespace CardMaker.Common {
             }
         }
 
-        public static void disableImageComponent( Transform trans ) {
+        public static void disableImageComponent( this Transform trans ) {
             if ( null == trans ) {
                 return;
             }

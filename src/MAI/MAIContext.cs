@@ -184,8 +184,8 @@ namespace CardMaker.MAI {
 		public void updateTimerState() {
 			if (PrintQueue.IsPrintAllEnd) {
 				var timer = UIHeader.Timer;
-				if (timer.State != CommonTimer.TimerState.End) {
-					timer.State = CommonTimer.TimerState.End;
+				if (timer.State != CommonTimer.State_Visible) {
+					timer.State = CommonTimer.State_Visible;
 				}
 				if (timer.Pause) {
 					timer.Pause = false;

@@ -1188,7 +1188,7 @@ namespace CardMaker.MAI {
 
         void onSwipe(Swipe.Axis axis, float distance)
         {
-            if (axis != Swipe.Axis.X) {
+            if (axis != Swipe.Axis.Horizontal) {
                 return;
             }
             // A positive X swipe maps to the left arrow (previous page) and any other distance,

@@ -268,7 +268,7 @@ namespace CardMaker.MAI
 		/// </summary>
 		private void		updateCancelUpsertBuyCard(int queryResult)
 		{
-			if ((int)PrintLib.Error.UpsertBuyCard_NotSavePrintProc == queryResult) {
+			if ((int)PrintLib.PrintError.UpsertBuyCard_NotSavePrintProc == queryResult) {
 				isCancelUpsertBuyCard_ = true;
 			}
 		}
@@ -561,7 +561,7 @@ namespace CardMaker.MAI
 		/// </summary>
 		private void	Accept_Proc()
 		{
-			if (PrintLibStatus.OK != PrintLib.addRequest(out future_, query_.CmnQuery)) {
+			if (PrintLib.Result.Success != PrintLib.addRequest(out future_, query_.CmnQuery)) {
 				// failed
 			} else {
 				mode_.set(State.Print);
@@ -767,7 +767,7 @@ namespace CardMaker.MAI
 
 		private void	Restart_Proc()
 		{
-			if (PrintLibStatus.OK != PrintLib.addRequest(out future_, query_.CmnQuery)) {
+			if (PrintLib.Result.Success != PrintLib.addRequest(out future_, query_.CmnQuery)) {
 				// NG
 			} else {
 				mode_.set(State.Print);

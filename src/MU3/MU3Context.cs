@@ -359,9 +359,9 @@ namespace CardMaker.MU3
             if (PrintQueue.IsPrintAllEnd)
             {
                 CommonTimer timer = UIHeader.Timer;
-                if (CommonTimer.State.PLAY != timer.State)
+                if (CommonTimer.State_Visible != timer.State)
                 {
-                    timer.State = CommonTimer.State.PLAY;
+                    timer.State = CommonTimer.State_Visible;
                 }
                 if (timer.Pause)
                 {

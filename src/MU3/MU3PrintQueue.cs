@@ -5,7 +5,7 @@ using CardMaker.MU3.DB;
 using CardMaker.Common;
 using CardMaker.Common.AM;
 using CardMaker.Common.Scenes;
-using CardMaker.Common.PrintLib;
+using static CardMaker.Common.PrintLib;
 using CardMaker.Common.Sound;
 using Future;
 
@@ -368,7 +368,7 @@ public class MU3PrintQueue : MonoBehaviour
 
 			CommonTimer timer = context.UIHeader.Timer;
 			timer.Pause2 = true;
-			timer.State = CommonTimer.Type.Hide;
+			timer.State = CommonTimer.State_InPrinting;
 
 			CommonContext commonContext = CommonContext.Instance;
 			commonContext.SoundManager.play(SoundManager.Project.MU3, MU3SoundID.ID_SE_CARD_CHARGE_CARD_STREAM, 1.0f, false, Priority.SE);
@@ -401,7 +401,7 @@ public class MU3PrintQueue : MonoBehaviour
 			return;
 		}
 		// addRequest is retried every frame until it returns Ok.
-		if (PrintLib.State.Ok == PrintLib.addRequest(out future_, query_.printQuery_)) {
+		if (PrintLib.Result.Success == PrintLib.addRequest(out future_, query_.printQuery_)) {
 			mode_.set(State.Print);
 		}
 	}
@@ -413,7 +413,7 @@ public class MU3PrintQueue : MonoBehaviour
 	void Restart_Proc()
 	{
 		//プリント開始
-		if (PrintLib.State.Ok == PrintLib.addRequest(out future_, query_.printQuery_)) {
+		if (PrintLib.Result.Success == PrintLib.addRequest(out future_, query_.printQuery_)) {
 			mode_.set(State.Print);
 		}
 	}
@@ -572,7 +572,7 @@ public class MU3PrintQueue : MonoBehaviour
 			CommonTimer timer = MU3Context.Instance.UIHeader.Timer;
 			timer.Pause2 = false;
 			if (timer.IsHide == false) {
-				timer.State = CommonTimer.Type.Start;
+				timer.State = CommonTimer.State_Visible;
 			}
 			mode_.set(State.Ready);
 		}

@@ -320,7 +320,7 @@ namespace CardMaker.MU3
 
         private void onSwipe(Swipe.Axis axis, float distance)
         {
-            if (axis != Swipe.Axis.X)
+            if (axis != Swipe.Axis.Horizontal)
             {
                 return;
             }

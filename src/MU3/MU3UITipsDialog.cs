@@ -28,7 +28,7 @@ public class MU3UITipsDialog : MonoBehaviour {
 		onEnd_ = onEnd;
 		button_ = Utility.Instantiate<CommonDialogButton>(prefabButton_, transOK_);
 		button_.OnClick = onClick;
-		button_.ButtonType = (isSupply) ? CommonDialogButton.Type.OK : CommonDialogButton.Type.Closeby;
+		button_.ButtonType = (isSupply) ? CommonDialogButton.Type.OK : CommonDialogButton.Type.Close;
 		// A supply dialog gets the Print timer and the other kind gets the Tips timer; both are in
 		// seconds and count down in Update.
 		time_ = isSupply ? TimerIDEnum.getValue(TimerID.Print) : TimerIDEnum.getValue(TimerID.Tips);

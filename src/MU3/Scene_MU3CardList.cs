@@ -725,7 +725,7 @@ namespace CardMaker.MU3
             mu3Context.UIHeader.OnGameEnd = onClickGameEnd;
             mu3Context.UIHeader.Timer.OnTimeOut = onTimeOutCardList;
             mu3Context.UIHeader.Timer.Pause = false;
-            mu3Context.UIHeader.Timer.State = (int)MU3UIHeader.Timer.TimeState.Running;
+            mu3Context.UIHeader.Timer.State = CommonTimer.State_Visible;
             mu3Context.UIHeader.DispGameOver = true;
             cardList_.Enable = true;
             filterSortMenu_.OnUpdate = onUpdateFilterSort;
@@ -842,7 +842,7 @@ namespace CardMaker.MU3
             MU3Context mu3Context = MU3Context.Instance;
             // The session timer is stopped so it cannot run out while the bloom animation is
             // playing.
-            mu3Context.UIHeader.Timer.State = (int)MU3UIHeader.Timer.TimeState.Stop;
+            mu3Context.UIHeader.Timer.State = CommonTimer.State_InPrinting;
             context.stopBGM();
         }
 
@@ -951,13 +951,13 @@ namespace CardMaker.MU3
         {
             switch (state)
             {
-                case (int) SceneLoader.LoadState.Start:
+                case SceneLoader.State_Preload:
                 {
                     mode_.@set(State.Load);
                     footer_.end();
                     break;
                 }
-                case (int) SceneLoader.LoadState.End:
+                case SceneLoader.State_Completed:
                 {
                     mode_.@set(State.End);
                     break;
@@ -969,13 +969,13 @@ namespace CardMaker.MU3
         {
             switch (state)
             {
-                case (int) SceneLoader.LoadState.Start:
+                case SceneLoader.State_Preload:
                 {
                     mode_.@set(State.Load);
                     footer_.end();
                     break;
                 }
-                case (int) SceneLoader.LoadState.End:
+                case SceneLoader.State_Completed:
                 {
                     mode_.@set(State.GameEnd);
                     break;

@@ -15,6 +15,10 @@ namespace CardMaker.Common.TestMode
 
         TestContinue,
 
-        TestServiceAbort
+        TestServiceAbort,
+
+        UpDown,
+
+        UpDownLeftRight
     }
 }

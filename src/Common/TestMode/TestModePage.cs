@@ -371,6 +371,14 @@ namespace CardMaker.Common.TestMode {
 			case OpType.TestServiceAbort:
 				executeInputTestServiceAbort();
 				break;
+
+			case OpType.UpDown:
+				executeInputTestExit();
+				break;
+
+			case OpType.UpDownLeftRight:
+				executeInputUpDownLeftRight();
+				break;
 			}
 		}
 
@@ -417,6 +425,20 @@ namespace CardMaker.Common.TestMode {
 			}
 		}
 		
+		/// <summary>
+		/// A paged page: Next opens the following page in this one's place, Decision goes back.
+		/// </summary>
+		private void executeInputUpDownLeftRight() {
+			if(getTriggerNext()) {
+				if(_nextPagePrefab != null) {
+					makeSiblingAndDie(_nextPagePrefab);
+				}
+			}
+			else if(getTriggerDecision()) {
+				finish(Result.GoBack);
+			}
+		}
+
 		private void executeInputTestServiceExit() {
 			// These read held state, not a press edge, so this fires on every frame both buttons
 			// are down.
@@ -592,6 +614,12 @@ namespace CardMaker.Common.TestMode {
 			case OpType.TestServiceAbort:
 				text = "テストボタンとサービスボタンを同時に押すと中断します";
 				break;
+			case OpType.UpDown:
+				text = "テストボタン　または「決定」で終了します";
+				break;
+			case OpType.UpDownLeftRight:
+				text = "サービスボタン　または「↓」で次のページに移動し、\r\nテストボタン　または「決定」で終了します";
+				break;
 			}
 			_instructionText.text = text;
 			updateButton();
@@ -606,8 +634,14 @@ namespace CardMaker.Common.TestMode {
 				break;
 			case OpType.TestExit:
 			case OpType.TestContinue:
+			case OpType.UpDown:
 				_virtualButton[(int)ButtonNum.Up].SetActive(false);
 				_virtualButton[(int)ButtonNum.Down].SetActive(false);
+				_virtualButton[(int)ButtonNum.Decide].SetActive(true);
+				break;
+			case OpType.UpDownLeftRight:
+				_virtualButton[(int)ButtonNum.Up].SetActive(false);
+				_virtualButton[(int)ButtonNum.Down].SetActive(true);
 				_virtualButton[(int)ButtonNum.Decide].SetActive(true);
 				break;
 			// The Test and Service modes need both physical buttons held at once, so no on-screen

@@ -1,8 +1,6 @@
 using AMDaemon.Allnet;
 using CardMaker.Common.AM;
-using Mai2.Mai2Cardmaker.Scripts.AMFacade;
 using UnityEngine;
-using Util;
 
 namespace CardMaker.Common.TestMode
 {

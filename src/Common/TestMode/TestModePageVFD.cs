@@ -1,4 +1,3 @@
-using URFramework;
 
 namespace CardMaker.Common.TestMode
 {
