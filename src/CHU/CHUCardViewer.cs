@@ -292,7 +292,7 @@ public class CHUCardViewer : MonoBehaviour {
 		var prefabError = prefabCHUDialog_;
 		var go = Utility.Instantiate(prefabError, canvas_.transform);
 		var simpleDialog = go.GetComponent<CHUDialog>();
-		simpleDialog.initialize(text, CHUDialog.Button.OK, null);
+		simpleDialog.initialize(text, CHUDialog.Button.OK, null, -1f);
 	}
 
 	/// <summary>

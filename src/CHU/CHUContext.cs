@@ -183,9 +183,9 @@ namespace CardMaker.CHU
 			if (PrintQueue.IsPrintAllEnd)
 			{
 				CommonTimer timer = UIHeader.Timer;
-				if (CommonTimer.State.Idle != timer.State)
+				if (CommonTimer.State_Visible != timer.State)
 				{
-					timer.State = CommonTimer.State.Idle;
+					timer.State = CommonTimer.State_Visible;
 				}
 				if (timer.Pause)
 				{
@@ -210,7 +210,7 @@ namespace CardMaker.CHU
 
 				PrintQueue.cancelUnqueriedReservations();
 
-				TextID textID = PrintQueue.IsPrintAllEnd ? TextID.DialogNetServerErrorEnd : TextID.DialogNetServerError;
+				TextID textID = PrintQueue.IsPrintAllEnd ? TextID.ErrorNetServer : TextID.ErrorNetServerWaitPrint;
 				dialog.initialize(textID, 1, onClick, -1.0f, 3, onUpdateNetworkErrorDialog);
 				dialog.Button0.Enable		= false;
 				dialog.Button0.ButtonType	= CommonDialogButton.Type.OK_Inactive;

@@ -60,6 +60,22 @@ namespace CardMaker.CHU
         public const int Result_No = 1;
         public const int Result_OK = 0;
 
+        /// <summary>
+        /// Button layouts as numButtons takes them.
+        /// </summary>
+        public static class Button
+        {
+            public const int OK = 1;
+        }
+
+        /// <summary>
+        /// Results reported to onClick.
+        /// </summary>
+        public enum MemberIndex
+        {
+            OK = Result_OK,
+        }
+
         public const string NameOK = "Bt_OK";
         public const string NameYes = "Bt_Yes";
         public const string NameNo = "Bt_No";
@@ -1357,7 +1373,7 @@ namespace CardMaker.CHU
 
                 // Once the credits cover the cost, payment counts as acceptance: onClickYes ends
                 // the dialog with Result_Yes and this loop stops.
-                if (commonContext.AMManager.Credit.isGameCostEnough(AM.Credit.GameCost.Credit1, needs))
+                if (commonContext.AMManager.Credit.isGameCostEnough(Common.AM.Credit.GameCost.Credit1, needs))
                 {
                     onClickYes(null);
                     yield break;

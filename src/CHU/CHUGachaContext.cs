@@ -2,7 +2,6 @@ using CardMaker.Common;
 using System;
 using System.Collections.Generic;
 using System.Collections;
-using CardMaker.Card;
 using CardMaker.CHU;
 namespace CardMaker.CHU
 {

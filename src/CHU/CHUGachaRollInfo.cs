@@ -1,5 +1,4 @@
 using CardMaker;
-using CardMaker.Card;
 using CardMaker.CHU;
 using CardMaker.Common;
 using System;

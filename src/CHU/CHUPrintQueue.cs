@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using CardMaker.Common;
-using CardMaker.Common.Scenes;
+using static CardMaker.Common.Scenes;
 using CardMaker.Common.Sound;
 using IQuery = CardMaker.Common.PrintLib.IQuery;
 using PrintQuery = CardMaker.Common.PrintLib.PrintQuery;
@@ -547,7 +547,7 @@ namespace CardMaker.CHU
             // Stops the session countdown while printing. Wait_Proc restarts it after the last
             // card.
             timer.Pause2 = true;
-            timer.State = CommonTimer.TimeState.Stop;
+            timer.State = CommonTimer.State_InPrinting;
 
             CommonContext cmCxt = CommonContext.Instance;
             cmCxt.SoundManager.play(SoundManager.Project.CHU, CHUSound.Se.IDCardPrinting1 , 1.0f, false, Priority.SE);
@@ -747,7 +747,7 @@ namespace CardMaker.CHU
                 // A hidden timer stays stopped and is only unpaused.
                 if (!timer.IsHide)
                 {
-                    timer.State = CommonTimer.TimeState.Countdown;
+                    timer.State = CommonTimer.State_Visible;
                 }
                 mode_.set(State.Ready);
             }

@@ -26,7 +26,12 @@ namespace CardMaker.CHU
 			/// <summary>
 			/// Small.
 			/// </summary>
-			S
+			S,
+
+			/// <summary>
+			/// Medium.
+			/// </summary>
+			M
 		}
 
 		/// <summary>

@@ -96,7 +96,34 @@ namespace CardMaker.CHU
 			Invalid = 0,
 			Roll1,
 			Roll5,
-			Max
+			Max,
+			Num = Max
+		}
+
+		/// <summary>
+		/// Header timer states as CommonTimer.State takes them.
+		/// </summary>
+		public static class TimerState
+		{
+			public const int Hidden = CommonTimer.State_Hide;
+		}
+
+		/// <summary>
+		/// CHU bank cues (SoundID.CHU) played with Project.CHU.
+		/// </summary>
+		public enum SoundEffect
+		{
+			SelectMusic = SoundID.CHU.VO_CM_PRINT_SELECT,
+			Print = SoundID.CHU.VO_CM_PRINT_START,
+		}
+
+		/// <summary>
+		/// MU3 bank cues played with Project.MU3; the check box sounds like the card selection of
+		/// the MU3 card list.
+		/// </summary>
+		public enum SoundEffect_Cmn
+		{
+			CheckBox = 73,
 		}
 
 		public enum CardIcon

@@ -4,7 +4,7 @@ namespace CardMaker.CHU
     using System.Collections.Generic;
     using CardMaker.CHU.ChuniStudio;
     using CardMaker.Common;
-    using CardMaker.Common.AM.Credit;
+    using static CardMaker.Common.AM.Credit;
     using CardMaker.Common.Sound;
     using UnityEngine;
     using UnityEngine.UI;

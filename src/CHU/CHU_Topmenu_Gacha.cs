@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using CardMaker.Common;
-using CardMaker.Common.Culture;
 
 namespace CardMaker.CHU {
 
@@ -303,7 +302,7 @@ namespace CardMaker.CHU {
 		// ダイアログ削除
 		private void endDialog() {
 			if( null != dialog_ ) {
-				dialog_.end();
+				dialog_.end( true );
 				dialog_ = null;
 			}
 			// Tab clicks stay muted while a gacha dialog is open and are turned back on whenever
@@ -315,7 +314,7 @@ namespace CardMaker.CHU {
 		// ガチャ選択ダイアログ生成
 		private void createGachaDialog( CHUStatic.GachaRollCount rollCount,int costCredit,int gachaID,System.Action<CHUDialog,int> onClick ) {
 			dialog_ = CHUContext.createCHUDialog( CommonStatic.CanvasLayer.Dialog );
-			dialog_.initializeGachaDialog( rollCount,costCredit,gachaID,onClick );
+			dialog_.initializeGachaDialog( rollCount,costCredit,gachaID,onClick,-1 );
 			tabButton_.IsPlayOnClickAction = false;
 		}
 
@@ -723,7 +722,7 @@ namespace CardMaker.CHU {
 			
 			int gachaID = tabButton_.getSelectGacha().ID;
 			CommonContext ctx = CommonContext.Instance;
-			bool isEnoughGameCost = ctx.AMManager.Credit.isGameCostEnough( AM.Credit.GameCost.Credit1,costCredit_ );
+			bool isEnoughGameCost = ctx.AMManager.Credit.isGameCostEnough( Common.AM.Credit.GameCost.Credit1,costCredit_ );
 
 			// ダイアログ上でこのボタン押されたらダイアログを表示
 			if( isEnoughGameCost ) {

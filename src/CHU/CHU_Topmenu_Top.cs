@@ -24,6 +24,14 @@ namespace CardMaker.CHU
             Proc,
             Out
         }
+        /// <summary>
+        /// Pattern numbers of the draw button artwork.
+        /// </summary>
+        private enum PrintButtonState
+        {
+            ToPrintGacha,
+            NoGacha,
+        }
 
         [System.Serializable]
         struct Banner

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using CardMaker.Common;
 using CardMaker.Common.DB;
-using CardMaker.Common.Scenes;
+using static CardMaker.Common.Scenes;
 using CardMaker.Common.Sound;
 using AMDaemon;
 
@@ -547,7 +547,7 @@ namespace CardMaker.CHU
                     // message tells whether the player data is newer or older than this kiosk.
                     var blockedLoginForPreviewUserVersion = CHUContext.Instance.isBlockLoginForPreviewUserVersion();
                     if (blockedLoginForPreviewUserVersion) {
-                        TextID textId = CHUContext.Instance.isNewUserVersionThanCardmaker() ? TextID.ErrorUserVersionNew : TextID.ErrorUserVersionOld;
+                        TextID textId = CHUContext.Instance.isNewUserVersionThanCardmaker() ? TextID.ErrorVersionUserNew : TextID.ErrorVersionUserOld;
                         createLoginError(CommonAimeDialog.Type.MultiLineError, textId);
                     } else {
                         if (CHUContext.Instance.User.Preview.IsLogin) {

@@ -10,7 +10,7 @@ using CardMaker;
 using CardMaker.Common;
 using CardMaker.Common.Sound;
 using CardMaker.CHU.DB;
-using CardMaker.Common.Scenes;
+using Scene = CardMaker.Common.Scenes.Scene;
 
 
 namespace CardMaker.CHU
@@ -311,13 +311,13 @@ namespace CardMaker.CHU
 			{
 				//1枚以上選んでいたら表示する内容
 				dialog_.initializeCardPrint(selectedCardIdList, isTimeout, true,
-					dispEcoBonus, totalEcoBonus, printConfirmDialogCallBack);
+					dispEcoBonus, totalEcoBonus, printConfirmDialogCallBack, -1);
 			}
 			else
 			{
 				//1枚も選んでいなかったら表示する内容
 				dialog_.initializeNoCardPrint(isTimeout, true,
-					dispEcoBonus, totalEcoBonus, printConfirmDialogCallBack);
+					dispEcoBonus, totalEcoBonus, printConfirmDialogCallBack, -1);
 			}
 		}
 
@@ -738,7 +738,7 @@ namespace CardMaker.CHU
 			// cleared here.
 			if (previewDialog_ != null)
 			{
-				previewDialog_.GetComponent<CHUUICardPreview>().end();
+				previewDialog_.GetComponent<CHUUICardPreview>().end(false);
 			}
 		}
 

@@ -395,7 +395,8 @@ namespace CardMaker.CHU
             this.dialog_.initialize(
                 TextID.EndGame,
                 2,
-                this.onClickEndGameDialog);
+                this.onClickEndGameDialog,
+                -1f);
         }
         private void onTimeOutHome(CommonTimer timer)
         {
