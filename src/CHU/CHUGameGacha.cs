@@ -54,9 +54,9 @@ namespace CardMaker.CHU
     }
     public string ToTermString()
     {
-      // End dates earlier than GachaMaxDate are shown with the fixed invalid-date text instead of
-      // a date.
-      if(EndDate < CHUStatic.GachaMaxDate)
+      // End dates at or past GachaMaxDate mean no end and are shown with the fixed invalid-date
+      // text instead of a date.
+      if(EndDate >= CHUStatic.GachaMaxDate)
       {
         return CHUStatic.GachaDateInvalidString;
       }

@@ -85,7 +85,7 @@ namespace CardMaker.CHU {
 				int i = 0;
 				var wksrc = response.userGachaList;
 				int size = (null != wksrc ? wksrc.Length : 0 );
-				size = Mathf.Max( response.length, size );
+				size = Mathf.Min( response.length, size );
 				var wkdst = new List<CHUUserGacha>( size );
 				for ( i = 0; i < size; ++i ) {
 					// Null entries are skipped, so the built list may be shorter than size.
