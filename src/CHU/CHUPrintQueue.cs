@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using CardMaker.Common;
-using CardMaker.Common.Scenes;
+using static CardMaker.Common.Scenes;
 using CardMaker.Common.Sound;
 using IQuery = CardMaker.Common.PrintLib.IQuery;
 using PrintQuery = CardMaker.Common.PrintLib.PrintQuery;
