@@ -8,6 +8,7 @@ namespace CardMaker.MAI {
 	using CardMaker.Common.Sound;
 	using CardMaker.MAI.DB;
 	using CardMaker.MAI.MaiStudio;
+	using Version = CardMaker.Common.Version;
 
 	/// <summary>
 	/// Scene-spanning singleton for the maimai flow: owns the header, footer, user and selling
@@ -184,8 +185,8 @@ namespace CardMaker.MAI {
 		public void updateTimerState() {
 			if (PrintQueue.IsPrintAllEnd) {
 				var timer = UIHeader.Timer;
-				if (timer.State != CommonTimer.TimerState.End) {
-					timer.State = CommonTimer.TimerState.End;
+				if (timer.State != CommonTimer.State_Visible) {
+					timer.State = CommonTimer.State_Visible;
 				}
 				if (timer.Pause) {
 					timer.Pause = false;
@@ -204,7 +205,7 @@ namespace CardMaker.MAI {
 				PrintQueue.NetworkErrored = true;
 				MAIDialog dialog = createDialog(CommonStatic.CanvasLayer.NetErrorDialog);
 				PrintQueue.cancelUnqueriedReservations();
-				TextID messageId = (PrintQueue.IsPrintAllEnd) ? TextID.ErrorNetPayAfter : TextID.ErrorNetPayFirst;
+				TextID messageId = (PrintQueue.IsPrintAllEnd) ? TextID.ErrorNetServer : TextID.ErrorNetServerWaitPrint;
 				dialog.initialize(messageId, 1, onClick, -1f, 3, onUpdateNetworkErrorDialog);
 				dialog.Button0.Enable = false;
 				dialog.Button0.ButtonType = CommonDialogButton.Type.OK_Inactive;

@@ -1,15 +1,8 @@
 using UnityEngine;
 using UnityEngine.Events;
 using System;
-using CardMaker.Card.Detail;
-using CardMaker.Print;
-using CardMaker.IronCode;
-using CardMaker.XML.CardMakerFactory;
-using CardMaker.BWPlayerData.PlayerResult;
 using CardMaker.Common;
-using CardMaker.Common.XML.API;
 using modUtility = CardMaker.Common.Utility;
-using EnumType = CardMaker.Card.Detail.CardDetailManager.ID;
 using Future;
 
 using CardMaker.MAI.MaiStudio;
@@ -684,7 +677,7 @@ namespace CardMaker.MAI
 				CommonTimer timer = MAIContext.Instance.UIHeader.Timer;
 				timer.Pause2 = false;
 				if (!timer.IsHide) {
-					timer.State = (int)CommonTimer.Mode.Up;
+					timer.State = CommonTimer.State_Visible;
 				}
 				mode_.set( State.Ready );
 			}

@@ -5,8 +5,6 @@ namespace CardMaker.MAI
 	using CardMaker.MAI.DB;
 	using CardMaker.Common;
 	using CardMaker.Common.Sound;
-	using CardMaker.PrintManager;
-	using CardMaker.Print.MAI;
 
 	/// <summary>
 	/// Wraps a card record with a "new" flag. The record is cloned on the way in and out, so

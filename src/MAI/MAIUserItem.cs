@@ -4,8 +4,6 @@ namespace CardMaker.MAI
 	using CardMaker.MAI.DB;
 	using CardMaker.Common;
 	using CardMaker.Common.Sound;
-	using CardMaker.PrintManager;
-	using CardMaker.Print.MAI;
 	using AMDaemon;
 
 	/// <summary>

@@ -47,8 +47,8 @@ namespace CardMaker.MAI
         public override string URL { get { return URL_; } }
         public override long UserID { get { return 0; } }
 
-        public override CardMaker.Common.RequestBase Request { get { return request_; } }
-        public override CardMaker.Common.ResponseBase Response { get { return response_; } }
+        public override RequestBase Request { get { return request_; } }
+        public override ResponseBase Response { get { return response_; } }
 
         /// <summary>
         /// An empty body means the call failed; a non-empty body is accepted whatever its result

@@ -33,8 +33,8 @@ namespace CardMaker.MAI
         public override string URL { get { return URL_; } }
         public override long UserID { get { return request_.userId; } }
 
-        public override CardMaker.Common.RequestBase Request { get { return request_; } }
-        public override CardMaker.Common.ResponseBase Response { get { return response_; } }
+        public override RequestBase Request { get { return request_; } }
+        public override ResponseBase Response { get { return response_; } }
 
         /// <summary>
         /// Returns false on an empty body so the query is treated as failed; response_ keeps its

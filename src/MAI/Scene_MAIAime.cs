@@ -492,7 +492,7 @@ namespace CardMaker.MAI
 						{
 							// Which message is shown depends on whether the user's data is newer
 							// or older than this terminal's.
-							TextID ID = MAIContext.Instance.isNewUserVersionThanCardmaker() ? TextID.ErrorNewVersionPrinter : TextID.ErrorOldVersionPrinter;
+							TextID ID = MAIContext.Instance.isNewUserVersionThanCardmaker() ? TextID.ErrorVersionUserNew : TextID.ErrorVersionUserOld;
 							createLoginError(CommonAimeDialog.Type.MultiLineError, ID);
 						}
 						else if (MAIContext.Instance.User.Preview.IsLogin)

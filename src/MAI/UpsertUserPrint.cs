@@ -160,8 +160,8 @@ namespace CardMaker.MAI
         public override string URL { get { return URL_; } }
         public override long UserID { get { return request_.userId; } }
 
-        public override CardMaker.Common.RequestBase Request { get { return request_; } }
-        public override CardMaker.Common.ResponseBase Response { get { return response_; } }
+        public override RequestBase Request { get { return request_; } }
+        public override ResponseBase Response { get { return response_; } }
 
         public override bool setResponse(string str)
         {

@@ -334,7 +334,7 @@ namespace CardMaker.MAI.Viewer
         void createErrorDialog(string text)
         {
             GameObject errorDialog = Utility.Instantiate(prefabMAIDialog_, canvas_.transform, null);
-            errorDialog.GetComponent<MAIDialog>().initialize(text, 1);
+            errorDialog.GetComponent<MAIDialog>().initialize(text, 1, null, -1f);
         }
 
         private void Load_Init()

@@ -1,5 +1,6 @@
-namespace CardMaker.MAI.MaiStudio.CardTypeName
+namespace CardMaker.MAI.MaiStudio
 {
+    public static class CardTypeName {
     /// <summary>
     /// None and OutOfEffect take 0 and 1, and the pass tiers follow.
     /// </summary>
@@ -19,4 +20,5 @@ namespace CardMaker.MAI.MaiStudio.CardTypeName
 
         FreedomPass
     }
+}
 }
