@@ -1,15 +1,8 @@
 using UnityEngine;
 using UnityEngine.Events;
 using System;
-using CardMaker.Card.Detail;
-using CardMaker.Print;
-using CardMaker.IronCode;
-using CardMaker.XML.CardMakerFactory;
-using CardMaker.BWPlayerData.PlayerResult;
 using CardMaker.Common;
-using CardMaker.Common.XML.API;
 using modUtility = CardMaker.Common.Utility;
-using EnumType = CardMaker.Card.Detail.CardDetailManager.ID;
 using Future;
 
 using CardMaker.MAI.MaiStudio;
@@ -268,7 +261,7 @@ namespace CardMaker.MAI
 		/// </summary>
 		private void		updateCancelUpsertBuyCard(int queryResult)
 		{
-			if ((int)PrintLib.Error.UpsertBuyCard_NotSavePrintProc == queryResult) {
+			if ((int)PrintLib.PrintError.UpsertBuyCard_NotSavePrintProc == queryResult) {
 				isCancelUpsertBuyCard_ = true;
 			}
 		}
@@ -561,7 +554,7 @@ namespace CardMaker.MAI
 		/// </summary>
 		private void	Accept_Proc()
 		{
-			if (PrintLibStatus.OK != PrintLib.addRequest(out future_, query_.CmnQuery)) {
+			if (PrintLib.Result.Success != PrintLib.addRequest(out future_, query_.CmnQuery)) {
 				// failed
 			} else {
 				mode_.set(State.Print);
@@ -684,7 +677,7 @@ namespace CardMaker.MAI
 				CommonTimer timer = MAIContext.Instance.UIHeader.Timer;
 				timer.Pause2 = false;
 				if (!timer.IsHide) {
-					timer.State = (int)CommonTimer.Mode.Up;
+					timer.State = CommonTimer.State_Visible;
 				}
 				mode_.set( State.Ready );
 			}
@@ -767,7 +760,7 @@ namespace CardMaker.MAI
 
 		private void	Restart_Proc()
 		{
-			if (PrintLibStatus.OK != PrintLib.addRequest(out future_, query_.CmnQuery)) {
+			if (PrintLib.Result.Success != PrintLib.addRequest(out future_, query_.CmnQuery)) {
 				// NG
 			} else {
 				mode_.set(State.Print);

@@ -50,8 +50,8 @@ namespace CardMaker.MAI
         public override string URL { get { return URL_; } }
         public override long UserID { get { return request_.userId; } }
 
-        public override CardMaker.Common.RequestBase Request { get { return request_; } }
-        public override CardMaker.Common.ResponseBase Response { get { return response_; } }
+        public override RequestBase Request { get { return request_; } }
+        public override ResponseBase Response { get { return response_; } }
 
         public override bool setResponse(string str)
         {
@@ -87,7 +87,7 @@ namespace CardMaker.MAI
             query.request_.userId = user.UserID;
             // Place and client IDs come from the cabinet's own authentication and keychip, not
             // from the player.
-            query.request_.placeId = (int)Allnet.Auth.LocationId;
+            query.request_.placeId = (int)AMDaemon.Allnet.Auth.LocationId;
             query.request_.clientId = AMDaemon.System.KeychipId.ShortValue;
             query.request_.serialId = serialId;
 

@@ -389,7 +389,7 @@ public class MU3PrintQueue : MonoBehaviour
 
 			CommonTimer timer = context.UIHeader.Timer;
 			timer.Pause2 = true;
-			timer.State = CommonTimer.State_Hide;
+			timer.State = CommonTimer.State_InPrinting;
 
 			CommonContext commonContext = CommonContext.Instance;
 			commonContext.SoundManager.play(SoundManager.Project.MU3, SoundID.MU3.ID_SE_CARD_CHARGE_CARD_STREAM, 1.0f, false, Priority.SE);
@@ -422,7 +422,7 @@ public class MU3PrintQueue : MonoBehaviour
 			return;
 		}
 		// addRequest is retried every frame until it returns Ok.
-		if (PrintLib.State.Ok == PrintLib.addRequest(out future_, query_.printQuery_)) {
+		if (PrintLib.Result.Success == PrintLib.addRequest(out future_, query_.printQuery_)) {
 			mode_.set(State.Print);
 		}
 	}
@@ -434,7 +434,7 @@ public class MU3PrintQueue : MonoBehaviour
 	void Restart_Proc()
 	{
 		//プリント開始
-		if (PrintLib.State.Ok == PrintLib.addRequest(out future_, query_.printQuery_)) {
+		if (PrintLib.Result.Success == PrintLib.addRequest(out future_, query_.printQuery_)) {
 			mode_.set(State.Print);
 		}
 	}

@@ -839,7 +839,7 @@ namespace CardMaker.MU3
             MU3Context mu3Context = MU3Context.Instance;
             // The session timer is stopped so it cannot run out while the bloom animation is
             // playing.
-            mu3Context.UIHeader.Timer.State = CommonTimer.State_Hide;
+            mu3Context.UIHeader.Timer.State = CommonTimer.State_InPrinting;
             context.stopBGM();
         }
 
@@ -948,13 +948,13 @@ namespace CardMaker.MU3
         {
             switch (state)
             {
-                case (int) SceneLoader.LoadState.Start:
+                case SceneLoader.State_Preload:
                 {
                     mode_.@set(State.Load);
                     footer_.end();
                     break;
                 }
-                case (int) SceneLoader.LoadState.End:
+                case SceneLoader.State_Completed:
                 {
                     mode_.@set(State.End);
                     break;
@@ -966,13 +966,13 @@ namespace CardMaker.MU3
         {
             switch (state)
             {
-                case (int) SceneLoader.LoadState.Start:
+                case SceneLoader.State_Preload:
                 {
                     mode_.@set(State.Load);
                     footer_.end();
                     break;
                 }
-                case (int) SceneLoader.LoadState.End:
+                case SceneLoader.State_Completed:
                 {
                     mode_.@set(State.GameEnd);
                     break;
