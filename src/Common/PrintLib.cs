@@ -24,6 +24,9 @@ public class PrintLib {
 	public const ushort Result_InitFailed = 2000;
 	public const ushort Result_NoPrinter = 1008;
 
+	// Width in pixels of a card image the printer takes
+	public const int PrintWidth = 768;
+
 	// Entries kept in the error log the test mode shows
 	public const int MaxErrorLog = 15;
 	// Codes returned at once by QueryGetErrorStatus
@@ -134,6 +137,13 @@ public class PrintLib {
 			width_ = texture.width;
 			height_ = texture.height;
 			image_ = toBytes(texture.GetPixels32());
+		}
+
+		// Pixels as the card renderers hand them over: rows of the printer's width (768)
+		public void copyTexture(Color32[] pixels) {
+			width_ = PrintWidth;
+			height_ = pixels.Length / PrintWidth;
+			image_ = toBytes(pixels);
 		}
 
 		public void copyTextureHolo(Texture2D texture) {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using CardMaker.MU3.DB;
+using CardMaker.Common;
 using CardMaker.Common.Sound;
 
 namespace CardMaker.MU3 {

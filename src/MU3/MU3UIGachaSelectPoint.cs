@@ -1,4 +1,5 @@
 using UnityEngine;
+using CardMaker.Common;
 
 namespace CardMaker.MU3
 {

@@ -50,7 +50,7 @@ namespace CardMaker.MU3
     /// func may be null, and the default coloring is used. With isDrawIcon false no icons are made
     /// and only the "n / total" text updates.
     /// </summary>
-    public void initialize(int current, int total, SetIcon func, bool isDrawIcon = true)
+    public void initialize(int current, int total, SetIcon func = null, bool isDrawIcon = true)
     {
       this.total_ = total;
       isDrawIcon_ = isDrawIcon;

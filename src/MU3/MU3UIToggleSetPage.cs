@@ -91,7 +91,7 @@ public class MU3UIToggleSetPage : MonoBehaviour {
 		}
 	}
 
-	public void moveHorizontal(float from, float to, float time, bool disableAfter, Action onFinish) {
+	public void moveHorizontal(float from, float to, float time, bool disableAfter, Action onFinish = null) {
 		if(!gameObject.activeSelf) {
 			gameObject.SetActive(true);
 		}
