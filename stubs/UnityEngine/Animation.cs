@@ -12,6 +12,8 @@ namespace UnityEngine
 		public int shortNameHash { get { return hash_; } }
 		public int fullPathHash { get { return hash_; } }
 		public float normalizedTime { get { return normalizedTime_; } }
+		/// <summary>Seconds the state lasts: no clip is loaded, so zero.</summary>
+		public float length { get { return 0f; } }
 		public bool IsName(string name) { return Animator.StringToHash(name) == hash_; }
 	}
 

@@ -61,6 +61,7 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
+		public Vector2 rawPosition { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 

@@ -60,6 +60,9 @@ namespace UnityEngine
 			destroyed_ = true;
 		}
 
+		/// <summary>Logs a message, as Debug.Log does.</summary>
+		public static void print(object message) { Debug.Log(message); }
+
 		// ---- coroutines ----
 
 		public Coroutine StartCoroutine(IEnumerator routine)
