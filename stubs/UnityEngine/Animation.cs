@@ -19,22 +19,12 @@ namespace UnityEngine
 
 	public class Animator : Behaviour
 	{
-		readonly Dictionary<int, int> ints_ = new Dictionary<int, int>();
-		readonly Dictionary<int, float> floats_ = new Dictionary<int, float>();
-		readonly Dictionary<int, bool> bools_ = new Dictionary<int, bool>();
-		readonly HashSet<int> triggers_ = new HashSet<int>();
-		readonly Dictionary<int, AnimatorStateInfo> states_ = new Dictionary<int, AnimatorStateInfo>();
-
-		internal override Component CloneComponent()
-		{
-			var a = (Animator)base.CloneComponent();
-			foreach (var f in new[] { "ints_", "floats_", "bools_", "triggers_", "states_" })
-			{
-				var fi = typeof(Animator).GetField(f, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-				fi.SetValue(a, Activator.CreateInstance(fi.FieldType, fi.GetValue(this)));
-			}
-			return a;
-		}
+		// parameters and states are run-time values: a copy made by Instantiate starts without them
+		[NonSerialized] readonly Dictionary<int, int> ints_ = new Dictionary<int, int>();
+		[NonSerialized] readonly Dictionary<int, float> floats_ = new Dictionary<int, float>();
+		[NonSerialized] readonly Dictionary<int, bool> bools_ = new Dictionary<int, bool>();
+		[NonSerialized] readonly HashSet<int> triggers_ = new HashSet<int>();
+		[NonSerialized] readonly Dictionary<int, AnimatorStateInfo> states_ = new Dictionary<int, AnimatorStateInfo>();
 
 		/// <summary>The CRC-32 of the name, as the engine hashes state and parameter names.</summary>
 		public static int StringToHash(string name)

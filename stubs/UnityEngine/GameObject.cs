@@ -187,7 +187,6 @@ namespace UnityEngine
 		{
 			if (destroyed_) return;
 			foreach (Transform child in transform.children_.ToArray()) child.gameObject.DestroyInternal();
-			bool wasActive = activeInHierarchy;
 			for (int i = components_.Count - 1; i >= 0; --i)
 				if (components_[i] is MonoBehaviour mb) mb.DestroyBehaviour();
 			destroyed_ = true;
@@ -199,13 +198,14 @@ namespace UnityEngine
 
 		// ---- Instantiate ----
 
+		// the copy of the hierarchy with new, empty components; CopySerialized fills them once all exist
 		internal GameObject CloneHierarchy(Dictionary<Object, Object> map)
 		{
 			var clone = new GameObject(this);
 			map[this] = clone;
 			foreach (Component c in components_)
 			{
-				Component cc = c.CloneComponent();
+				var cc = (Component)Activator.CreateInstance(c.GetType(), true);
 				cc.gameObject_ = clone;
 				clone.components_.Add(cc);
 				map[c] = cc;
@@ -219,51 +219,68 @@ namespace UnityEngine
 			return clone;
 		}
 
-		/// <summary>Points the copied references of a clone at the clone's own objects, as Instantiate does.</summary>
-		internal static void RemapFields(Object target, Dictionary<Object, Object> map)
+		/// <summary>
+		/// Copies what the engine serializes: every field of the engine's own classes but those marked
+		/// [NonSerialized], and of the project's classes the public and [SerializeField] fields. References
+		/// into the copied hierarchy point at the copies; [Serializable] classes, arrays and lists are copied.
+		/// </summary>
+		internal static void CopySerialized(object source, object target, Dictionary<Object, Object> map, int depth)
 		{
-			if (!(target is Component)) return;
-			for (Type t = target.GetType(); t != null && t != typeof(Component); t = t.BaseType)
+			for (Type t = source.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
 			{
+				bool engine = t.Assembly == typeof(Object).Assembly;
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsInitOnly && f.DeclaringType.Assembly == typeof(Object).Assembly) continue;
-					object v = f.GetValue(target);
-					object nv = RemapValue(v, map);
-					if (!ReferenceEquals(v, nv)) f.SetValue(target, nv);
+					if (f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
+					if (!engine && (f.IsInitOnly || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) || !Serialized(f.FieldType))) continue;
+					f.SetValue(target, CopyValue(f.GetValue(source), map, depth));
 				}
 			}
 		}
 
-		static object RemapValue(object v, Dictionary<Object, Object> map)
+		static bool Serialized(Type t)
 		{
-			if (v is Object o) return map.TryGetValue(o, out Object mapped) ? mapped : v;
-			if (v is Events.UnityEventBase ev) return ev.CloneForInstantiate();
-			if (v is Array a && !a.GetType().GetElementType().IsValueType)
-			{
-				var copy = (Array)a.Clone();
-				for (int i = 0; i < copy.Length; ++i) copy.SetValue(RemapValue(copy.GetValue(i), map), i);
-				return copy;
-			}
-			if (v is IList list && v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>)
-				&& !v.GetType().GetGenericArguments()[0].IsValueType)
-			{
-				var copy = (IList)Activator.CreateInstance(v.GetType());
-				foreach (object e in list) copy.Add(RemapValue(e, map));
-				return copy;
-			}
-			return v;
+			if (t.IsArray) t = t.GetElementType();
+			else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) t = t.GetGenericArguments()[0];
+			if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || typeof(Events.UnityEventBase).IsAssignableFrom(t)) return true;
+			if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsAbstract || t.IsGenericType) return false;
+			return t.IsDefined(typeof(SerializableAttribute), false) || t.Assembly == typeof(Object).Assembly;
 		}
 
-		internal void ActivateClone()
+		static object CopyValue(object v, Dictionary<Object, Object> map, int depth)
 		{
-			RefreshHierarchy();
+			switch (v)
+			{
+				case null: return null;
+				case Object o: return map.TryGetValue(o, out Object mapped) ? mapped : o;
+				case Events.UnityEventBase ev: return ev.CloneForInstantiate();
+				case string _: return v;
+				case Array a:
+				{
+					var copy = (Array)a.Clone();
+					if (!a.GetType().GetElementType().IsPrimitive)
+						for (int i = 0; i < copy.Length; ++i) copy.SetValue(CopyValue(copy.GetValue(i), map, depth), i);
+					return copy;
+				}
+				case IList list when v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>):
+				{
+					var copy = (IList)Activator.CreateInstance(v.GetType());
+					foreach (object e in list) copy.Add(CopyValue(e, map, depth));
+					return copy;
+				}
+			}
+			Type t = v.GetType();
+			if (t.IsValueType || t.Assembly == typeof(Object).Assembly || !t.IsDefined(typeof(SerializableAttribute), false) || depth >= 10) return v;
+			object c = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+				? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+			CopySerialized(v, c, map, depth + 1);
+			return c;
 		}
 	}
 
 	public class Component : Object
 	{
-		internal GameObject gameObject_;
+		[NonSerialized] internal GameObject gameObject_;
 
 		public GameObject gameObject { get { return gameObject_; } }
 		public Transform transform { get { return gameObject_?.transform; } }
@@ -279,11 +296,6 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObject_.GetComponentInChildren<T>(includeInactive); }
 		public void GetComponentsInChildren<T>(List<T> result) { gameObject_.GetComponentsInChildren(false, result); }
 		public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { gameObject_.GetComponentsInChildren(includeInactive, result); }
-
-		internal virtual Component CloneComponent()
-		{
-			return (Component)CloneObject();
-		}
 
 		internal override void DestroyInternal()
 		{

@@ -27,7 +27,7 @@ namespace UnityEngine
 			Type t = obj.GetType();
 			if (t.IsPrimitive || t == typeof(string) || t.IsArray || t.IsEnum || IsList(t)) return "{}";
 			var ms = new MemoryStream();
-			using (var w = new Utf8JsonWriter(ms, new JsonWriterOptions { Indented = prettyPrint, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
+			using (var w = new Utf8JsonWriter(ms, new JsonWriterOptions { Indented = prettyPrint, IndentSize = 4, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
 				WriteObject(w, obj, 0);
 			return Encoding.UTF8.GetString(ms.ToArray());
 		}
@@ -73,7 +73,7 @@ namespace UnityEngine
 				foreach (Type t in chain)
 					foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 					{
-						if (f.IsInitOnly || f.IsNotSerialized || f.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false)) continue;
+						if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false)) continue;
 						if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
 						if (!Supported(f.FieldType)) continue;
 						list.Add(f);
@@ -96,7 +96,7 @@ namespace UnityEngine
 			if (t.IsPrimitive || t.IsEnum || t == typeof(string) || t.IsArray || IsList(t) || t.IsAbstract || t.IsInterface) return false;
 			if (t.IsGenericType) return false;
 			if (typeof(Object).IsAssignableFrom(t) || typeof(Delegate).IsAssignableFrom(t)) return false;
-			return t.IsSerializable || t.Namespace == "UnityEngine";
+			return t.IsDefined(typeof(SerializableAttribute), false) || t.Namespace == "UnityEngine";
 		}
 
 		static bool Supported(Type t)
@@ -131,12 +131,12 @@ namespace UnityEngine
 		static void WriteValue(Utf8JsonWriter w, Type type, object value, int depth)
 		{
 			if (type == typeof(string)) { w.WriteStringValue((string)value ?? ""); return; }
-			if (type.IsEnum) { w.WriteRawValue(Convert.ToInt64(value).ToString(CultureInfo.InvariantCulture)); return; }
 			if (type == typeof(bool)) { w.WriteBooleanValue((bool)value); return; }
-			if (type == typeof(float)) { w.WriteRawValue(FormatReal(((float)value).ToString("R", CultureInfo.InvariantCulture))); return; }
-			if (type == typeof(double)) { w.WriteRawValue(FormatReal(((double)value).ToString("R", CultureInfo.InvariantCulture))); return; }
-			if (type == typeof(char)) { w.WriteRawValue(((int)(char)value).ToString(CultureInfo.InvariantCulture)); return; }
-			if (type.IsPrimitive) { w.WriteRawValue(Convert.ToString(value, CultureInfo.InvariantCulture)); return; }
+			if (type == typeof(float)) { float f = (float)value; w.WriteNumberValue(float.IsFinite(f) ? f : 0f); return; }
+			if (type == typeof(double)) { double d = (double)value; w.WriteNumberValue(double.IsFinite(d) ? d : 0.0); return; }
+			if (type == typeof(ulong)) { w.WriteNumberValue((ulong)value); return; }
+			if (type == typeof(char)) { w.WriteNumberValue((int)(char)value); return; }
+			if (type.IsEnum || type.IsPrimitive) { w.WriteNumberValue(Convert.ToInt64(value, CultureInfo.InvariantCulture)); return; }
 			Type e = ElementType(type);
 			if (e != null)
 			{
@@ -148,12 +148,6 @@ namespace UnityEngine
 			}
 			// a null serializable class is written with its default values, as the engine does
 			WriteObject(w, value ?? New(type), depth + 1);
-		}
-
-		static string FormatReal(string s)
-		{
-			if (s == "NaN" || s.Contains("Infinity")) return "0.0";
-			return s.IndexOfAny(new[] { '.', 'E', 'e' }) < 0 ? s + ".0" : s;
 		}
 
 		// ---- reading ----

@@ -8,21 +8,12 @@ namespace UnityEngine
 {
 	public class MonoBehaviour : Behaviour
 	{
-		internal bool awoken_;
-		internal bool started_;
-		internal bool enabledState_;   // OnEnable has run and OnDisable not since
-		internal bool registered_;
-		internal readonly List<Coroutine> coroutines_ = new List<Coroutine>();
-		internal readonly List<FrameDriver.PendingInvoke> invokes_ = new List<FrameDriver.PendingInvoke>();
-
-		internal override Component CloneComponent()
-		{
-			var c = (MonoBehaviour)base.CloneComponent();
-			c.awoken_ = c.started_ = c.enabledState_ = c.registered_ = false;
-			typeof(MonoBehaviour).GetField(nameof(coroutines_), BindingFlags.Instance | BindingFlags.NonPublic).SetValue(c, new List<Coroutine>());
-			typeof(MonoBehaviour).GetField(nameof(invokes_), BindingFlags.Instance | BindingFlags.NonPublic).SetValue(c, new List<FrameDriver.PendingInvoke>());
-			return c;
-		}
+		[NonSerialized] internal bool awoken_;
+		[NonSerialized] internal bool started_;
+		[NonSerialized] internal bool enabledState_;   // OnEnable has run and OnDisable not since
+		[NonSerialized] internal bool registered_;
+		[NonSerialized] internal readonly List<Coroutine> coroutines_ = new List<Coroutine>();
+		[NonSerialized] internal readonly List<FrameDriver.PendingInvoke> invokes_ = new List<FrameDriver.PendingInvoke>();
 
 		/// <summary>Runs Awake once the object is active, then OnEnable/OnDisable as enabled and activity change.</summary>
 		internal void RefreshState()

@@ -88,10 +88,11 @@ namespace UnityEngine
 			GameObject source = go ?? comp.gameObject;
 			var map = new Dictionary<Object, Object>();
 			GameObject clone = source.CloneHierarchy(map);
+			foreach (var pair in map)
+				if (pair.Key is Component) GameObject.CopySerialized(pair.Key, pair.Value, map, 0);
 			clone.name = source.name + "(Clone)";
 			if (parent != null) clone.transform.SetParent(parent, worldPositionStays);
-			foreach (var pair in map) GameObject.RemapFields(pair.Value, map);
-			clone.ActivateClone();
+			clone.RefreshHierarchy();
 			return go != null ? clone : map[comp];
 		}
 

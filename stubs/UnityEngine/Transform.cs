@@ -5,8 +5,8 @@ namespace UnityEngine
 {
 	public class Transform : Component
 	{
-		internal Transform parentInternal;
-		internal List<Transform> children_ = new List<Transform>();
+		[System.NonSerialized] internal Transform parentInternal;
+		[System.NonSerialized] internal List<Transform> children_ = new List<Transform>();
 		Vector3 localPosition_ = Vector3.zero;
 		Quaternion localRotation_ = Quaternion.identity;
 		Vector3 localScale_ = Vector3.one;
@@ -22,14 +22,6 @@ namespace UnityEngine
 			localPosition_ = other.localPosition_;
 			localRotation_ = other.localRotation_;
 			localScale_ = other.localScale_;
-		}
-
-		internal override Component CloneComponent()
-		{
-			var t = (Transform)CloneObject();
-			t.parentInternal = null;
-			t.children_ = new List<Transform>();
-			return t;
 		}
 
 		// ---- hierarchy ----

@@ -161,7 +161,7 @@ namespace UnityEngine.UI
 		protected Material m_Material;
 		[SerializeField] Color m_Color = Color.white;
 		protected bool useLegacyMeshGeneration { get; set; } = true;
-		event UnityAction dirtyLayout_;
+		[field: NonSerialized] event UnityAction dirtyLayout_;
 
 		public static Material defaultGraphicMaterial { get { return s_DefaultUI ?? (s_DefaultUI = new Material(Shader.Find("UI/Default"))); } }
 
@@ -290,7 +290,7 @@ namespace UnityEngine.UI
 	{
 		[SerializeField] string m_Text = "";
 		protected bool m_DisableFontTextureRebuiltCallback;
-		TextGenerator generator_;
+		[NonSerialized] TextGenerator generator_;
 
 		protected Text() { useLegacyMeshGeneration = false; }
 
