@@ -43,7 +43,7 @@ namespace CardMaker.MAI
             // reserved print date.
             printDate = NetPacketUtil.toLogTimeString(NetPacketUtil.LocalNow);
             serialId = printQuery.SerialId;
-            placeId = (int)Allnet.Auth.LocationId;
+            placeId = (int)AMDaemon.Allnet.Auth.LocationId;
             clientId = AMDaemon.System.KeychipId.ShortValue;
             printerSerialId = printerSerial;
             // Validity dates come from the common query times, so they reflect whatever
@@ -123,8 +123,8 @@ namespace CardMaker.MAI
         public override string URL { get { return URL_; } }
         public override long UserID { get { return request_.userId; } }
 
-        public override CardMaker.Common.RequestBase Request { get { return request_; } }
-        public override CardMaker.Common.ResponseBase Response { get { return response_; } }
+        public override RequestBase Request { get { return request_; } }
+        public override ResponseBase Response { get { return response_; } }
 
         public override bool setResponse(string str)
         {

@@ -5,13 +5,9 @@ using System.Collections.Specialized;
 using CardMaker.Common.AM;
 using CardMaker.Common.AM.Credit;
 using CardMaker.Common;
-using CardMaker.Common.Api;
-using CardMaker.Common.Debugging;
 using CardMaker.Common.Scenes;
 using CardMaker.Common.Sound;
 using CardMaker.MU3.DB;
-using CardMaker.MU3.DB.Types;
-using CardMaker.MU3.Sound;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
@@ -251,7 +247,7 @@ namespace CardMaker.MU3
             Utility.unloadUnusedAssets();
             mode_ = new Mode<Scene_MU3CardList, State>(this);
             CommonContext context = CommonContext.Instance;
-            context.playMusicAsBGM(Sound.SoundManager.Project.MU3, (int) CuesheetId.BGM_2);
+            context.playMusicAsBGM(Sound.SoundManager.Project.MU3, (int) SoundID.MU3.BGM_2);
             ContextUI contextUI = context.ContextUI;
             contextUI.Background = ContextUI.BackType.No00;
             canvas_.worldCamera = contextUI.MainCamera;
@@ -634,7 +630,7 @@ namespace CardMaker.MU3
             if (change && !prevNull)
             {
                 CommonContext.Instance.SoundManager.play(Sound.SoundManager.Project.MU3,
-                    (int)CuesheetId.SE_Card_Change_C, 1.0f, false, Priority.SE);
+                    (int)SoundID.MU3.SE_Card_Change_C, 1.0f, false, Priority.SE);
             }
             setSelected(true, change, prevNull);
             select();
@@ -725,13 +721,13 @@ namespace CardMaker.MU3
             mu3Context.UIHeader.OnGameEnd = onClickGameEnd;
             mu3Context.UIHeader.Timer.OnTimeOut = onTimeOutCardList;
             mu3Context.UIHeader.Timer.Pause = false;
-            mu3Context.UIHeader.Timer.State = (int)MU3UIHeader.Timer.TimeState.Running;
+            mu3Context.UIHeader.Timer.State = CommonTimer.State_Visible;
             mu3Context.UIHeader.DispGameOver = true;
             cardList_.Enable = true;
             filterSortMenu_.OnUpdate = onUpdateFilterSort;
             filterSortMenu_.OnState = onStateChangedFilterSort;
             CommonContext.Instance.SoundManager.play(Sound.SoundManager.Project.MU3,
-                     (int)CuesheetId.SE_MU_Sortfilter_motion, 1.0f, false, Priority.SE);
+                     (int)SoundID.MU3.SE_MU_Sortfilter_motion, 1.0f, false, Priority.SE);
             mode_.@set(State.Proc);
         }
 
@@ -842,7 +838,7 @@ namespace CardMaker.MU3
             MU3Context mu3Context = MU3Context.Instance;
             // The session timer is stopped so it cannot run out while the bloom animation is
             // playing.
-            mu3Context.UIHeader.Timer.State = (int)MU3UIHeader.Timer.TimeState.Stop;
+            mu3Context.UIHeader.Timer.State = CommonTimer.State_InPrinting;
             context.stopBGM();
         }
 
@@ -951,13 +947,13 @@ namespace CardMaker.MU3
         {
             switch (state)
             {
-                case (int) SceneLoader.LoadState.Start:
+                case SceneLoader.State_Preload:
                 {
                     mode_.@set(State.Load);
                     footer_.end();
                     break;
                 }
-                case (int) SceneLoader.LoadState.End:
+                case SceneLoader.State_Completed:
                 {
                     mode_.@set(State.End);
                     break;
@@ -969,13 +965,13 @@ namespace CardMaker.MU3
         {
             switch (state)
             {
-                case (int) SceneLoader.LoadState.Start:
+                case SceneLoader.State_Preload:
                 {
                     mode_.@set(State.Load);
                     footer_.end();
                     break;
                 }
-                case (int) SceneLoader.LoadState.End:
+                case SceneLoader.State_Completed:
                 {
                     mode_.@set(State.GameEnd);
                     break;
@@ -1186,7 +1182,7 @@ namespace CardMaker.MU3
             if (button == null)
             {
                 context.SoundManager.play(Sound.SoundManager.Project.MU3,
-                     (int)CuesheetId.SE_Card_Print_Open, 1.0f, false, Priority.SE);
+                     (int)SoundID.MU3.SE_Card_Print_Open, 1.0f, false, Priority.SE);
             }
             endDialog();
             // Fixed at one credit per print, so the credit dialog appears only when the machine
