@@ -37,7 +37,7 @@ namespace TitleServer
 					return new JsonObject { ["result"] = "Pong" };
 				case "PrinterLoginApi":
 				case "CMLoginApi":
-					if (user == null || (title == "mu3" && S(user["userData"]?["accessCode"]) != S(req["accessCode"])))
+					if (user == null || (req["accessCode"] != null && S(user["userData"]?["accessCode"]) != S(req["accessCode"])))
 					{
 						return code(101);
 					}
