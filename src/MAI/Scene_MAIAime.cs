@@ -326,10 +326,10 @@ namespace CardMaker.MAI
 			// error is the only fatal case.
 			switch (aime.AimeErrorInfo.Category)
 			{
-				case AMDaemon.AimeErrorCategory.NoError:
+				case AMDaemon.AimeErrorCategory.None:
 					mode_.set(State.AimeStart);
 					break;
-				case AMDaemon.AimeErrorCategory.MifareRead:
+				case AMDaemon.AimeErrorCategory.Reader:
 					aime.pushErrorLED();
 					createAimeError(CommonAimeDialog.Type.MultiLineError, TextID.ErrorAimeRead, false);
 					break;
@@ -492,7 +492,7 @@ namespace CardMaker.MAI
 						{
 							// Which message is shown depends on whether the user's data is newer
 							// or older than this terminal's.
-							TextID ID = MAIContext.Instance.isNewUserVersionThanCardmaker() ? TextID.ErrorNewVersionPrinter : TextID.ErrorOldVersionPrinter;
+							TextID ID = MAIContext.Instance.isNewUserVersionThanCardmaker() ? TextID.ErrorVersionUserNew : TextID.ErrorVersionUserOld;
 							createLoginError(CommonAimeDialog.Type.MultiLineError, ID);
 						}
 						else if (MAIContext.Instance.User.Preview.IsLogin)
