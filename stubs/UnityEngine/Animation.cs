@@ -12,27 +12,19 @@ namespace UnityEngine
 		public int shortNameHash { get { return hash_; } }
 		public int fullPathHash { get { return hash_; } }
 		public float normalizedTime { get { return normalizedTime_; } }
+		/// <summary>Seconds the state lasts: no clip is loaded, so zero.</summary>
+		public float length { get { return 0f; } }
 		public bool IsName(string name) { return Animator.StringToHash(name) == hash_; }
 	}
 
 	public class Animator : Behaviour
 	{
-		readonly Dictionary<int, int> ints_ = new Dictionary<int, int>();
-		readonly Dictionary<int, float> floats_ = new Dictionary<int, float>();
-		readonly Dictionary<int, bool> bools_ = new Dictionary<int, bool>();
-		readonly HashSet<int> triggers_ = new HashSet<int>();
-		readonly Dictionary<int, AnimatorStateInfo> states_ = new Dictionary<int, AnimatorStateInfo>();
-
-		internal override Component CloneComponent()
-		{
-			var a = (Animator)base.CloneComponent();
-			foreach (var f in new[] { "ints_", "floats_", "bools_", "triggers_", "states_" })
-			{
-				var fi = typeof(Animator).GetField(f, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-				fi.SetValue(a, Activator.CreateInstance(fi.FieldType, fi.GetValue(this)));
-			}
-			return a;
-		}
+		// parameters and states are run-time values: a copy made by Instantiate starts without them
+		[NonSerialized] readonly Dictionary<int, int> ints_ = new Dictionary<int, int>();
+		[NonSerialized] readonly Dictionary<int, float> floats_ = new Dictionary<int, float>();
+		[NonSerialized] readonly Dictionary<int, bool> bools_ = new Dictionary<int, bool>();
+		[NonSerialized] readonly HashSet<int> triggers_ = new HashSet<int>();
+		[NonSerialized] readonly Dictionary<int, AnimatorStateInfo> states_ = new Dictionary<int, AnimatorStateInfo>();
 
 		/// <summary>The CRC-32 of the name, as the engine hashes state and parameter names.</summary>
 		public static int StringToHash(string name)
