@@ -1,5 +1,4 @@
 using System.Reflection;
-using CardMaker.CHU;
 using CardMaker.Common;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -26,15 +25,17 @@ namespace CardMaker.Tests {
 		[Fact]
 		public void SceneLoadedByNameRunsStartThenUpdateAndSingleLoadUnloadsIt() {
 			FrameDriver.Reset();
-			SceneManager.LoadScene("CHUUIFooter", LoadSceneMode.Single);
+			SceneManager.LoadScene("MU3UIInputMask", LoadSceneMode.Single);
 			FrameDriver.Step();
-			GameObject footer = root("CHUUIFooter");
-			Assert.NotNull(footer.GetComponent<CHUUIFooter>());
-			Assert.False(footer.activeSelf);          // its Start hides the footer
+			GameObject maskRoot = root("MU3UIInputMask");
+			var mask = maskRoot.GetComponent<MU3UIInputMask>();
+			// its Start took the RectTransform (100 x 100 around the origin): inside is masked
+			Assert.False(mask.IsRaycastLocationValid(new Vector2(10f, 10f), null));
+			Assert.True(mask.IsRaycastLocationValid(new Vector2(500f, 500f), null));
 
 			SceneManager.LoadScene("MU3UIContains", LoadSceneMode.Single);
 			FrameDriver.Step();
-			Assert.True(footer == null);              // unloaded with its scene
+			Assert.True(maskRoot == null);            // unloaded with its scene
 			GameObject frame = root("MU3UIContains");
 			var contains = frame.GetComponent<MU3UIContains>();
 			var rect = (RectTransform)frame.transform;
@@ -49,6 +50,31 @@ namespace CardMaker.Tests {
 			FrameDriver.Step();                       // its Update fits the frame around the content
 			Assert.Equal(70f, rect.rect.width, 3);
 			Assert.Equal(20f, rect.rect.height, 3);
+		}
+	
+		[Fact]
+		public void RequestStructRoundTripsThroughJson() {
+			GetGameSettingRequest request = GetGameSettingRequest.create();
+			request.placeId = 12;
+			request.clientId = "A63E01C2805";
+			string json = request.serialize();
+			Assert.Contains("\"placeId\":12", json);
+			GetGameSettingRequest back = GetGameSettingRequest.deserialize(json);
+			Assert.Equal(request.nonce_, back.nonce_);
+			Assert.Equal(12, back.placeId);
+			Assert.Equal("A63E01C2805", back.clientId);
+		}
+
+		[Fact]
+		public void ResponseReadsNestedClassAndWritesMissingOneWithDefaults() {
+			GetGameSettingResponse response = GetGameSettingResponse.deserialize(
+				"{\"gameSetting\":{\"dataVersion\":\"1.35.00\",\"requestInterval\":10,\"isMaintenance\":true,\"unknown\":1},\"isAou\":true}");
+			Assert.Equal("1.35.00", response.gameSetting.dataVersion);
+			Assert.Equal(10, response.gameSetting.requestInterval);
+			Assert.True(response.gameSetting.isMaintenance);
+			Assert.True(response.isAou);
+			// the engine writes no nulls: an unset class is an object of defaults, an unset string is ""
+			Assert.StartsWith("{\"gameSetting\":{\"dataVersion\":\"\",", GetGameSettingResponse.create().serialize());
 		}
 	}
 }
