@@ -299,7 +299,7 @@ namespace CardMaker.MU3
         /* Shared */
         public static void unloadUnusedResources()
         {
-            AssetBundleDB.getInstance(AssetBundleDB.Title.MU3).unloadAll(unloadAllLoadedObjects: false);
+            AssetBundleDB.getInstance(AssetBundleDB.Title.MU3).unloadAll(unloadLoaded: false);
             Utility.unloadUnusedAssets();
         }
 
@@ -407,11 +407,11 @@ namespace CardMaker.MU3
                 DB.TextID errorTextID =
                     PrintQueue.IsPrintAllEnd
                     ? DB.TextID.ErrorNetServer
-                    : DB.TextID.ErrorAlertNet;
+                    : DB.TextID.ErrorNetServerWaitPrint;
 
                 dialog.initialize(
                         errorTextID,
-                        (int)UI_CMN_Dialog_01.Style.OkButtonBig,
+                        MU3Dialog.Num1,
                         onClick, -1.0f, 3, onUpdateNetworkErrorDialog
                         );
                 // OK stays inactive until onUpdateNetworkErrorDialog sees that the queue has

@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using CardMaker.MU3.DB;
 using CardMaker.Common;
 using CardMaker.Common.AM;
-using CardMaker.Common.Scenes;
+using Scene = CardMaker.Common.Scenes.Scene;
 using static CardMaker.Common.PrintLib;
 using CardMaker.Common.Sound;
 using Future;
