@@ -26,6 +26,15 @@ public class NativeTests
 		Assert.Equal(0.4f, x[2], 4);
 	}
 
+	[Fact]
+	public void NoDriveIsRemovableSoTheUserSupportDriveCheckNeverPasses()
+	{
+		var drives = Win32.getDriveInfo();
+		Assert.NotEmpty(drives);
+		Assert.All(drives, d => Assert.NotEqual((uint)Win32.DriveType.DRIVE_REMOVABLE, d.type_));
+		Assert.All(drives, d => Assert.False(UserSupport.CheckSerialMU3(d) || UserSupport.CheckSerialCHU(d) || UserSupport.CheckSerialMAI(d)));
+	}
+
 	/// <summary>Sends one request through NetHttpClient to a loopback listener that echoes the body in JSON with the given status, framed as it came.</summary>
 	private static NetHttpClient send(string body, bool compress, HttpStatusCode status, out string seenPath, out string seenBody)
 	{

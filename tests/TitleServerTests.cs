@@ -51,12 +51,52 @@ public class TitleServerTests : System.IDisposable
 		Assert.Equal(2, (int)items["userItemList"][0]["stock"]);
 	}
 
+	/// <summary>Sends the request of one of src's queries under path and hands the answer to the query, as PacketBase does.</summary>
+	private bool query(string path, CardMaker.Common.INetQuery q)
+	{
+		return q.setResponse(post(path + q.URL, q.getRequest()).ToJsonString());
+	}
+
+	[Fact]
+	public void QueriesOfSrcDecodeTheAnswers()
+	{
+		var upsert = new CardMaker.MU3.UpsertUserAll();
+		upsert.request_.userId = 1;
+		upsert.request_.cmUpsertUserAll = new CardMaker.MU3.UserAll
+		{
+			userData = new[] { new CardMaker.MU3.UserData { accessCode = "00000000000000000001", userName = "QUERY", level = 3 } },
+			userCardList = new[] { new CardMaker.MU3.UserCard { cardId = 100002, digitalStock = 2 } },
+		};
+		Assert.True(query("mu3/", upsert));
+		Assert.Equal(1, upsert.response_.returnCode);
+
+		var data = new CardMaker.MU3.GetUserData();
+		data.request_.userId = 1;
+		Assert.True(query("mu3/", data));
+		Assert.Equal("QUERY", data.response_.userData.userName);
+		Assert.Equal(3, data.response_.userData.level);
+
+		var cards = new CardMaker.MU3.GetUserCard();
+		cards.request_.userId = 1;
+		cards.request_.maxCount = 1;
+		Assert.True(query("mu3/", cards));
+		Assert.Equal(100001, cards.response_.userCardList[0].cardId);
+		Assert.Equal(1, cards.response_.nextIndex);
+
+		var setting = new CardMaker.Common.GetGameSetting();
+		Assert.True(query("", setting));
+		Assert.Equal("1.00.00", setting.response_.gameSetting.dataVersion);
+	}
+
 	[Fact]
 	public void GameConnectHandsOutEachTitleUnderTheServerAddress()
 	{
-		var list = post("GetGameConnectApi", "{\"type\":0,\"version\":0}")["gameConnectList"].AsArray();
+		var connect = new CardMaker.Common.GetGameConnect();
+		Assert.True(query("", connect));
 		string root = "http://127.0.0.1:" + server_.Port + "/";
-		Assert.Equal(new[] { root + "chu/", root + "mai/", root + "mu3/" }, list.OrderBy(c => (int)c["modelKind"]).Select(c => (string)c["titleUri"]).ToArray());
+		// modelKind as PacketGetGameConnect reads it: Chunithm, Maimai, Ongeki.
+		Assert.Equal(new[] { root + "chu/", root + "mai/", root + "mu3/" },
+			connect.response_.gameConnectList.OrderBy(c => c.modelKind).Select(c => c.titleUri).ToArray());
 	}
 
 	[Fact]
