@@ -29,7 +29,7 @@ namespace CardMaker.Common {
 		[SerializeField] private Animator animator_;
 		[SerializeField] private MU3Text text_;
 		Mode warningMode_;
-		CardMaker.Common.Mode<CommonWarning, State> mode_;
+		Mode<CommonWarning, State> mode_;
 		float time_;
 		Action onFinish_;
 		public enum Error {
@@ -76,7 +76,7 @@ namespace CardMaker.Common {
 		}
 
 		void Awake() {
-			mode_ = new CardMaker.Common.Mode<CommonWarning, State>(this);
+			mode_ = new Mode<CommonWarning, State>(this);
 		}
 
 		// Update is called once per frame

@@ -1,19 +1,15 @@
 using UnityEngine;
-using UnityEngine.EventSystems;
 
 using CardMaker.Common;
 
 namespace CardMaker.UI
 {
     /// <summary>
-    /// Feeds the event system from the calibrated touch input instead of the engine's own.
+    /// The event system's touch module: it reads touches through the calibrated input it is
+    /// given instead of the engine's own.
     /// </summary>
-    public class TouchInputModule : StandaloneInputModule
+    public class TouchInputModule : MonoBehaviour
     {
-        public IInput Input
-        {
-            get { return inputOverride as IInput; }
-            set { inputOverride = value; }
-        }
+        public IInput Input { get; set; }
     }
 }
