@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using CardMaker.Common;
 using CardMaker.Common.DB;
-using CardMaker.Common.Scenes;
+using static CardMaker.Common.Scenes;
 using CardMaker.Common.Sound;
 using AMDaemon;
 
@@ -408,13 +408,13 @@ namespace CardMaker.CHU
             
             // エラー分類
             switch(aime.AimeErrorInfo.Category) {
-            // A reader-level error restarts scanning silently with no dialog; read errors can be
+            // No error category restarts scanning silently with no dialog; read errors can be
             // retried, while a database access error is fatal.
-            case AimeErrorCategory.Aime: {
+            case AimeErrorCategory.None: {
                 mode_.set(State.AimeStart);
                 break;
             }
-            case AimeErrorCategory.Read: {
+            case AimeErrorCategory.Reader: {
                 aime.pushErrorLED();
 
                 createAimeError(CommonAimeDialog.Type.MultiLineError, TextID.ErrorAimeRead, false);
@@ -547,7 +547,7 @@ namespace CardMaker.CHU
                     // message tells whether the player data is newer or older than this kiosk.
                     var blockedLoginForPreviewUserVersion = CHUContext.Instance.isBlockLoginForPreviewUserVersion();
                     if (blockedLoginForPreviewUserVersion) {
-                        TextID textId = CHUContext.Instance.isNewUserVersionThanCardmaker() ? TextID.ErrorUserVersionNew : TextID.ErrorUserVersionOld;
+                        TextID textId = CHUContext.Instance.isNewUserVersionThanCardmaker() ? TextID.ErrorVersionUserNew : TextID.ErrorVersionUserOld;
                         createLoginError(CommonAimeDialog.Type.MultiLineError, textId);
                     } else {
                         if (CHUContext.Instance.User.Preview.IsLogin) {

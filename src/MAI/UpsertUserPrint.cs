@@ -72,7 +72,7 @@ namespace CardMaker.MAI
             // serialIdはサーバで取得してくため初期値は空欄で良い
             serialId = string.Empty;
 
-            placeId = (int)Allnet.Auth.LocationId;
+            placeId = (int)AMDaemon.Allnet.Auth.LocationId;
             clientId = AMDaemon.System.KeychipId.ShortValue;
 
             userCard = printQuery.getPacketUserCard();
@@ -160,8 +160,8 @@ namespace CardMaker.MAI
         public override string URL { get { return URL_; } }
         public override long UserID { get { return request_.userId; } }
 
-        public override CardMaker.Common.RequestBase Request { get { return request_; } }
-        public override CardMaker.Common.ResponseBase Response { get { return response_; } }
+        public override RequestBase Request { get { return request_; } }
+        public override ResponseBase Response { get { return response_; } }
 
         public override bool setResponse(string str)
         {

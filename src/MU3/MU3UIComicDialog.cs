@@ -205,16 +205,16 @@ namespace CardMaker.MU3
             // both are always active.
             if (pageIndex_.Total <= 1)
             {
-                aLeft.SetInteger(MU3Static.AnimID_State, (int)ArrowState.Normal);
+                aLeft.SetInteger(MU3Static.AnimID_State, MU3UIButton.State_Disable);
                 buttonArrowLeft_.interactable = false;
-                aRight.SetInteger(MU3Static.AnimID_State, (int)ArrowState.Normal);
+                aRight.SetInteger(MU3Static.AnimID_State, MU3UIButton.State_Disable);
                 buttonArrowRight_.interactable = false;
             }
             else
             {
-                aLeft.SetInteger(MU3Static.AnimID_State, (int)ArrowState.Selectable);
+                aLeft.SetInteger(MU3Static.AnimID_State, MU3UIButton.State_Enable);
                 buttonArrowLeft_.interactable = true;
-                aRight.SetInteger(MU3Static.AnimID_State, (int)ArrowState.Selectable);
+                aRight.SetInteger(MU3Static.AnimID_State, MU3UIButton.State_Enable);
                 buttonArrowRight_.interactable = true;
             }
             if (buttonArrowLeft_.interactable && buttonArrowRight_.interactable)
@@ -304,7 +304,7 @@ namespace CardMaker.MU3
             {
                 return;
             }
-            ContextBase<CommonContext>.Instance.SoundManager.play(SoundManager.Project.MU3, MU3Static.CueType.COMMON_PAGE_SWITCH, 1.0f, false, Priority.SE);
+            ContextBase<CommonContext>.Instance.SoundManager.play(SoundManager.Project.MU3, SoundID.MU3.COMMON_PAGE_SWITCH, 1.0f, false, Priority.SE);
             createPage(currentPage_ - 1);
         }
 
@@ -314,13 +314,13 @@ namespace CardMaker.MU3
             {
                 return;
             }
-            ContextBase<CommonContext>.Instance.SoundManager.play(SoundManager.Project.MU3, MU3Static.CueType.COMMON_PAGE_SWITCH, 1.0f, false, Priority.SE);
+            ContextBase<CommonContext>.Instance.SoundManager.play(SoundManager.Project.MU3, SoundID.MU3.COMMON_PAGE_SWITCH, 1.0f, false, Priority.SE);
             createPage(currentPage_ + 1);
         }
 
         private void onSwipe(Swipe.Axis axis, float distance)
         {
-            if (axis != Swipe.Axis.X)
+            if (axis != Swipe.Axis.Horizontal)
             {
                 return;
             }

@@ -4,9 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using CardMaker.Common;
-using CardMaker.Static;
 using CardMaker.MU3;
-using CardMaker.MU3.Resource;
 
 namespace CardMaker.MU3
 {
@@ -62,7 +60,7 @@ namespace CardMaker.MU3
 				disabledNotice_.gameObject.SetActive(value);
 				if (null != animator_)
 				{
-					animator_.SetInteger(CommonStatic.AnimID_State, value ? (int)State.Disabled : (int)State.Normal);
+					animator_.SetInteger(CommonStatic.AnimID_State, value ? 4 : 1);
 				}
 			}
 		}

@@ -164,7 +164,7 @@ namespace CardMaker.MU3 {
 			// The animator state is the card count, which picks the 1, 5 or 11 card intro; the In
 			// state waits for the matching loop clip.
 			animator_.SetInteger(MU3Static.AnimID_State, gachaRollInfo_.NumCards);
-			CommonContext.Instance.SoundManager.play(SoundManager.Project.MU3, Sheets.SoundDB.SoundID.VO_COM0389);
+			CommonContext.Instance.SoundManager.play(SoundManager.Project.MU3, SoundID.MU3.VO_COM0389);
 		}
 
 		private void Update() {
@@ -531,14 +531,14 @@ namespace CardMaker.MU3 {
 				// roll was not a select print.
 				bool selectUsed = (null != userGacha) ? 0 < userGacha.UseSelectPoint : false;
 				bool enableSelect = ceilingGacha && !selectUsed && !gachaRollInfo_.SelectPrint;
-				var state = (enableSelect) ? MU3UIGachaSelectPoint.State.Empty : MU3UIGachaSelectPoint.State.Disable;
+				var state = (enableSelect) ? MU3UIGachaSelectPoint.State.Display : MU3UIGachaSelectPoint.State.Hide;
 				int point = (ceilingGacha && (null != userGacha)) ? userGacha.SelectPoint : 0;
 				var parent = context.ContextUI.getCanvas(CommonStatic.CanvasLayer.Dialog, true);
 				var selectPoint = new MU3UIGachaSelectPoint.SelectPoint(state, point, gacha.MaxSelectPoint);
 				var dialog = Utility.Instantiate(prefabBonusDialog_, parent.transform).GetComponent<MU3UIBonusDialog>();
 				dialog.initializeEcoBonus(gachaRollInfo_.PrevAlmityJewel, bonus, true, onEndEcoBonusDialog, selectPoint, gachaRollInfo_.PrevSelectPoints);
 
-				context.SoundManager.play(SoundManager.Project.MU3, Sheets.SoundDB.SoundID.SE_CMN303);
+				context.SoundManager.play(SoundManager.Project.MU3, SoundID.MU3.SE_CMN303);
 			}
 		}
 
