@@ -59,4 +59,19 @@ namespace CardMaker.Common.AM
             dirty_ = true;
         }
     }
+
+    /// <summary>
+    /// Levels of the attract sound the game setting page offers; each step lowers it by a quarter.
+    /// </summary>
+    public class BackupSetting1
+    {
+        public enum SoundLevel
+        {
+            Level100,
+            Level75,
+            Level50,
+            Level25,
+            Off,
+        }
+    }
 }
