@@ -1018,6 +1018,23 @@ namespace CardMaker.Common
         public const int State_Preload = 0;
         public const int State_Loading = 1;
         public const int State_Completed = 2;
+        /// <summary>
+        /// The states above as the callbacks name them.
+        /// </summary>
+        public enum LoadState
+        {
+            Start = State_Preload,
+            Loading = State_Loading,
+            End = State_Completed,
+        }
+        /// <summary>
+        /// A load that ends is Ok; an Error state is never reported.
+        /// </summary>
+        public enum ResultCode
+        {
+            Error = -1,
+            Ok = State_Completed,
+        }
         public Intent intent_;
         private OnLoadDelegate onLoad_;
         private UnityEngine.AsyncOperation async_;

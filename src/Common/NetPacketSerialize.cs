@@ -11,7 +11,7 @@ namespace CardMaker.Common
     {
         private static System.Random random_ = new System.Random();
 
-        public static string toJson(object obj)
+        public static string toJson<T>(T obj)
         {
             return JsonUtility.ToJson(obj);
         }
