@@ -12,6 +12,7 @@ namespace CardMaker.Common
 	public class MU3UIToggleButton : MonoBehaviour, IPointerClickHandler
 	{
 		public const int State_Off = 0, State_On = 1, State_Disable = 2;
+		public static readonly int AnimID_State = Animator.StringToHash("state");
 
 		[SerializeField] private Animator animator_ = null;
 		[SerializeField] private TextMeshProUGUI label_ = null;
@@ -43,7 +44,7 @@ namespace CardMaker.Common
 				animatorState_ = value;
 				if (null != animator_)
 				{
-					animator_.SetInteger(MU3UIButton.AnimID_State, value);
+					animator_.SetInteger(AnimID_State, value);
 				}
 			}
 		}

@@ -159,7 +159,7 @@ public class PrintLib {
 		public void execute(PrintLib printLib) {
 			startTime_ = DateTime.Now;
 			API = printLib.api_;
-			if (pseudo_ || CommonContext.PseudoPrint) {
+			if (pseudo_) {
 				Result = PrintError.Normal;
 			} else if (image_ == null) {
 				Result = PrintError.UpsertBuyCard_NotSavePrintProc;
