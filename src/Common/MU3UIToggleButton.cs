@@ -64,7 +64,7 @@ namespace CardMaker.Common
 			set(on, false);
 		}
 
-		public void set(bool on, bool notify)
+		public void set(bool on, bool notify = false)
 		{
 			on_ = on;
 			updateAnimatorState();
