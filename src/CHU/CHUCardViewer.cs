@@ -270,7 +270,7 @@ public class CHUCardViewer : MonoBehaviour {
 			return;
 		}
 
-		float mouseWheelDelta = Input.mouseScrollDelta.y;
+		float mouseWheelDelta = UnityEngine.Input.mouseScrollDelta.y;
 		if (mouseWheelDelta == 0)
 		{
 			return;

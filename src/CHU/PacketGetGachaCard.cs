@@ -22,7 +22,7 @@ namespace CardMaker.CHU
 
 		public string serialize()
 		{
-			return NetPacketSerialize.toJson<GameGachaCard>(this);
+			return NetPacketSerialize.toJson(this);
 		}
 		public static GameGachaCard deserialize(string str)
 		{
@@ -43,7 +43,7 @@ namespace CardMaker.CHU
 
 		public string serialize()
 		{
-			return CardMaker.Common.NetPacketSerialize.toJson<GetGameGachaCardRequest>(this);
+			return CardMaker.Common.NetPacketSerialize.toJson(this);
 		}
 		public static GetGameGachaCardRequest deserialize(string str)
 		{
@@ -65,7 +65,7 @@ namespace CardMaker.CHU
 
 		public string serialize()
 		{
-			return CardMaker.Common.NetPacketSerialize.toJson<GetGameGachaCardResponse>(this);
+			return CardMaker.Common.NetPacketSerialize.toJson(this);
 		}
 		public static GetGameGachaCardResponse deserialize(string str)
 		{

@@ -64,7 +64,7 @@ namespace CardMaker.CHU
 
         public string serialize()
         {
-            return NetPacketSerialize.toJson<UserPrintlog>(this);
+            return NetPacketSerialize.toJson(this);
         }
 
         public static UserPrintlog deserialize(string str)
@@ -83,7 +83,7 @@ namespace CardMaker.CHU
 
         public string serialize()
         {
-            return NetPacketSerialize.toJson<UpsertUserPrintlogRequest>(this);
+            return NetPacketSerialize.toJson(this);
         }
 
         public static UpsertUserPrintlogRequest deserialize(string str)
@@ -102,7 +102,7 @@ namespace CardMaker.CHU
 
         public string serialize()
         {
-            return NetPacketSerialize.toJson<UpsertUserPrintlogResponse>(this);
+            return NetPacketSerialize.toJson(this);
         }
 
         public static UpsertUserPrintlogResponse deserialize(string str)

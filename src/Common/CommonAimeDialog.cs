@@ -37,6 +37,16 @@ namespace CardMaker.Common
 			OneLineError,   // エラーダイアログ
 			MultiLineError, // エラーダイアログ
 		}
+
+		/// <summary>
+		/// ボタン指定 (numButtons: None 0, Yes 1 / flags: Yes = Flag_AutoDestroy, Cancel = Flag_DelayClick)
+		/// </summary>
+		public enum Button
+		{
+			None = 0,
+			Yes = 1,
+			Cancel = 2,
+		}
 		#endregion // 列挙型
 
 		#region 定数

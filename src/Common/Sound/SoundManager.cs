@@ -606,6 +606,14 @@ namespace CardMaker.Common.Sound
         }
 
         /// <summary>
+        /// CHU bank cues named by their cue sheet.
+        /// </summary>
+        public enum CHUCueSheetIndex
+        {
+            P_2_StartPrint = SoundID.CHU.VO_CM_PRINT_START,
+        }
+
+        /// <summary>
         /// Max is the count and sizes the per-project arrays. Keep it last.
         /// </summary>
         public enum Project
