@@ -1791,7 +1791,7 @@ namespace CardMaker.MAI.Viewer
                 return;
             }
 
-            float tmpValue = Input.mouseScrollDelta.y;
+            float tmpValue = UnityEngine.Input.mouseScrollDelta.y;
             if (tmpValue == 0)
             {
                 return;
