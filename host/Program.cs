@@ -22,6 +22,8 @@ public static class Program {
 				Thread.Sleep(ahead);
 			}
 		}
+		// As the player does at quit: every object is destroyed, so OnDestroy lets each part end.
+		FrameDriver.Reset();
 		return 0;
 	}
 }
