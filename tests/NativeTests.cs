@@ -9,8 +9,9 @@ using System.Threading.Tasks;
 using CardMaker.Common;
 using Xunit;
 
-// NetHttpClient keeps one static context: tests that use it share this collection so none terminates it under another.
-[Collection("NetHttpClient")]
+// NetHttpClient keeps one static context, which CommonContext also starts and ends: these tests run in the
+// engine tests' collection so none ends it under another.
+[Collection("Engine")]
 public class NativeTests
 {
 	[Fact]

@@ -36,19 +36,16 @@ public class TitleServerTests : System.IDisposable
 	}
 
 	[Fact]
-	public void AnUpsertIsReturnedByTheMatchingGet()
+	public void UpsertedItemsComeBackUnderTheirKind()
 	{
-		var done = post("mu3/CMUpsertUserAllApi", "{\"userId\":1,\"cmUpsertUserAll\":{\"userData\":[{\"userName\":\"NEWNAME\"}],"
-			+ "\"userCardList\":[{\"cardId\":100002,\"digitalStock\":3}],\"userItemList\":[{\"itemKind\":11,\"itemId\":1,\"stock\":2,\"isValid\":true}]}}");
-		Assert.Equal(1, (int)done["returnCode"]);
-
-		Assert.Equal("NEWNAME", (string)post("mu3/CMGetUserDataApi", "{\"userId\":1}")["userData"]["userName"]);
-		var cards = post("mu3/CMGetUserCardApi", "{\"userId\":1,\"nextIndex\":0,\"maxCount\":50}");
-		Assert.Equal(new[] { 100001, 100002 }, cards["userCardList"].AsArray().Select(c => (int)c["cardId"]).ToArray());
-		Assert.Equal(3, (int)cards["userCardList"][1]["digitalStock"]);
+		post("mu3/CMUpsertUserAllApi", "{\"userId\":1,\"cmUpsertUserAll\":{\"userItemList\":["
+			+ "{\"itemKind\":11,\"itemId\":1,\"stock\":2,\"isValid\":true},{\"itemKind\":15,\"itemId\":1,\"stock\":4,\"isValid\":true}]}}");
+		// The client asks for a kind by starting at kind x 10^10.
 		var items = post("mu3/CMGetUserItemApi", "{\"userId\":1,\"nextIndex\":110000000000,\"maxCount\":50}");
 		Assert.Equal(11, (int)items["itemKind"]);
+		Assert.Equal(1, (int)items["length"]);
 		Assert.Equal(2, (int)items["userItemList"][0]["stock"]);
+		Assert.Equal(0, (long)items["nextIndex"]);
 	}
 
 	/// <summary>Sends the request of one of src's queries under path and hands the answer to the query, as PacketBase does.</summary>
@@ -58,7 +55,7 @@ public class TitleServerTests : System.IDisposable
 	}
 
 	[Fact]
-	public void QueriesOfSrcDecodeTheAnswers()
+	public void QueriesOfSrcForEachTitleDecodeTheAnswersAndAnUpsertComesBackInTheGet()
 	{
 		var upsert = new CardMaker.MU3.UpsertUserAll();
 		upsert.request_.userId = 1;
@@ -82,6 +79,20 @@ public class TitleServerTests : System.IDisposable
 		Assert.True(query("mu3/", cards));
 		Assert.Equal(100001, cards.response_.userCardList[0].cardId);
 		Assert.Equal(1, cards.response_.nextIndex);
+
+		var login = new CardMaker.CHU.PrinterLogin();
+		login.request_.userId = 1;
+		Assert.True(query("chu/", login));
+		Assert.Equal(1, login.response_.returnCode);
+		var chuData = new CardMaker.CHU.GetUserData();
+		chuData.request_.userId = 1;
+		Assert.True(query("chu/", chuData));
+		Assert.Equal("PLAYER", chuData.response_.userData.userName);
+
+		var maiCharacters = new CardMaker.MAI.GetUserCharacter();
+		maiCharacters.request_.userId = 1;
+		Assert.True(query("mai/", maiCharacters));
+		Assert.Equal(new[] { 1, 2 }, maiCharacters.response_.userCharacterList.Select(c => c.characterId).ToArray());
 
 		var setting = new CardMaker.Common.GetGameSetting();
 		Assert.True(query("", setting));
