@@ -35,5 +35,31 @@ namespace CardMaker.Tests {
 			FrameDriver.Reset();
 			Assert.False(CommonContext.Exists);
 		}
+
+		[Fact]
+		public void TheTestButtonOpensTestModeOnlyWhileItIsEnabled() {
+			FrameDriver.Reset();
+			CommonContext context = new GameObject("CommonContext").AddComponent<CommonContext>();
+			for (int i = 0; i < 10 && !context.AMManager.IsReady; ++i) {
+				FrameDriver.Step();
+			}
+			context.EnableTestMode = false;
+			Jvs.SetSwitch(JvsSwitch.Test, true);
+			try {
+				FrameDriver.Step();
+				Assert.NotEqual(Scenes.Scene.TestMode, context.CurrentScene);
+				Jvs.SetSwitch(JvsSwitch.Test, false);
+				FrameDriver.Step();
+				context.EnableTestMode = true;
+				Jvs.SetSwitch(JvsSwitch.Test, true);
+				FrameDriver.Step();
+				Assert.Equal(Scenes.Scene.TestMode, context.CurrentScene);
+				FrameDriver.Step();
+				Assert.NotNull(GameObject.Find("Scene_TestMode"));
+			} finally {
+				Jvs.SetSwitch(JvsSwitch.Test, false);
+				FrameDriver.Reset();
+			}
+		}
 	}
 }
