@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 using CardMaker.Common;
 
@@ -8,8 +9,12 @@ namespace CardMaker.UI
     /// The event system's touch module: it reads touches through the calibrated input it is
     /// given instead of the engine's own.
     /// </summary>
-    public class TouchInputModule : MonoBehaviour
+    public class TouchInputModule : StandaloneInputModule
     {
-        public IInput Input { get; set; }
+        public IInput Input
+        {
+            get { return inputOverride as IInput; }
+            set { inputOverride = value; }
+        }
     }
 }
