@@ -72,6 +72,7 @@ namespace TitleServer
 					base_ = "http://" + ctx.Request.Headers["Host"] + "/";
 					answer = handle(ctx.Request.Url.AbsolutePath.TrimStart('/'), request);
 				}
+				Console.WriteLine("TitleServer: " + ctx.Request.Url.AbsolutePath + (answer == null ? " (unknown)" : ""));
 				if (answer == null)
 				{
 					ctx.Response.StatusCode = 404;
