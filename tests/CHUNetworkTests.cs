@@ -102,6 +102,70 @@ namespace CardMaker.Tests {
 			return info;
 		}
 
+		// The printer stand-in reads its setting from the native environment.
+		[System.Runtime.InteropServices.DllImport("libc")]
+		static extern int setenv(string name, string value, int overwrite);
+
+		// The header's timer and print queue, wired as the header's prefabs would give them.
+		CHUPrintQueue createPrintQueue() {
+			const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+			var timerObject = new GameObject("Timer");
+			timerObject.SetActive(false);
+			CommonTimer timer = timerObject.AddComponent<CommonTimer>();
+			typeof(CommonTimer).GetField("animator_", Private).SetValue(timer, timerObject.AddComponent<Animator>());
+			typeof(CommonTimer).GetField("animatorBase_", Private).SetValue(timer, timerObject.AddComponent<Animator>());
+			CHUPrintQueue queue = new GameObject("PrintQueue").AddComponent<CHUPrintQueue>();
+			object header = CHUContext.Instance.UIHeader;
+			header.GetType().GetField("timer_", Private).SetValue(header, timer);
+			header.GetType().GetField("printQueue_", Private).SetValue(header, queue);
+			common_.setSoundManager(new CardMaker.Common.Sound.SoundManager());
+			return queue;
+		}
+
+		[Fact]
+		public void DrawnCardPrintsThroughThePrintQueueAndTheRestAreCancelled() {
+			string prints = Path.Combine(Path.GetTempPath(), "chu-prints-" + Guid.NewGuid().ToString("N"));
+			setenv("PRINTDLL_OUTPUT_DIR", prints, 1);
+			try {
+				login();
+				CHUGachaRollInfo info = roll(5, -1);
+				for (int i = 0; i < 5; ++i) info.setPrintCard(i);
+				UserCardPrintState[] states = info.getPrintPrintStateList();
+
+				CHUPrintQueue queue = createPrintQueue();
+				common_.PrintLib.start();
+				until(() => common_.PrintLib.IsReady);
+
+				// The reservation gives the card its order and serial, then the rendered image goes in.
+				var query = new CHUPrintQueue.CHUQuery();
+				query.setupAsNormal(states[0], 0);
+				run(new PacketUpsertUserPrint(query));
+				Assert.True(0 < query.OrderId);
+				Assert.False(string.IsNullOrEmpty(query.SerialId));
+				query.CmnQuery.copyTexture(new Color32[CHUStatic.PrintWidthInPixels * CHUStatic.PrintHeightInPixels]);
+
+				// Subtract, print, print log: the card's souls for not printing it go back.
+				int souls = user_.getSoulNumReal();
+				queue.push(query);
+				until(() => queue.IsPrintAllEnd);
+				Assert.False(queue.PrintErrored || queue.NetworkErrored);
+				Assert.Equal(souls - CHUStatic.EcoBonusNum, user_.getSoulNumReal());
+				Assert.Single(Directory.GetFiles(prints, "*.png"));
+				run(new PacketGetUserPrintedCard(user_));
+				Assert.True(user_.isPrintedCard(states[0].cardId));
+
+				int[] cancelled = states.Skip(1).Select(state => state.orderId).ToArray();
+				run(new PacketUpsertUserPrintCancel(cancelled));
+				run(new PacketGetUserCardPrintError());
+				for (int i = 0; user_.RecoveryPrintInfo.getCardByIndex(i) != null; ++i) {
+					Assert.DoesNotContain(user_.RecoveryPrintInfo.getCardByIndex(i).orderId, cancelled);
+				}
+				common_.PrintLib.requestTerminate();
+			} finally {
+				if (Directory.Exists(prints)) Directory.Delete(prints, true);
+			}
+		}
+
 		[Fact]
 		public void LoginChainNormalAndBoostDrawsAndLogout() {
 			login();
