@@ -10,19 +10,15 @@ namespace UnityEngine
 		internal int hash_;
 		internal float normalizedTime_;
 		public int shortNameHash { get { return hash_; } }
-		public int fullPathHash { get { return hash_; } }
 		public float normalizedTime { get { return normalizedTime_; } }
 		/// <summary>Seconds the state lasts: no clip is loaded, so zero.</summary>
 		public float length { get { return 0f; } }
-		public bool IsName(string name) { return Animator.StringToHash(name) == hash_; }
 	}
 
 	public class Animator : Behaviour
 	{
 		// parameters and states are run-time values: a copy made by Instantiate starts without them
 		[NonSerialized] readonly Dictionary<int, int> ints_ = new Dictionary<int, int>();
-		[NonSerialized] readonly Dictionary<int, float> floats_ = new Dictionary<int, float>();
-		[NonSerialized] readonly Dictionary<int, bool> bools_ = new Dictionary<int, bool>();
 		[NonSerialized] readonly HashSet<int> triggers_ = new HashSet<int>();
 		[NonSerialized] readonly Dictionary<int, AnimatorStateInfo> states_ = new Dictionary<int, AnimatorStateInfo>();
 
@@ -42,18 +38,10 @@ namespace UnityEngine
 		public bool isInitialized { get { return isActiveAndEnabled; } }
 		public float speed { get; set; } = 1f;
 
-		public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
 		public void SetTrigger(int id) { triggers_.Add(id); }
-		public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
 		public void ResetTrigger(int id) { triggers_.Remove(id); }
-		public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
 		public void SetInteger(int id, int value) { ints_[id] = value; }
-		public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
 		public int GetInteger(int id) { return ints_.TryGetValue(id, out int v) ? v : 0; }
-		public void SetBool(string name, bool value) { bools_[StringToHash(name)] = value; }
-		public bool GetBool(string name) { return bools_.TryGetValue(StringToHash(name), out bool v) && v; }
-		public void SetFloat(string name, float value) { floats_[StringToHash(name)] = value; }
-		public float GetFloat(string name) { return floats_.TryGetValue(StringToHash(name), out float v) ? v : 0f; }
 
 		public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { Play(StringToHash(stateName), layer, normalizedTime); }
 		public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f)

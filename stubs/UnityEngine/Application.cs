@@ -89,10 +89,5 @@ namespace UnityEngine
 		{
 			if (!condition) Write(LogType.Assert, "Assertion failed", Trace());
 		}
-
-		public static void Assert(bool condition, object message)
-		{
-			if (!condition) Write(LogType.Assert, message?.ToString() ?? "Assertion failed", Trace());
-		}
 	}
 }

@@ -20,7 +20,6 @@ namespace UnityEngine
 	{
 		public readonly string componentMenu;
 		public readonly int componentOrder;
-		public AddComponentMenu(string menuName) { componentMenu = menuName; }
 		public AddComponentMenu(string menuName, int order) { componentMenu = menuName; componentOrder = order; }
 	}
 

@@ -8,10 +8,7 @@ namespace UnityEngine.EventSystems
 	{
 		protected virtual void Awake() { }
 		protected virtual void OnEnable() { }
-		protected virtual void Start() { }
 		protected virtual void OnDisable() { }
-		protected virtual void OnDestroy() { }
-		protected virtual void OnRectTransformDimensionsChange() { }
 		protected virtual void OnDidApplyAnimationProperties() { }
 
 		public virtual bool IsActive() { return isActiveAndEnabled; }
@@ -24,21 +21,13 @@ namespace UnityEngine.EventSystems
 	public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
 	public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
 
-	public class BaseEventData
-	{
-		public bool used { get; private set; }
-		public void Use() { used = true; }
-	}
+	public class BaseEventData { }
 
 	public class PointerEventData : BaseEventData
 	{
 		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
 
-		public int pointerId { get; set; }
-		public Vector2 position { get; set; }
-		public Vector2 pressPosition { get; set; }
 		public InputButton button { get; set; }
-		public int clickCount { get; set; }
 		/// <summary>Time.time of the last click.</summary>
 		public float clickTime { get; set; }
 	}
@@ -68,7 +57,6 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 rawPosition { get; set; }
 		public TouchPhase phase { get; set; }

@@ -6,7 +6,6 @@ namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
-	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
 	public abstract class UnityEventBase
 	{
@@ -39,8 +38,6 @@ namespace UnityEngine.Events
 	{
 		readonly List<UnityAction<T0>> listeners_ = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> call) { listeners_.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { listeners_.Remove(call); }
-		public void RemoveAllListeners() { listeners_.Clear(); }
 		public void Invoke(T0 arg0) { Run(listeners_, l => l(arg0)); }
 	}
 }

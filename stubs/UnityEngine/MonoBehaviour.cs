@@ -78,12 +78,6 @@ namespace UnityEngine
 			coroutines_.Remove(routine);
 		}
 
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (Coroutine co in coroutines_.ToArray())
-				if (co.routine_ == routine) StopCoroutine(co);
-		}
-
 		public void StopAllCoroutines()
 		{
 			foreach (Coroutine co in coroutines_.ToArray()) co.Stop();
@@ -102,7 +96,6 @@ namespace UnityEngine
 
 		public void CancelInvoke() { invokes_.Clear(); }
 		public void CancelInvoke(string methodName) { invokes_.RemoveAll(i => i.method == methodName); }
-		public bool IsInvoking(string methodName) { return invokes_.Exists(i => i.method == methodName); }
 	}
 
 	public class YieldInstruction { }

@@ -48,30 +48,22 @@ namespace UnityEngine
 
 		/// <summary>A property counts as present once it has been set.</summary>
 		public bool HasProperty(int nameID) { return props_.ContainsKey(nameID); }
-		public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
 
 		public void SetColor(int nameID, Color value) { props_[nameID] = value; }
-		public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
 		public Color GetColor(int nameID) { return props_.TryGetValue(nameID, out object v) && v is Color c ? c : Color.white; }
 		public void SetTexture(int nameID, Texture value) { props_[nameID] = value; }
 		public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
 		public Texture GetTexture(int nameID) { return props_.TryGetValue(nameID, out object v) ? v as Texture : null; }
 		public void SetInt(int nameID, int value) { props_[nameID] = value; }
-		public void SetInt(string name, int value) { SetInt(Shader.PropertyToID(name), value); }
 		public void SetFloat(int nameID, float value) { props_[nameID] = value; }
-		public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
 
 		/// <summary>Nothing is drawn: there is no pass to set.</summary>
 		public bool SetPass(int pass) { return true; }
 	}
 
-	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
 	public sealed class Camera : Behaviour
 	{
 		public RenderTexture targetTexture { get; set; }
-		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-		public Color backgroundColor { get; set; }
 
 		/// <summary>Draws nothing: the target texture keeps what it held.</summary>
 		public void Render() { }
@@ -92,16 +84,8 @@ namespace UnityEngine
 		public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
 	}
 
-	public sealed class CanvasGroup : Behaviour
-	{
-		public float alpha { get; set; } = 1f;
-		public bool interactable { get; set; } = true;
-		public bool blocksRaycasts { get; set; } = true;
-	}
-
 	public sealed class CanvasRenderer : Component
 	{
-		public Color GetColor() { return color_; }
 		public void SetColor(Color color) { color_ = color; }
 		Color color_ = Color.white;
 	}
@@ -109,18 +93,13 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		Material[] materials_ = new Material[0];
-		public bool enabled { get; set; } = true;
-
 		public Material[] sharedMaterials { get { return (Material[])materials_.Clone(); } set { materials_ = value != null ? (Material[])value.Clone() : new Material[0]; } }
 		public Material[] materials { get { return (Material[])materials_.Clone(); } set { sharedMaterials = value; } }
-		public Material sharedMaterial { get { return materials_.Length > 0 ? materials_[0] : null; } set { materials_ = new[] { value }; } }
-		public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
 	}
 
 	public sealed class SpriteRenderer : Renderer
 	{
 		public Sprite sprite { get; set; }
-		public Color color { get; set; } = Color.white;
 	}
 
 	public sealed class Mesh : Object { }

@@ -33,11 +33,8 @@ namespace UnityEngine.SceneManagement
 
 		internal SceneManager.Data data { get { return SceneManager.Get(handle_); } }
 
-		public int handle { get { return handle_; } }
 		public string name { get { return data?.name; } }
 		public bool isLoaded { get { return data != null && data.loaded; } }
-		public int rootCount { get { return Roots().Count; } }
-		public bool IsValid() { return data != null; }
 
 		internal List<GameObject> Roots()
 		{
@@ -50,8 +47,6 @@ namespace UnityEngine.SceneManagement
 		public GameObject[] GetRootGameObjects() { return Roots().ToArray(); }
 		public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(Roots()); }
 
-		public static bool operator ==(Scene a, Scene b) { return a.handle_ == b.handle_; }
-		public static bool operator !=(Scene a, Scene b) { return a.handle_ != b.handle_; }
 		public bool Equals(Scene other) { return handle_ == other.handle_; }
 		public override bool Equals(object other) { return other is Scene s && Equals(s); }
 		public override int GetHashCode() { return handle_; }

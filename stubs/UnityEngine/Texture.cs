@@ -46,23 +46,10 @@ namespace UnityEngine
 
 		public Color32[] GetPixels32() { return (Color32[])pixels_.Clone(); }
 
-		public Color[] GetPixels()
-		{
-			var r = new Color[pixels_.Length];
-			for (int i = 0; i < r.Length; ++i) r[i] = pixels_[i];
-			return r;
-		}
-
 		public void SetPixels32(Color32[] colors)
 		{
 			if (colors.Length != pixels_.Length) throw new ArgumentException("Array size must be at least width*height");
 			Array.Copy(colors, pixels_, pixels_.Length);
-		}
-
-		public void SetPixels(Color[] colors)
-		{
-			if (colors.Length != pixels_.Length) throw new ArgumentException("Array size must be at least width*height");
-			for (int i = 0; i < colors.Length; ++i) pixels_[i] = colors[i];
 		}
 
 		public Color GetPixel(int x, int y)

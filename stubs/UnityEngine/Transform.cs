@@ -85,8 +85,6 @@ namespace UnityEngine
 			return t;
 		}
 
-		public int GetSiblingIndex() { return parentInternal != null ? parentInternal.children_.IndexOf(this) : 0; }
-
 		public void SetSiblingIndex(int index)
 		{
 			if (parentInternal == null) return;

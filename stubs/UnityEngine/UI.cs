@@ -105,13 +105,12 @@ namespace UnityEngine.UI
 	}
 
 	/// <summary>Collects the vertices and triangles a graphic builds.</summary>
-	public class VertexHelper : IDisposable
+	public class VertexHelper
 	{
 		readonly List<UIVertex> verts_ = new List<UIVertex>();
 		readonly List<int> indices_ = new List<int>();
 
 		public int currentVertCount { get { return verts_.Count; } }
-		public int currentIndexCount { get { return indices_.Count; } }
 
 		public void Clear() { verts_.Clear(); indices_.Clear(); }
 		public void AddVert(UIVertex v) { verts_.Add(v); }
@@ -135,20 +134,8 @@ namespace UnityEngine.UI
 			verts_.AddRange(verts);
 			if (indices != null) foreach (int i in indices) indices_.Add(start + i);
 		}
-		public void AddUIVertexTriangleStream(List<UIVertex> verts)
-		{
-			int start = verts_.Count;
-			verts_.AddRange(verts);
-			for (int i = 0; i < verts.Count; ++i) indices_.Add(start + i);
-		}
-		public void GetUIVertexStream(List<UIVertex> stream)
-		{
-			stream.Clear();
-			foreach (int i in indices_) stream.Add(verts_[i]);
-		}
 		public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = verts_[i]; }
 		public void SetUIVertex(UIVertex vertex, int i) { verts_[i] = vertex; }
-		public void Dispose() { Clear(); }
 	}
 
 	[RequireComponent(typeof(RectTransform))]
@@ -169,7 +156,6 @@ namespace UnityEngine.UI
 		public virtual bool raycastTarget { get; set; } = true;
 		public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
 		public virtual Material material { get { return m_Material ?? defaultMaterial; } set { m_Material = value; SetMaterialDirty(); } }
-		public virtual Material materialForRendering { get { return material; } }
 		public virtual Texture mainTexture { get { return s_WhiteTexture; } }
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 		public Canvas canvas
@@ -184,7 +170,6 @@ namespace UnityEngine.UI
 				return null;
 			}
 		}
-		public CanvasRenderer canvasRenderer { get { return GetComponent<CanvasRenderer>(); } }
 
 		/// <summary>True until the mesh is rebuilt; nothing rebuilds it here, as nothing is drawn.</summary>
 		protected bool verticesDirty { get; private set; }
@@ -217,13 +202,10 @@ namespace UnityEngine.UI
 
 		public Rect GetPixelAdjustedRect() { return rectTransform != null ? rectTransform.rect : new Rect(); }
 		public Vector2 PixelAdjustPoint(Vector2 point) { return point; }
-
-		public virtual bool Raycast(Vector2 sp, Camera eventCamera) { return isActiveAndEnabled; }
 	}
 
 	public abstract class MaskableGraphic : Graphic, IMaterialModifier
 	{
-		public bool maskable { get; set; } = true;
 		public virtual Material GetModifiedMaterial(Material baseMaterial) { return baseMaterial; }
 	}
 
@@ -242,7 +224,6 @@ namespace UnityEngine.UI
 		public bool preserveAspect { get; set; }
 		public float fillAmount { get { return fillAmount_; } set { fillAmount_ = Mathf.Clamp01(value); SetVerticesDirty(); } }
 		float fillAmount_ = 1f;
-		public bool hasBorder { get { Sprite s = overrideSprite; return s != null && s.border != Vector4.zero; } }
 		public float pixelsPerUnit
 		{
 			get
@@ -282,7 +263,6 @@ namespace UnityEngine.UI
 	public class RawImage : MaskableGraphic
 	{
 		public Texture texture { get; set; }
-		public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 		public override Texture mainTexture { get { return texture != null ? texture : s_WhiteTexture; } }
 	}
 
@@ -341,7 +321,6 @@ namespace UnityEngine.UI
 
 		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
 		public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
-		public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
 
 		public virtual bool IsInteractable() { return m_Interactable && isActiveAndEnabled; }
 
@@ -369,7 +348,7 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Toggle : Selectable, IPointerClickHandler
+	public class Toggle : Selectable
 	{
 		[Serializable]
 		public class ToggleEvent : UnityEvent<bool> { }
@@ -381,13 +360,6 @@ namespace UnityEngine.UI
 		{
 			get { return m_IsOn; }
 			set { if (m_IsOn == value) return; m_IsOn = value; onValueChanged.Invoke(value); }
-		}
-
-		public virtual void OnPointerClick(PointerEventData eventData)
-		{
-			if (eventData.button != PointerEventData.InputButton.Left) return;
-			if (!IsActive() || !IsInteractable()) return;
-			isOn = !isOn;
 		}
 	}
 
@@ -421,18 +393,9 @@ namespace UnityEngine.UI
 		[Serializable]
 		public class DropdownEvent : UnityEvent<int> { }
 
-		public class OptionData
-		{
-			public string text { get; set; }
-			public Sprite image { get; set; }
-			public OptionData() { }
-			public OptionData(string text) { this.text = text; }
-		}
-
 		[SerializeField] int m_Value;
-		readonly List<OptionData> options_ = new List<OptionData>();
+		[SerializeField] List<string> options_ = new List<string>();
 
-		public List<OptionData> options { get { return options_; } }
 		public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
 		public int value
@@ -448,8 +411,7 @@ namespace UnityEngine.UI
 		}
 
 		public void ClearOptions() { options_.Clear(); m_Value = 0; }
-		public void AddOptions(List<string> options) { foreach (string s in options) options_.Add(new OptionData(s)); }
-		public void AddOptions(List<OptionData> options) { options_.AddRange(options); }
+		public void AddOptions(List<string> options) { options_.AddRange(options); }
 	}
 
 	public class InputField : Selectable
@@ -492,7 +454,6 @@ namespace UnityEngine.UI
 
 	public class Mask : UIBehaviour
 	{
-		public bool showMaskGraphic { get; set; } = true;
 	}
 
 	public class CanvasScaler : UIBehaviour
@@ -504,7 +465,6 @@ namespace UnityEngine.UI
 		public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
 		public ScreenMatchMode screenMatchMode { get; set; }
 		public float matchWidthOrHeight { get; set; }
-		public float referencePixelsPerUnit { get; set; } = 100f;
 	}
 
 	public class GraphicRaycaster : BaseRaycaster { }
