@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Reflection;
 using CardMaker.Common;
 using UnityEngine;
@@ -52,6 +53,32 @@ namespace CardMaker.Tests {
 			Assert.Equal(20f, rect.rect.height, 3);
 		}
 	
+		[Fact]
+		public void ExceptionInStartIsLoggedAndCoroutineDestroysAtEndOfFrame() {
+			FrameDriver.Reset();
+			var logged = new List<string>();
+			Application.LogCallback onLog = (condition, stackTrace, type) => { if (type == LogType.Exception) logged.Add(condition); };
+			Application.logMessageReceived += onLog;
+			try {
+				SceneManager.LoadScene("CommonLoading", LoadSceneMode.Single);
+				FrameDriver.Step();                   // its Start uses the animator no prefab assigned
+				Assert.Single(logged);
+				Assert.StartsWith("NullReferenceException", logged[0]);
+
+				GameObject go = root("CommonLoading");
+				var loading = go.GetComponent<CommonLoading>();
+				var animator = go.AddComponent<Animator>();
+				typeof(CommonLoading).GetField("animator_", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(loading, animator);
+				animator.Play(Animator.StringToHash("Out"), 0, 1f);   // the out animation at its end
+				loading.end();
+				FrameDriver.Step();                   // the coroutine waits a frame, then destroys its object
+				Assert.True(go == null);
+				Assert.Single(logged);
+			} finally {
+				Application.logMessageReceived -= onLog;
+			}
+		}
+
 		[Fact]
 		public void RequestStructRoundTripsThroughJson() {
 			GetGameSettingRequest request = GetGameSettingRequest.create();
