@@ -24,6 +24,9 @@ public class PrintLib {
 	public const ushort Result_InitFailed = 2000;
 	public const ushort Result_NoPrinter = 1008;
 
+	// Width in pixels of a card image the printer takes
+	public const int PrintWidth = 768;
+
 	// Entries kept in the error log the test mode shows
 	public const int MaxErrorLog = 15;
 	// Codes returned at once by QueryGetErrorStatus
@@ -136,6 +139,13 @@ public class PrintLib {
 			image_ = toBytes(texture.GetPixels32());
 		}
 
+		// Pixels as the card renderers hand them over: rows of the printer's width (768)
+		public void copyTexture(Color32[] pixels) {
+			width_ = PrintWidth;
+			height_ = pixels.Length / PrintWidth;
+			image_ = toBytes(pixels);
+		}
+
 		public void copyTextureHolo(Texture2D texture) {
 			isHolo_ = true;
 			holo_ = toBytes(texture.GetPixels32());
@@ -159,7 +169,7 @@ public class PrintLib {
 		public void execute(PrintLib printLib) {
 			startTime_ = DateTime.Now;
 			API = printLib.api_;
-			if (pseudo_ || CommonContext.PseudoPrint) {
+			if (pseudo_) {
 				Result = PrintError.Normal;
 			} else if (image_ == null) {
 				Result = PrintError.UpsertBuyCard_NotSavePrintProc;

@@ -41,6 +41,7 @@ namespace UnityEngine
 		public void SetTrigger(int id) { triggers_.Add(id); }
 		public void ResetTrigger(int id) { triggers_.Remove(id); }
 		public void SetInteger(int id, int value) { ints_[id] = value; }
+		public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
 		public int GetInteger(int id) { return ints_.TryGetValue(id, out int v) ? v : 0; }
 
 		public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { Play(StringToHash(stateName), layer, normalizedTime); }

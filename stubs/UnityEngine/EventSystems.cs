@@ -34,15 +34,6 @@ namespace UnityEngine.EventSystems
 
 	public abstract class BaseRaycaster : UIBehaviour { }
 
-	/// <summary>Turns input into pointer events; with no touch panel or mouse there are none to send.</summary>
-	public abstract class BaseInputModule : UIBehaviour
-	{
-		/// <summary>Where the module reads input from instead of its own BaseInput, when set.</summary>
-		public BaseInput inputOverride { get; set; }
-	}
-
-	public class StandaloneInputModule : BaseInputModule { }
-
 	/// <summary>Where the UI reads touches from: no touch panel here, so no touches unless a test sets them.</summary>
 	public class BaseInput : UIBehaviour
 	{
@@ -84,23 +75,15 @@ namespace UnityEngine
 		public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
 	}
 
-	/// <summary>Form data as the engine sends it: fields URL-encoded in the body.</summary>
+	/// <summary>Form data as the engine sends it, URL-encoded; nothing in the code adds a field, so the body is empty.</summary>
 	public class WWWForm
 	{
-		readonly System.Text.StringBuilder body_ = new System.Text.StringBuilder();
-
-		public void AddField(string fieldName, string value)
-		{
-			if (body_.Length > 0) body_.Append('&');
-			body_.Append(Uri.EscapeDataString(fieldName)).Append('=').Append(Uri.EscapeDataString(value ?? ""));
-		}
-
 		public System.Collections.Generic.Dictionary<string, string> headers
 		{
 			get { return new System.Collections.Generic.Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; }
 		}
 
-		public byte[] data { get { return System.Text.Encoding.UTF8.GetBytes(body_.ToString()); } }
+		public byte[] data { get { return new byte[0]; } }
 	}
 }
 

@@ -233,7 +233,6 @@ namespace UnityEngine.UI
 				return spritePpu / refPpu;
 			}
 		}
-		public override Texture mainTexture { get { Sprite s = overrideSprite; return s != null ? s.texture : (Texture)s_WhiteTexture; } }
 
 		/// <summary>Sizes the rectangle to the sprite's pixel size (divided by pixelsPerUnit).</summary>
 		public virtual void SetNativeSize()
@@ -263,7 +262,6 @@ namespace UnityEngine.UI
 	public class RawImage : MaskableGraphic
 	{
 		public Texture texture { get; set; }
-		public override Texture mainTexture { get { return texture != null ? texture : s_WhiteTexture; } }
 	}
 
 	public class Text : MaskableGraphic, ILayoutElement
@@ -284,7 +282,6 @@ namespace UnityEngine.UI
 		public TextGenerator cachedTextGenerator { get { return generator_ ?? (generator_ = new TextGenerator()); } }
 		/// <summary>Canvas scale is 1 here: nothing is scaled for a screen.</summary>
 		public float pixelsPerUnit { get { return 1f; } }
-		public override Texture mainTexture { get { return s_WhiteTexture; } }
 
 		public TextGenerationSettings GetGenerationSettings(Vector2 extents)
 		{
@@ -317,10 +314,8 @@ namespace UnityEngine.UI
 	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
 	{
 		[SerializeField] bool m_Interactable = true;
-		[SerializeField] Graphic m_TargetGraphic;
 
 		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
-		public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
 
 		public virtual bool IsInteractable() { return m_Interactable && isActiveAndEnabled; }
 
@@ -369,9 +364,9 @@ namespace UnityEngine.UI
 		public class SliderEvent : UnityEvent<float> { }
 
 		[SerializeField] float m_Value;
-		public float minValue { get; set; }
-		public float maxValue { get; set; } = 1f;
-		public bool wholeNumbers { get; set; }
+		[SerializeField] float m_MinValue = 0f;   // the range a scene would set; the engine's defaults
+		[SerializeField] float m_MaxValue = 1f;
+		[SerializeField] bool m_WholeNumbers = false;
 		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
 		public virtual float value
@@ -379,8 +374,8 @@ namespace UnityEngine.UI
 			get { return m_Value; }
 			set
 			{
-				float v = Mathf.Clamp(value, minValue, maxValue);
-				if (wholeNumbers) v = Mathf.Round(v);
+				float v = Mathf.Clamp(value, m_MinValue, m_MaxValue);
+				if (m_WholeNumbers) v = Mathf.Round(v);
 				if (m_Value == v) return;
 				m_Value = v;
 				onValueChanged.Invoke(v);
