@@ -9,7 +9,6 @@ namespace TMPro
 		[SerializeField] protected string m_text = "";
 
 		public virtual string text { get { return m_text; } set { value = value ?? ""; if (m_text != value) { m_text = value; SetVerticesDirty(); SetLayoutDirty(); } } }
-		public float fontSize { get; set; } = 36f;
 	}
 
 	public class TextMeshProUGUI : TMP_Text { }
