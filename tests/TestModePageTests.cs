@@ -67,6 +67,25 @@ namespace CardMaker.Tests {
 		}
 
 		[Fact]
+		public void DecisionOnTheSoundRowStepsTheLevelShownInItsValue() {
+			new GameObject("CommonContext").AddComponent<CardMaker.Common.CommonContext>();
+			var page = makePage<TestModePageGameSetting>(OpType.Select,
+				new ItemDefine { lineNumber = 0, label = "アドバタイズサウンド", isSelectable = true, hasValueField = true },
+				new ItemDefine { lineNumber = 2, label = "終了", isSelectable = true, isFinishOnSelect = true });
+			var rows = (List<Item>)typeof(TestModePage).GetField("_itemList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
+			Assert.Equal("100%", rows[0].valueText.text);
+
+			press(TestModeButton.TestDecision);
+			Assert.Equal("75%", rows[0].valueText.text);
+			press(TestModeButton.TestDecision);
+			press(TestModeButton.TestDecision);
+			press(TestModeButton.TestDecision);
+			Assert.Equal("OFF", rows[0].valueText.text);
+			press(TestModeButton.TestDecision);
+			Assert.Equal("100%", rows[0].valueText.text);
+		}
+
+		[Fact]
 		public void PagedPageOpensTheNextPageInItsPlaceOrGoesBack() {
 			var nextPage = new GameObject("NextPage");
 			nextPage.SetActive(false);

@@ -1,13 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
+using CardMaker.Common;
+using UnityEngine;
 using Xunit;
 
 namespace CardMaker.Tests {
 
 	// The data managers' use of the file system: a version folder (A000) or its pack (A000.pac)
 	// holding DataConfig.xml and <kind>/<folder>/<file>.xml.
+	[Collection("Engine")]
 	public class VfsTests : IDisposable {
 
 		static readonly Dictionary<string, string> Files = new Dictionary<string, string> {
@@ -36,6 +40,10 @@ namespace CardMaker.Tests {
 
 		// The pack format: int32 count, per entry (string path, int32 offset, int32 size), then the data.
 		static void writePack(string path, Dictionary<string, string> files) {
+			writePack(path, files.ToDictionary(file => file.Key, file => Encoding.UTF8.GetBytes(file.Value)));
+		}
+
+		static void writePack(string path, Dictionary<string, byte[]> files) {
 			var header = new MemoryStream();
 			var headerWriter = new BinaryWriter(header);
 			headerWriter.Write(files.Count);
@@ -48,14 +56,14 @@ namespace CardMaker.Tests {
 			using (var writer = new BinaryWriter(File.Create(path))) {
 				writer.Write(files.Count);
 				foreach (var file in files) {
-					int size = Encoding.UTF8.GetByteCount(file.Value);
+					int size = file.Value.Length;
 					writer.Write(file.Key);
 					writer.Write(offset);
 					writer.Write(size);
 					offset += size;
 				}
 				foreach (var file in files) {
-					writer.Write(Encoding.UTF8.GetBytes(file.Value));
+					writer.Write(file.Value);
 				}
 			}
 		}
@@ -129,5 +137,68 @@ namespace CardMaker.Tests {
 			fileSystem.unmount(1);
 			Assert.Equal(Files["card/card000001/Card.xml"], readAll(fileSystem.openFile("card/card000001/Card.xml")));
 		}
-	}
+			// Loads a title's shipped data folder, then the same files packed as A000.pac, through
+		// the title's data manager; both give the same cards at the same paths.
+		[Theory]
+		[InlineData("MU3", 100001)]
+		[InlineData("CHU", 1)]
+		[InlineData("MAI", 1)]
+		public void DataManagerLoadsTheSameCardFromTheFolderAndFromItsPack(string title, int cardId) {
+			string shipped = Path.Combine(Path.GetDirectoryName(Application.streamingAssetsPath + "/"), title, "Data");
+			string folder = Path.Combine(root_, "folder") + "/";
+			string packed = Path.Combine(root_, "packed") + "/";
+			var files = new Dictionary<string, byte[]>();
+			foreach (string file in Directory.GetFiles(Path.Combine(shipped, "A000"), "*", SearchOption.AllDirectories)) {
+				files.Add(Path.GetRelativePath(Path.Combine(shipped, "A000"), file).Replace('\\', '/'), File.ReadAllBytes(file));
+			}
+			writeFolder(Path.Combine(folder, "A000"), files);
+			Directory.CreateDirectory(packed);
+			writePack(Path.Combine(packed, "A000.pac"), files);
+			File.Copy(Path.Combine(shipped, "RomConfig.xml"), Path.Combine(folder, "RomConfig.xml"));
+			File.Copy(Path.Combine(shipped, "RomConfig.xml"), Path.Combine(packed, "RomConfig.xml"));
+
+			try {
+				Assert.Equal(load(title, folder, cardId), load(title, packed, cardId));
+			} finally {
+				FrameDriver.Reset();
+			}
+		}
+
+		static void writeFolder(string folder, Dictionary<string, byte[]> files) {
+			foreach (var file in files) {
+				string path = Path.Combine(folder, file.Key);
+				Directory.CreateDirectory(Path.GetDirectoryName(path));
+				File.WriteAllBytes(path, file.Value);
+			}
+		}
+
+		// Through the managers of a new context, as the game's loader uses them.
+		static string load(string title, string path, int cardId) {
+			FrameDriver.Reset();
+			CommonContext context = new GameObject("CommonContext").AddComponent<CommonContext>();
+			switch (title) {
+				case "MU3": {
+					var manager = context.MU3DataManager;
+					run(manager.initialize(path));
+					return manager.getCard(cardId).Name.str;
+				}
+				case "CHU": {
+					var manager = context.CHUDataManager;
+					run(manager.initialize(path));
+					return manager.getCard(cardId).image.path.Substring(path.Length);
+				}
+				default: {
+					var manager = context.MAIDataManager;
+					run(manager.initialize(path));
+					return manager.getCard(cardId).name.str;
+				}
+			}
+		}
+
+		static void run(ILoader loader) {
+			Assert.NotNull(loader);
+			for (int i = 0; i < 1000 && loader.moveNext(); ++i) { }
+			Assert.False(loader.IsErrorOccurred);
+		}
+}
 }
