@@ -388,7 +388,14 @@ public class PrintLib {
 	 * Worker
 	 */
 	private void run(string pluginPath) {
-		Status status = open(pluginPath);
+		Status status;
+		try {
+			status = open(pluginPath);
+		} catch (Exception) {
+			// the printer library could not be loaded
+			ResultInit = Result_InitFailed;
+			status = Status.ErrorInitialize;
+		}
 		status_ = status;
 		while (Status.Ready == status) {
 			KeyValuePair<IQuery, Future<IQuery>> request;
