@@ -1547,7 +1547,7 @@ namespace CardMaker.MU3.Viewer
 			var fileName = selectedCardData_.data_.GetID() + "_" + System.DateTime.Now.ToString("yyyyMMddHHmm") + ".png";
 
 			// Alpha is filled before encoding so the PNG is written from the adjusted pixels.
-			UI_CMN_CardData_00.fillAlpha(image);
+			UI_CMN_CardData_00.fillAlpha(image, 1.0f);
 
 			byte[] bin = image.EncodeToPNG();
 
