@@ -1,0 +1,150 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using CardMaker.Common;
+using CardMaker.MU3;
+using CardMaker.MU3.DataStudio;
+using UnityEngine;
+using Xunit;
+
+namespace CardMaker.Tests {
+
+	/// <summary>
+	/// The MU3 packets against the title server stand-in, joined as the program joins them: the
+	/// CommonContext finds the MU3 server through the common server the daemon names, and the
+	/// shipped MU3 data is loaded.
+	/// </summary>
+	[Collection("Engine")]
+	public class MU3NetworkTests : IDisposable {
+
+		readonly TitleServer.Server server_ = TitleServer.Server.Start();
+		readonly string savedUri_ = Environment.GetEnvironmentVariable("AMDAEMON_SERVER_URI");
+
+		public MU3NetworkTests() {
+			FrameDriver.Reset();
+			Environment.SetEnvironmentVariable("AMDAEMON_SERVER_URI", "http://127.0.0.1:" + server_.Port + "/");
+			CommonStatic.initialize();
+			MU3Static.initialize();
+			new GameObject("CommonContext").AddComponent<CommonContext>();
+			var loader = CommonContext.Instance.MU3DataManager.initialize(MU3DataTests.DataRoot());
+			while (loader.moveNext()) { }
+			var watch = Stopwatch.StartNew();
+			while (string.IsNullOrEmpty(CommonContext.Instance.OperationManager.getUri(CommonStatic.Server.Ongeki).host_) && watch.ElapsedMilliseconds < 10000) {
+				FrameDriver.Step();
+				System.Threading.Thread.Sleep(1);
+			}
+		}
+
+		public void Dispose() {
+			MU3Context.destroy();
+			FrameDriver.Reset();
+			Environment.SetEnvironmentVariable("AMDAEMON_SERVER_URI", savedUri_);
+			server_.Stop();
+		}
+
+		static PacketBase.State run(PacketBase packet) {
+			var watch = Stopwatch.StartNew();
+			PacketBase.State state;
+			while (((state = packet.proc()) == PacketBase.State.Ready || state == PacketBase.State.Process || state == PacketBase.State.RetryWait) && watch.ElapsedMilliseconds < 10000) {
+				FrameDriver.Step();
+				System.Threading.Thread.Sleep(1);
+			}
+			return state;
+		}
+
+		/// <summary>The player's data and cards, after a printer login when asked (a second login is refused).</summary>
+		static MU3User login(MU3User user, bool printerLogin = true) {
+			user.UserID = 1;
+			user.AccessCode = "00000000000000000001";
+			Assert.Equal(PacketBase.State.Done, run(new PacketGetUserData(user)));
+			if (printerLogin) {
+				var packet = new PacketPrinterLogin(user);
+				Assert.Equal(PacketBase.State.Done, run(packet));
+				Assert.Equal(1, packet.Result);
+				user.LoginStatus = MU3Static.LoginStatus.Success;
+				user.updatePlayDate();
+			}
+			Assert.Equal(PacketBase.State.Done, run(new PacketGetUserCard(user)));
+			return user;
+		}
+
+		[Fact]
+		public void LoginChainOfTheAimeSceneFillsTheUserAndLogoutEndsIt() {
+			var user = login(new MU3User());
+			Assert.Equal("PLAYER", user.Data.UserName);
+			Assert.Equal(CommonContext.Instance.MU3DataManager.DataConfig.CardMakerVersion.Code, user.CardMakerVersion.Code);
+			Assert.Equal(new[] { 100001 }, user.Cards.Select(c => c.ID).ToArray());
+			Assert.True(user.Cards[0].HasValidData);
+			Assert.Equal(PacketBase.State.Done, run(new PacketGetUserCharacter(user)));
+			Assert.Equal(1001, user.Characters.Single().ID);
+			Assert.Equal(PacketBase.State.Done, run(new PacketGetUserGacha(user, false)));
+			user.beginAddItems();
+			Assert.Equal(PacketBase.State.Done, run(new PacketGetUserItem(user, ItemType.GachaTicket)));
+			Assert.Equal(PacketBase.State.Done, run(new PacketGetUserItem(user, ItemType.BookItem)));
+			user.endAddItems();
+			// The scene passes the MU3 session object; the supply answer marks it.
+			var mu3Context = new GameObject("MU3Context") { }.AddComponent<MU3Context>();
+			Assert.Equal(PacketBase.State.Done, run(new PacketGetUserGachaSupply(mu3Context)));
+
+			var gachaContext = CommonContext.Instance.MU3GachaContext;
+			Assert.Equal(PacketBase.State.Done, run(new PacketGetGacha(gachaContext, false)));
+			Assert.Equal(PacketBase.State.Done, run(new PacketGetGameTheater(gachaContext, false)));
+			foreach (MU3Gacha gacha in gachaContext.GachaList) {
+				Assert.Equal(PacketBase.State.Done, run(new PacketGetGachaCard(gacha, gacha.ID, false)));
+			}
+			gachaContext.removeEmptyGacha();
+			Assert.Equal(new[] { 1 }, gachaContext.GachaList.Select(g => g.ID).ToArray());
+
+			var logout = new PacketPrinterLogout(user);
+			Assert.Equal(PacketBase.State.Done, run(logout));
+			Assert.Equal(1, logout.Result);
+		}
+
+		[Fact]
+		public void AGachaRollIsDrawnByTheServerAndItsUpsertSavesTheCardsAndCounters() {
+			MU3Context.create();
+			var user = login(MU3Context.Instance.User);
+			var roll = new PacketRollGacha(1, 5, false, 0, 0);
+			Assert.Equal(PacketBase.State.Done, run(roll));
+			MU3GachaRollInfo info = user.GachaRollInfo;
+			Assert.Equal(5, info.NumCards);
+			for (int i = 0; i < info.NumCards; ++i) {
+				int cardId = info.getGachaCard(i).cardId_;
+				Assert.Contains(cardId, new[] { 100001, 100002 });
+				user.getCard(cardId, true).addOwnCount(1);
+			}
+			MU3UserGacha userGacha = user.getUserGacha(1, true);
+			Assert.Equal(PacketBase.State.Done, run(new PacketUpsertUserGacha(user, userGacha, info.NumCards, info.RawGachaCards)));
+			Assert.Equal(5, userGacha.TotalGachaCount);
+			Assert.Equal(5, userGacha.FiveGachaCount);
+			Assert.All(user.Cards, c => Assert.False(c.IsChanged));
+
+			var again = login(new MU3User(), false);
+			Assert.Equal(user.Cards.Select(c => c.OwnCount).ToArray(), again.Cards.Select(c => c.OwnCount).ToArray());
+			Assert.Equal(PacketBase.State.Done, run(new PacketGetUserGacha(again, false)));
+			Assert.Equal(5, again.getUserGacha(1).TotalGachaCount);
+		}
+
+		[Fact]
+		public void UpsertUserAllSavesTheChangedUserAndPrintPacketsGetAnOrder() {
+			MU3Context.create();
+			var user = login(MU3Context.Instance.User);
+			user.Data.addGachaBonusMoney(150);
+			user.getCard(100001).addOwnCount(1);
+			Assert.Equal(PacketBase.State.Done, run(new PacketUpsertUserAll(user)));
+			Assert.False(user.getCard(100001).IsChanged);
+			var again = login(new MU3User(), false);
+			Assert.Equal(user.Data.Money, again.Data.Money);
+			Assert.Equal(2, again.getCard(100001).OwnCount);
+
+			var query = new MU3PrintQueue.MU3Query { cardId_ = 100001, printQuery_ = new PrintLib.PrintQuery(false, true) };
+			query.set(MU3PrintQueue.MU3Query.Flag_Holo, true);
+			Assert.Equal(PacketBase.State.Done, run(new PacketUpsertUserPrint(user, user.getCard(100001), query, "SERIAL")));
+			Assert.NotEqual(0, query.orderId_);
+			Assert.False(string.IsNullOrEmpty(query.serialId_));
+			query.printQuery_.startTime_ = query.printQuery_.endTime_ = DateTime.Now;
+			Assert.Equal(PacketBase.State.Done, run(new PacketUpsertUserPrintlog(user, query, "SERIAL")));
+			Assert.Equal(PacketBase.State.Done, run(new PacketUpsertUserPrintPlaylog(user, 1, 1)));
+		}
+	}
+}
