@@ -35,6 +35,15 @@ namespace CardMaker.Tests {
 			}
 		}
 
+		// The printer stand-in reads its setting from the native environment.
+		[System.Runtime.InteropServices.DllImport("libc")]
+		static extern int setenv(string name, string value, int overwrite);
+
+		/// <summary>Sets a field the engine would fill from a prefab.</summary>
+		static void serialized(object target, string field, object value) {
+			target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+		}
+
 		public void Dispose() {
 			MU3Context.destroy();
 			FrameDriver.Reset();
@@ -145,6 +154,47 @@ namespace CardMaker.Tests {
 			query.printQuery_.startTime_ = query.printQuery_.endTime_ = DateTime.Now;
 			Assert.Equal(PacketBase.State.Done, run(new PacketUpsertUserPrintlog(user, query, "SERIAL")));
 			Assert.Equal(PacketBase.State.Done, run(new PacketUpsertUserPrintPlaylog(user, 1, 1)));
+		}
+
+		[Fact]
+		public void ThePrintQueuePrintsAReservedCardThroughThePrinterAndLogsIt() {
+			string prints = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "prints-" + Guid.NewGuid().ToString("N"));
+			setenv("PRINTDLL_OUTPUT_DIR", prints, 1);
+			try {
+				MU3Context.create();
+				var user = login(MU3Context.Instance.User);
+				var common = CommonContext.Instance;
+				common.setSoundManager(new CardMaker.Common.Sound.SoundManager());
+				common.PrintLib.start();
+				// The header's timer, as its prefab makes it.
+				var timerObject = new GameObject("Timer");
+				timerObject.SetActive(false);
+				var timer = timerObject.AddComponent<CommonTimer>();
+				serialized(timer, "animator_", timerObject.AddComponent<Animator>());
+				var timerBase = new GameObject("TimerBase");
+				timerBase.AddComponent<Animator>();
+				serialized(timer, "prefabBase_", timerBase);
+				timerObject.SetActive(true);
+				serialized(MU3Context.Instance.UIHeader, "timer_", timer);
+
+				var queue = new GameObject("Printing").AddComponent<MU3PrintQueue>();
+				FrameDriver.Step();
+				var query = new MU3PrintQueue.MU3Query { cardId_ = 100001, printQuery_ = new PrintLib.PrintQuery(false, false) };
+				query.printQuery_.copyTexture(new Color32[PrintLib.PrintWidth * 1052]);
+				queue.push(query);
+				var watch = Stopwatch.StartNew();
+				while (!queue.IsPrintAllEnd && watch.ElapsedMilliseconds < 10000) {
+					FrameDriver.Step();
+					System.Threading.Thread.Sleep(1);
+				}
+				Assert.True(queue.IsPrintAllEnd);
+				Assert.False(queue.PrintErrored || queue.NetworkErrored);
+				Assert.Single(System.IO.Directory.GetFiles(prints, "*.png"));
+				Assert.Equal(1, user.getCard(100001).PrintedCount);
+			} finally {
+				CommonContext.Instance.PrintLib.requestTerminate();
+				if (System.IO.Directory.Exists(prints)) System.IO.Directory.Delete(prints, true);
+			}
 		}
 	}
 }
