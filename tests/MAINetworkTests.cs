@@ -1,0 +1,138 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using System.Threading;
+using CardMaker.Common;
+using CardMaker.MAI;
+using CardMaker.MAI.MaiStudio;
+using UnityEngine;
+using Xunit;
+
+namespace CardMaker.Tests {
+
+	/// <summary>
+	/// The MAI packets against the title server stand-in, in the order Scene_MAIAime, Scene_MAIHome,
+	/// MAIPrintQueue and Scene_MAIEnd send them.
+	/// </summary>
+	[Collection("Engine")]
+	public class MAINetworkTests : IDisposable {
+
+		private readonly TitleServer.Server server_;
+		private readonly CommonContext context_;
+
+		public MAINetworkTests() {
+			server_ = TitleServer.Server.Start();
+			Environment.SetEnvironmentVariable("AMDAEMON_SERVER_URI", "http://127.0.0.1:" + server_.Port + "/");
+			FrameDriver.Reset();
+			CommonStatic.initialize();
+			MAIStatic.initialize();
+			context_ = new GameObject("CommonContext").AddComponent<CommonContext>();
+			MAIDataManager.Loader loader = context_.MAIDataManager.initialize();
+			while (loader.moveNext()) {
+			}
+			step(() => context_.OperationManager.IsAliveTitleAll);
+		}
+
+		public void Dispose() {
+			FrameDriver.Reset();
+			Environment.SetEnvironmentVariable("AMDAEMON_SERVER_URI", null);
+			server_.Stop();
+		}
+
+		private static void step(Func<bool> until) {
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!until()) {
+				Assert.True(watch.ElapsedMilliseconds < 10000, "timed out");
+				FrameDriver.Step();
+				Thread.Sleep(1);
+			}
+		}
+
+		private static void run(Packet packet) {
+			PacketBase.State state = PacketBase.State.Ready;
+			step(() => {
+				state = packet.proc();
+				return PacketBase.State.Done == state || PacketBase.State.Error == state;
+			});
+			Assert.Equal(PacketBase.State.Done, state);
+		}
+
+		/// <summary>The session's MAIContext, as Scene_MAIInitialize finds it (its screen parts stay unassigned).</summary>
+		private static MAIUser login() {
+			new GameObject("MAIContext").AddComponent<MAIContext>();
+			MAIUser user = MAIContext.Instance.User;
+			user.UserID = 1;
+			user.AccessCode = "00000000000000000001";
+			return user;
+		}
+
+		private JsonObject stored() {
+			const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+			var data = (JsonObject)typeof(TitleServer.Server).GetField("data_", Private).GetValue(server_);
+			lock (typeof(TitleServer.Server).GetField("sync_", Private).GetValue(server_)) {
+				return data["mai"]["users"]["1"].DeepClone().AsObject();
+			}
+		}
+
+		[Fact]
+		public void LoginFetchesBuysAPassPrintsItAndLogsOut() {
+			MAIUser user = login();
+			MAISellingCardContext selling = MAIContext.Instance.SellingCardContext;
+
+			var preview = new PacketGetUserPreview(user);
+			run(preview);
+			Assert.True(preview.IsExistUser);
+			Assert.Equal("PLAYER", user.Preview.UserName);
+			Assert.False(MAIContext.Instance.isBlockLoginForPreviewUserVersion());
+
+			var printerLogin = new PacketPrinterLogin(user);
+			run(printerLogin);
+			Assert.Equal(1, printerLogin.Result);
+			run(new PacketGetSellingCard(selling, false));
+			run(new PacketGetUserData(user));
+			run(new PacketGetUserCard(user));
+			run(new PacketGetUserItem(user, new[] { PacketDefine.ITEMKIND.MUSIC }));
+			run(new PacketGetUserCharacter(user));
+			run(new PacketGetUserCardPrintError());
+			Assert.Equal("PLAYER", user.Data.UserName);
+			Assert.Equal(2, user.Characters.Count);
+			Assert.False(user.ExistsRecoveryPrint());
+
+			// Both cards sold are gold passes of chara pack 1; each character is offered once.
+			selling.normalizeSellingCardId();
+			selling.setupCharaListNewMark();
+			Assert.Equal(2, selling.GetSellingCardAll().Count);
+			SellingCardChara[] charas = selling.getSellingCardCharaList(CardTypeName.Table.GoldPass);
+			Assert.Equal(new[] { 1, 2 }, charas.Select(c => c.CharaId).OrderBy(id => id));
+			Assert.All(charas, c => Assert.False(c.IsNew));
+
+			// Scene_MAIHome's purchase: the card, its print reservation, the buy and the print log.
+			user.setUserCard(1, 1);
+			var dispInfo = new UI_CMA_CardData_00.DispInfo();
+			dispInfo.setupWithCharaIndex(1, 1, user.Data);
+			var query = new MAIPrintQueue.MAIQuery();
+			query.setup(dispInfo, 0);
+			run(new PacketUpsertUserPrint(query));
+			Assert.NotEqual(0L, query.OrderId);
+			Assert.False(string.IsNullOrEmpty(query.SerialId));
+
+			MAIUserCard userCard = user.getUserCard(1);
+			run(new PacketUpsertBuyCard(user, userCard, query.SerialId));
+			Assert.False(userCard.IsNew);
+			run(new PacketUpsertUserPrintlog(user, query, context_.PrintLib.Serial));
+			var logout = new PacketPrinterLogout(user);
+			run(logout);
+			Assert.Equal(1, logout.Result);
+
+			JsonObject saved = stored();
+			JsonNode card = saved["userCardList"].AsArray().Single();
+			Assert.Equal(1, (int)card["cardId"]);
+			Assert.Equal((int)CardTypeName.Table.GoldPass, (int)card["cardTypeId"]);
+			Assert.Equal(2, (int)card["charaId"]);
+			Assert.True((bool)saved["userPrintDetailList"].AsArray().Single()["hasCompleted"]);
+			Assert.False((bool)saved["isLogin"]);
+		}
+	}
+}
