@@ -1,20 +1,13 @@
-// Stand-in for AMDaemon.Abaas.Log: error messages the game uploads, kept in memory.
-using System.Collections.Generic;
-
+// Stand-in for AMDaemon.Abaas.Log: the error-log upload service, which this machine does not have.
 namespace AMDaemon.Abaas
 {
     public static class Log
     {
-        static readonly List<string> messages_ = new List<string>();
-
-        public static bool IsAvailable { get { return Core.IsReady; } }
-
-        public static IReadOnlyList<string> Messages { get { return messages_; } }
+        public static bool IsAvailable { get { return false; } }
 
         public static bool PutErrorMessage(string message)
         {
-            messages_.Add(message);
-            return true;
+            return false;
         }
     }
 }

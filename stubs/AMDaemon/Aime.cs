@@ -1,6 +1,4 @@
 // Stand-in for AMDaemon.Aime: one card reader unit; a card is presented by AMDAEMON_ACCESS_CODE (aime id AMDAEMON_AIME_ID) at each scan, or by a test's PresentCard.
-using System.Collections.Generic;
-
 namespace AMDaemon
 {
     public enum AimeCommand
@@ -46,16 +44,16 @@ namespace AMDaemon
     /// <summary>The 20-digit number of a card.</summary>
     public sealed class AccessCode
     {
+        readonly string value_;
+
         public AccessCode(string value)
         {
-            Value = value;
+            value_ = value;
         }
-
-        public string Value { get; private set; }
 
         public override string ToString()
         {
-            return Value;
+            return value_;
         }
     }
 
@@ -85,18 +83,9 @@ namespace AMDaemon
         public AimeErrorCategory Category { get; private set; }
     }
 
-    public sealed class AimeLog
-    {
-        public AimeId AimeId;
-        public AimeLogStatus Status;
-        public int Value0;
-        public int Value1;
-    }
-
     public static class Aime
     {
         static readonly AimeUnit[] units_ = { new AimeUnit() };
-        static readonly List<AimeLog> logs_ = new List<AimeLog>();
 
         public static int UnitCount { get { return units_.Length; } }
 
@@ -110,12 +99,10 @@ namespace AMDaemon
         /// <summary>The card database sits behind network authentication.</summary>
         public static bool IsDBAlive { get { return Allnet.Auth.IsGood; } }
 
-        public static IReadOnlyList<AimeLog> Logs { get { return logs_; } }
-
+        /// <summary>Goes to the card database, so only while it is alive.</summary>
         public static bool SendLog(AimeId aimeId, AimeLogStatus status, int value0 = 0, int value1 = 0)
         {
-            logs_.Add(new AimeLog { AimeId = aimeId, Status = status, Value0 = value0, Value1 = value1 });
-            return true;
+            return IsDBAlive;
         }
     }
 

@@ -1,6 +1,4 @@
-// Stand-in for AMDaemon.Allnet: network authentication (good once AMDAEMON_SERVER_URI names this machine) and sales accounting kept in memory.
-using System.Collections.Generic;
-
+// Stand-in for AMDaemon.Allnet: network authentication (good once AMDAEMON_SERVER_URI names this machine) and sales accounting by begin/end handles.
 namespace AMDaemon.Allnet
 {
     public static class Auth
@@ -29,50 +27,31 @@ namespace AMDaemon.Allnet
         public static AccountingUnit[] Players { get { return players_; } }
     }
 
+    /// <summary>One begun play; the default value is no play.</summary>
     public struct AccountingHandle
     {
-        internal AccountingHandle(int index)
+        internal AccountingHandle(int kindCode)
         {
-            Index = index;
+            IsValid = true;
+            KindCode = kindCode;
         }
 
-        internal int Index { get; private set; }
+        internal bool IsValid { get; private set; }
+
+        internal int KindCode { get; private set; }
     }
 
-    /// <summary>One play as logged: begin kind/status, then end kind/status and count.</summary>
-    public sealed class AccountingRecord
-    {
-        public int BeginKind;
-        public int BeginStatus;
-        public int EndKind;
-        public int EndStatus;
-        public int Count;
-        public bool IsEnded;
-    }
-
+    /// <summary>Sales go to no accounting server here, so a play is only checked to end as it began.</summary>
     public sealed class AccountingUnit
     {
-        readonly List<AccountingRecord> records_ = new List<AccountingRecord>();
-
-        public IReadOnlyList<AccountingRecord> Records { get { return records_; } }
-
         public AccountingHandle BeginPlay(int kindCode, int statusCode)
         {
-            records_.Add(new AccountingRecord { BeginKind = kindCode, BeginStatus = statusCode });
-            return new AccountingHandle(records_.Count - 1);
+            return new AccountingHandle(kindCode);
         }
 
         public bool EndPlay(AccountingHandle handle, int kindCode, int statusCode, int count)
         {
-            AccountingRecord record = records_[handle.Index];
-            if (record.IsEnded) {
-                return false;
-            }
-            record.EndKind = kindCode;
-            record.EndStatus = statusCode;
-            record.Count = count;
-            record.IsEnded = true;
-            return true;
+            return handle.IsValid && handle.KindCode == kindCode;
         }
     }
 }

@@ -20,11 +20,5 @@ namespace AMDaemon
             }
             return (T)record;
         }
-
-        /// <summary>Forgets the record kept under id, so the next GetRecord makes it new.</summary>
-        public static void ClearRecord(int id)
-        {
-            records_.Remove(id);
-        }
     }
 }

@@ -14,10 +14,6 @@ namespace AMDaemon
 
         public static bool IsReady { get { return ExecutesUntilReady <= executeCount_; } }
 
-        public static bool IsRebootRequested { get; private set; }
-
-        public static NextProcess? KillRequested { get; private set; }
-
         /// <summary>One tick of the daemon: counts towards ready and lets the card reader units work.</summary>
         public static void Execute()
         {
@@ -30,14 +26,14 @@ namespace AMDaemon
             }
         }
 
+        /// <summary>The machine is not the stand-in's to restart; the game quits itself right after.</summary>
         public static void Reboot()
         {
-            IsRebootRequested = true;
         }
 
+        /// <summary>No process follows here; the game quits itself right after.</summary>
         public static void Kill(NextProcess next)
         {
-            KillRequested = next;
         }
     }
 }

@@ -35,8 +35,6 @@ namespace AMDaemon
 
         public int Remain { get { return coins_ % AMDaemon.Credit.Config.CoinToCredit; } }
 
-        public bool IsFreePlay { get { return AMDaemon.Credit.Config.IsFreePlay; } }
-
         /// <summary>Coins that may still go in before MaxCredit is reached.</summary>
         public int AddableCoin
         {
@@ -46,7 +44,7 @@ namespace AMDaemon
         /// <summary>Whether count games costing <paramref name="cost"/> credits each can be paid.</summary>
         public bool IsGameCostEnough(int cost, int count)
         {
-            return IsFreePlay || (cost * count <= Credit);
+            return AMDaemon.Credit.Config.IsFreePlay || (cost * count <= Credit);
         }
 
         public bool PayGameCost(int cost, int count)
@@ -54,7 +52,7 @@ namespace AMDaemon
             if (!IsGameCostEnough(cost, count)) {
                 return false;
             }
-            if (!IsFreePlay) {
+            if (!AMDaemon.Credit.Config.IsFreePlay) {
                 coins_ -= cost * count * AMDaemon.Credit.Config.CoinToCredit;
             }
             return true;

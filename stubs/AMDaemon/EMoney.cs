@@ -55,26 +55,13 @@ namespace AMDaemon
     {
         public bool CanOperateDeal { get { return EMoney.IsServiceAlive && EMoney.IsAuthCompleted; } }
 
-        /// <summary>The last deal, or null when none was made.</summary>
-        public EMoneyResult Result { get; private set; }
-
         /// <summary>
         /// Buys coins for player 0 with the brand at <paramref name="brandIndex"/> of AvailableBrands.
-        /// Refused (false, no deal) while the service is not available.
+        /// Refused (false, nothing paid) while the service is not available.
         /// </summary>
         public bool PayToCoin(int brandIndex, int coins)
         {
-            if (!CanOperateDeal) {
-                return false;
-            }
-            int amount = coins * Credit.Config.CoinAmount;
-            Result = new EMoneyResult { Time = DateTime.Now, Brand = EMoney.AvailableBrands[brandIndex], Amount = amount };
-            if (!Credit.addEMoneyCoin(coins)) {
-                Result.Status = EMoneyResultStatus.Error;
-                return false;
-            }
-            Result.Status = EMoneyResultStatus.Success;
-            return true;
+            return CanOperateDeal && Credit.addEMoneyCoin(coins);
         }
     }
 
@@ -99,14 +86,6 @@ namespace AMDaemon
             brands_ = new List<EMoneyBrand>(brands);
             IsServiceAlive = true;
             IsAuthCompleted = true;
-        }
-
-        /// <summary>Back to no service.</summary>
-        public static void Close()
-        {
-            brands_ = new List<EMoneyBrand>();
-            IsServiceAlive = false;
-            IsAuthCompleted = false;
         }
     }
 }

@@ -3,24 +3,16 @@ namespace AMDaemon
 {
     public static class Sequence
     {
-        static readonly bool[] playing_ = new bool[1];
-
         public static bool IsTest { get; private set; }
 
+        /// <summary>Nothing here begins a play sequence.</summary>
         public static bool IsPlaying(int player)
         {
-            return playing_[player];
-        }
-
-        public static bool BeginPlay(int player)
-        {
-            playing_[player] = true;
-            return true;
+            return false;
         }
 
         public static bool EndPlay(int player)
         {
-            playing_[player] = false;
             return true;
         }
 

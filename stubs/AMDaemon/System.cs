@@ -21,10 +21,5 @@ namespace AMDaemon
         public string Value { get; private set; }
 
         public string ShortValue { get { return Value.Replace("-", string.Empty); } }
-
-        public override string ToString()
-        {
-            return Value;
-        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the CRI sound player CriAtomExPlayer: holds its cue and parameters; a started playback plays silently by the clock until stopped.
+// Stand-in for the CRI sound player CriAtomExPlayer: a started playback plays silently, by the clock from its start time, until stopped.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -10,77 +10,48 @@ public class CriAtomExPlayer : IDisposable
         Stop,
         Prep,
         Playing,
-        PlayEnd,
-        Error,
     }
 
     readonly List<CriAtomExPlayback.Sound> sounds_ = new List<CriAtomExPlayback.Sound>();
-    readonly Dictionary<string, string> selectorLabels_ = new Dictionary<string, string>();
-    readonly Dictionary<string, float> aisacByName_ = new Dictionary<string, float>();
-    readonly Dictionary<uint, float> aisacById_ = new Dictionary<uint, float>();
-    CriAtomExAcb acb_;
-    int cueId_;
-    float volume_;
-    bool loop_;
     long startTime_;
 
     public CriAtomExPlayer(bool enableAudioSyncedTimer)
     {
-        ResetParameters();
     }
-
-    public CriAtomExAcb Acb { get { return acb_; } }
-
-    public int CueId { get { return cueId_; } }
-
-    public float Volume { get { return volume_; } }
 
     public void ResetParameters()
     {
-        acb_ = null;
-        cueId_ = -1;
-        volume_ = 1f;
-        loop_ = false;
         startTime_ = 0;
-        selectorLabels_.Clear();
-        aisacByName_.Clear();
-        aisacById_.Clear();
     }
 
+    /// <summary>Nothing is heard, so the cue, volume, loop, selector and AISAC settings change nothing the player reports.</summary>
     public void SetCue(CriAtomExAcb acb, int cueId)
     {
-        acb_ = acb;
-        cueId_ = cueId;
     }
 
     public void SetVolume(float volume)
     {
-        volume_ = volume;
     }
 
     public void Loop(bool loop)
     {
-        loop_ = loop;
+    }
+
+    public void SetSelectorLabel(string selector, string label)
+    {
+    }
+
+    public void SetAisacControl(string controlName, float value)
+    {
+    }
+
+    public void SetAisacControl(uint controlId, float value)
+    {
     }
 
     public void SetStartTime(long startTimeMs)
     {
         startTime_ = startTimeMs;
-    }
-
-    public void SetSelectorLabel(string selector, string label)
-    {
-        selectorLabels_[selector] = label;
-    }
-
-    public void SetAisacControl(string controlName, float value)
-    {
-        aisacByName_[controlName] = value;
-    }
-
-    public void SetAisacControl(uint controlId, float value)
-    {
-        aisacById_[controlId] = value;
     }
 
     public CriAtomExPlayback Start()
@@ -90,7 +61,7 @@ public class CriAtomExPlayer : IDisposable
         return new CriAtomExPlayback(sound);
     }
 
-    /// <summary>Parameters are held by the player itself, so its playbacks already have them.</summary>
+    /// <summary>No parameter reaches a playback, so there is nothing to send.</summary>
     public void Update(CriAtomExPlayback playback)
     {
     }
@@ -123,7 +94,6 @@ public struct CriAtomExPlayback
 {
     public enum Status
     {
-        Prep,
         Playing,
         Removed,
     }

@@ -1,4 +1,4 @@
-// Stand-in for CriAtomUserExtension, the CRI sound library's WASAPI output settings: it keeps the share mode and format it is given.
+// Stand-in for CriAtomUserExtension, the CRI sound library's WASAPI output settings: there is no audio device to set.
 using System;
 
 public static class CriAtomUserExtension
@@ -33,17 +33,11 @@ public static class CriAtomUserExtension
         public Guid SubFormat;
     }
 
-    public static AudioClientShareMode ShareMode { get; private set; }
-
-    public static WaveFormatExtensible Format { get; private set; }
-
     public static void SetAudioClientShareMode(AudioClientShareMode mode)
     {
-        ShareMode = mode;
     }
 
     public static void SetAudioClientFormat(ref WaveFormatExtensible format)
     {
-        Format = format;
     }
 }

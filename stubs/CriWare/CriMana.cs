@@ -1,34 +1,19 @@
-// Stand-in for the CRI movie player CriMana.Player and its uGUI component CriManaMovieControllerForUI: they keep play, pause and stop state; no frame is decoded or drawn.
+// Stand-in for the CRI movie player CriMana.Player and its uGUI component CriManaMovieControllerForUI: no frame is decoded or drawn, only the pause state is kept.
 using UnityEngine;
 
 namespace CriMana
 {
     public class Player
     {
-        public enum Status
-        {
-            Stop,
-            Ready,
-            Playing,
-        }
-
         bool isPaused_;
 
-        public Status status { get; private set; }
-
+        /// <summary>There is no movie data to read ahead.</summary>
         public void Prepare()
         {
-            status = Status.Ready;
-        }
-
-        public void Start()
-        {
-            status = Status.Playing;
         }
 
         public void Stop()
         {
-            status = Status.Stop;
             isPaused_ = false;
         }
 
@@ -52,16 +37,9 @@ public class CriManaMovieControllerForUI : MonoBehaviour
 
     public CriMana.Player player { get { return player_; } }
 
-    void Start()
-    {
-        if (playOnStart) {
-            Play();
-        }
-    }
-
+    /// <summary>Nothing is drawn, so playing changes nothing the player reports.</summary>
     public void Play()
     {
-        player_.Start();
     }
 
     public void Stop()
