@@ -45,13 +45,6 @@ namespace UnityEngine
 			return target;
 		}
 
-		public static void FromJsonOverwrite(string json, object objectToOverwrite)
-		{
-			if (string.IsNullOrEmpty(json)) return;
-			using (JsonDocument doc = Parse(json))
-				ReadObject(doc.RootElement, objectToOverwrite, 0);
-		}
-
 		static JsonDocument Parse(string json)
 		{
 			try { return JsonDocument.Parse(json, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip }); }
