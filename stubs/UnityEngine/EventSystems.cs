@@ -34,6 +34,15 @@ namespace UnityEngine.EventSystems
 
 	public abstract class BaseRaycaster : UIBehaviour { }
 
+	/// <summary>Turns input into pointer events; with no touch panel or mouse there are none to send.</summary>
+	public abstract class BaseInputModule : UIBehaviour
+	{
+		/// <summary>Where the module reads input from instead of its own BaseInput, when set.</summary>
+		public BaseInput inputOverride { get; set; }
+	}
+
+	public class StandaloneInputModule : BaseInputModule { }
+
 	/// <summary>Where the UI reads touches from: no touch panel here, so no touches unless a test sets them.</summary>
 	public class BaseInput : UIBehaviour
 	{

@@ -70,7 +70,7 @@ namespace UnityEngine
 			behaviours_.RemoveAll(b => b.destroyed_);
 		}
 
-		/// <summary>Destroys every object, forgets every scene and sets the clock back to zero (for tests).</summary>
+		/// <summary>Destroys every object, forgets every scene, sets the clock back to zero and clears the input a test set (for tests).</summary>
 		public static void Reset()
 		{
 			foreach (GameObject go in GameObject.All.ToArray())
@@ -84,6 +84,10 @@ namespace UnityEngine
 			Time.frameCount = 0;
 			Time.deltaTime = DeltaTime;
 			Application.QuitRequested = false;
+			Input.touches = new Touch[0];
+			Input.touchSupported = false;
+			Input.mousePosition = Vector3.zero;
+			Input.mouseScrollDelta = Vector2.zero;
 		}
 
 		static MonoBehaviour[] Live() { return behaviours_.ToArray(); }
