@@ -87,5 +87,13 @@ namespace AMDaemon
             IsServiceAlive = true;
             IsAuthCompleted = true;
         }
+
+        /// <summary>Back to no service.</summary>
+        public static void Close()
+        {
+            brands_ = new List<EMoneyBrand>();
+            IsServiceAlive = false;
+            IsAuthCompleted = false;
+        }
     }
 }
