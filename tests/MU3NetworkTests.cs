@@ -11,7 +11,7 @@ namespace CardMaker.Tests {
 
 	/// <summary>
 	/// The MU3 packets against the title server stand-in, joined as the program joins them: the
-	/// CommonContext finds the MU3 server through the common server the daemon names, and the
+	/// CommonContext finds the MU3 server through the common server the settings name, and the
 	/// shipped MU3 data is loaded.
 	/// </summary>
 	[Collection("Engine")]
@@ -24,6 +24,9 @@ namespace CardMaker.Tests {
 			FrameDriver.Reset();
 			Environment.SetEnvironmentVariable("AMDAEMON_SERVER_URI", "http://127.0.0.1:" + server_.Port + "/");
 			CommonStatic.initialize();
+			// The server named by the setting, without Allnet, so no day's bookkeeping is uploaded here.
+			CommonStatic.Settings.UseAllnet = false;
+			CommonStatic.Settings.ServerUri = "http://127.0.0.1:" + server_.Port + "/";
 			MU3Static.initialize();
 			new GameObject("CommonContext").AddComponent<CommonContext>();
 			var loader = CommonContext.Instance.MU3DataManager.initialize(MU3DataTests.DataRoot());
@@ -48,6 +51,7 @@ namespace CardMaker.Tests {
 			MU3Context.destroy();
 			FrameDriver.Reset();
 			Environment.SetEnvironmentVariable("AMDAEMON_SERVER_URI", savedUri_);
+			CommonStatic.initialize();
 			server_.Stop();
 		}
 
