@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
@@ -37,6 +38,11 @@ namespace CardMaker.Tests {
 
 		public void Dispose() {
 			FrameDriver.Reset();
+			// The cabinet's backup records (setting, bookkeeping, closing time) as a fresh run finds
+			// them, so the day this session reported stays unreported for the next test.
+			for (int id = 0; id < 3; ++id) {
+				AMDaemon.Backup.ClearRecord(id);
+			}
 			Environment.SetEnvironmentVariable("AMDAEMON_SERVER_URI", null);
 			server_.Stop();
 		}
@@ -67,6 +73,70 @@ namespace CardMaker.Tests {
 			user.AccessCode = "00000000000000000001";
 			return user;
 		}
+
+		/// <summary>
+		/// The session's MAIContext with the parts its scene gives it: the header's timer, user data,
+		/// game-over button, logo and print queue, and the footer. The templates sit under an inactive
+		/// root, as prefabs sit outside the scene.
+		/// </summary>
+		private static MAIUser loginWithHeader() {
+			context().setContextUI(new GameObject("ContextUI").AddComponent<ContextUI>());
+			context().setSoundManager(new CardMaker.Common.Sound.SoundManager());
+			GameObject prefabs = new GameObject("Prefabs");
+			prefabs.SetActive(false);
+			GameObject timerBase = template(prefabs, "TimerBase");
+			timerBase.AddComponent<Animator>();
+			GameObject timer = template(prefabs, "Timer");
+			CommonTimer commonTimer = timer.AddComponent<CommonTimer>();
+			set(commonTimer, "animator_", timer.AddComponent<Animator>());
+			set(commonTimer, "prefabBase_", timerBase);
+			GameObject gameOver = template(prefabs, "GameOver");
+			gameOver.AddComponent<Animator>();
+			gameOver.AddComponent<MU3UIButton>();
+			template(gameOver, "Bt_01").AddComponent<UnityEngine.UI.Image>();
+			template(gameOver, "Eff_Bt").AddComponent<UnityEngine.UI.Image>();
+			GameObject logo = template(prefabs, "Logo");
+			template(logo, "Logo").AddComponent<UnityEngine.UI.Image>();
+			GameObject userData = template(prefabs, "UserData");
+			userData.AddComponent<MAIUIUserData>();
+			GameObject printing = template(prefabs, "Printing");
+			printing.AddComponent<MAIPrintQueue>();
+			GameObject footer = template(prefabs, "Footer");
+			footer.AddComponent<MAIUIFooter>();
+
+			GameObject go = new GameObject("MAIContext");
+			go.SetActive(false);
+			MAIContext mai = go.AddComponent<MAIContext>();
+			set(mai, "prefabLogo_", logo);
+			set(mai, "prefabUserData_", userData);
+			set(mai, "prefabTimer_", timer);
+			set(mai, "prefabGameOver_", gameOver);
+			set(mai, "prefabPrinting_", printing);
+			set(mai, "prefabFooter_", footer);
+			go.SetActive(true);
+			MAIUser user = MAIContext.Instance.User;
+			user.UserID = 1;
+			user.AccessCode = "00000000000000000001";
+			return user;
+		}
+
+		private static CommonContext context() {
+			return ContextBase<CommonContext>.Instance;
+		}
+
+		private static GameObject template(GameObject parent, string name) {
+			GameObject go = new GameObject(name);
+			go.transform.SetParent(parent.transform, false);
+			return go;
+		}
+
+		private static void set(object target, string field, object value) {
+			target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+		}
+
+		// The printer stand-in reads its output folder from the native environment.
+		[System.Runtime.InteropServices.DllImport("libc")]
+		private static extern int setenv(string name, string value, int overwrite);
 
 		private JsonObject stored() {
 			const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
@@ -133,6 +203,51 @@ namespace CardMaker.Tests {
 			Assert.Equal(2, (int)card["charaId"]);
 			Assert.True((bool)saved["userPrintDetailList"].AsArray().Single()["hasCompleted"]);
 			Assert.False((bool)saved["isLogin"]);
+		}
+	
+
+		[Fact]
+		public void AReservedPrintPushedToThePrintQueueIsPrintedAndLogged() {
+			string prints = Path.Combine(Path.GetTempPath(), "mai-prints-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(prints);
+			setenv("PRINTDLL_OUTPUT_DIR", prints, 1);
+			try {
+				MAIUser user = loginWithHeader();
+				PrintLib printLib = context_.PrintLib;
+				printLib.start();
+				step(() => printLib.IsReady);
+				MAIPrintQueue queue = MAIContext.Instance.PrintQueue;
+
+				// MAIPrintReqCtrl's part: the reservation, then the rendered card and its holo mask.
+				user.setUserCard(2, 0);
+				var dispInfo = new UI_CMA_CardData_00.DispInfo();
+				dispInfo.setupWithCharaIndex(2, 0, user.Data);
+				var query = new MAIPrintQueue.MAIQuery();
+				query.setup(dispInfo, queue.NumReserved);
+				run(new PacketUpsertUserPrint(query));
+				query.CmnQuery.copyTexture(new Color32[MAIStatic.PrintWidthInPixels * MAIStatic.PrintHeightInPixels]);
+				query.CmnQuery.copyTextureHolo(new Texture2D(MAIStatic.PrintWidthInPixels, MAIStatic.PrintHeightInPixels));
+				queue.push(query);
+				Assert.False(queue.Acceptable);
+
+				step(() => 1 == queue.NumPrinted);
+				Assert.True(queue.IsPrintAllEnd);
+				Assert.False(queue.PrintErrored || queue.NetworkErrored);
+				// A gold pass is a holo card: the card and its holo layer.
+				string[] files = Directory.GetFiles(prints);
+				Assert.Equal(2, files.Length);
+				Assert.Single(files, f => f.EndsWith("_holo.png", StringComparison.Ordinal));
+
+				JsonObject saved = stored();
+				JsonNode log = saved["userPrintlogList"].AsArray().Single();
+				Assert.Equal(query.SerialId, (string)log["serialId"]);
+				Assert.Equal(2, (int)log["userCard"]["cardId"]);
+				Assert.False((bool)log["isError"]);
+				Assert.True((bool)saved["userPrintDetailList"].AsArray().Single()["hasCompleted"]);
+				printLib.requestTerminate();
+			} finally {
+				Directory.Delete(prints, true);
+			}
 		}
 	}
 }
