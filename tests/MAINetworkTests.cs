@@ -249,5 +249,31 @@ namespace CardMaker.Tests {
 				Directory.Delete(prints, true);
 			}
 		}
+	
+
+		[Fact]
+		public void AReservationNeverPrintedComesBackAsARecoveryPrintAndIsBoughtUnderItsSerial() {
+			MAIUser user = login();
+			user.setUserCard(1, 0);
+			var dispInfo = new UI_CMA_CardData_00.DispInfo();
+			dispInfo.setupWithCharaIndex(1, 0, user.Data);
+			var query = new MAIPrintQueue.MAIQuery();
+			query.setup(dispInfo, 0);
+			run(new PacketUpsertUserPrint(query));
+
+			// Found at login, as Scene_MAIAime does before choosing Scene_MAIRecovery.
+			Assert.False(user.ExistsRecoveryPrint());
+			run(new PacketGetUserCardPrintError());
+			user.normalizeRecoveryUserCard();
+			Assert.True(user.ExistsRecoveryPrint());
+			MAIRecoveryCard recovery = user.RecoveryPrintInfo.getCardByIndex(0);
+			Assert.Equal(CardTypeName.Table.GoldPass, recovery.CardType);
+			Assert.Equal(query.SerialId, recovery.userPrintDetail.serialId);
+
+			// Scene_MAIRecovery's purchase once the card is printed again.
+			user.setUserCard(recovery);
+			run(new PacketUpsertBuyCard(user, user.getUserCard(recovery.CardType), recovery.userPrintDetail.serialId));
+			Assert.Equal(1, (int)stored()["userCardList"].AsArray().Single()["cardId"]);
+		}
 	}
 }
