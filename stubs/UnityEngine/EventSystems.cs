@@ -8,10 +8,7 @@ namespace UnityEngine.EventSystems
 	{
 		protected virtual void Awake() { }
 		protected virtual void OnEnable() { }
-		protected virtual void Start() { }
 		protected virtual void OnDisable() { }
-		protected virtual void OnDestroy() { }
-		protected virtual void OnRectTransformDimensionsChange() { }
 		protected virtual void OnDidApplyAnimationProperties() { }
 
 		public virtual bool IsActive() { return isActiveAndEnabled; }
@@ -24,21 +21,13 @@ namespace UnityEngine.EventSystems
 	public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
 	public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
 
-	public class BaseEventData
-	{
-		public bool used { get; private set; }
-		public void Use() { used = true; }
-	}
+	public class BaseEventData { }
 
 	public class PointerEventData : BaseEventData
 	{
 		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
 
-		public int pointerId { get; set; }
-		public Vector2 position { get; set; }
-		public Vector2 pressPosition { get; set; }
 		public InputButton button { get; set; }
-		public int clickCount { get; set; }
 		/// <summary>Time.time of the last click.</summary>
 		public float clickTime { get; set; }
 	}
@@ -68,7 +57,6 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 rawPosition { get; set; }
 		public TouchPhase phase { get; set; }
@@ -96,23 +84,15 @@ namespace UnityEngine
 		public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
 	}
 
-	/// <summary>Form data as the engine sends it: fields URL-encoded in the body.</summary>
+	/// <summary>Form data as the engine sends it, URL-encoded; nothing in the code adds a field, so the body is empty.</summary>
 	public class WWWForm
 	{
-		readonly System.Text.StringBuilder body_ = new System.Text.StringBuilder();
-
-		public void AddField(string fieldName, string value)
-		{
-			if (body_.Length > 0) body_.Append('&');
-			body_.Append(Uri.EscapeDataString(fieldName)).Append('=').Append(Uri.EscapeDataString(value ?? ""));
-		}
-
 		public System.Collections.Generic.Dictionary<string, string> headers
 		{
 			get { return new System.Collections.Generic.Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; }
 		}
 
-		public byte[] data { get { return System.Text.Encoding.UTF8.GetBytes(body_.ToString()); } }
+		public byte[] data { get { return new byte[0]; } }
 	}
 }
 
