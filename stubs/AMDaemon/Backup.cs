@@ -20,5 +20,11 @@ namespace AMDaemon
             }
             return (T)record;
         }
+
+        /// <summary>A test's call: forgets the record kept under id, as a fresh run finds it.</summary>
+        public static void ClearRecord(int id)
+        {
+            records_.Remove(id);
+        }
     }
 }
