@@ -533,9 +533,8 @@ namespace CardMaker.Common
         }
 
         /// <summary>
-        /// destroy runs before the response buffer is returned to the allocator; if Context has
-        /// already been terminated, Context.Instance is null here and the allocator call will
-        /// throw.
+        /// destroy runs before the response buffer is returned to the allocator; once Context has
+        /// been terminated there is no allocator left to return it to.
         /// </summary>
         private void dispose(bool disposing)
         {
@@ -548,7 +547,7 @@ namespace CardMaker.Common
                 GC.SuppressFinalize(this);
             }
             destroy();
-            Context.Instance.allocator_.free(response_);
+            Context.Instance?.allocator_.free(response_);
             responseLength_ = 0;
             response_ = null;
             disposed_ = true;
