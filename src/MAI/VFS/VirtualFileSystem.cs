@@ -4,6 +4,9 @@ namespace CardMaker.MAI.VFS
 
     // The shared file system (VirtualFileSystemCore.cs) bound to this namespace's interfaces.
 
+    /// <summary>
+    /// The shared pack reader, under the name FileSystem calls here.
+    /// </summary>
     public class VFSPack : CardMaker.Common.VFS.VFSPack
     {
     }
