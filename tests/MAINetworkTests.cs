@@ -38,9 +38,11 @@ namespace CardMaker.Tests {
 
 		public void Dispose() {
 			FrameDriver.Reset();
-			// The cabinet's backup memory as a fresh run finds it, so the day this session reported
-			// stays unreported for the next test.
-			((System.Collections.IDictionary)typeof(AMDaemon.Backup).GetField("records_", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+			// The cabinet's backup records (setting, bookkeeping, closing time) as a fresh run finds
+			// them, so the day this session reported stays unreported for the next test.
+			for (int id = 0; id < 3; ++id) {
+				AMDaemon.Backup.ClearRecord(id);
+			}
 			Environment.SetEnvironmentVariable("AMDAEMON_SERVER_URI", null);
 			server_.Stop();
 		}
