@@ -96,7 +96,7 @@ namespace CardMaker.Tests {
 			Assert.Equal(PacketBase.State.Done, run(new PacketGetUserItem(user, ItemType.BookItem)));
 			user.endAddItems();
 			// The scene passes the MU3 session object; the supply answer marks it.
-			var mu3Context = new GameObject("MU3Context") { }.AddComponent<MU3Context>();
+			var mu3Context = new GameObject("MU3Context").AddComponent<MU3Context>();
 			Assert.Equal(PacketBase.State.Done, run(new PacketGetUserGachaSupply(mu3Context)));
 
 			var gachaContext = CommonContext.Instance.MU3GachaContext;

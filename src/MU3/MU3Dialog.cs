@@ -1317,7 +1317,7 @@ namespace CardMaker.MU3 {
 
 
             // The message depends on whether any cards were drawn and on whether there are two
-            // buttons. The two-button versions use the jewel-reset texts.
+            // buttons. The two-button versions ask for a confirmation.
             TextID nextJewelReset = printNum <= 0 ? (numButtons < 2 ? TextID.NoPrints : TextID.AskNoPrints) :
                                                     (numButtons < 2 ? TextID.Prints : TextID.AskPrints);
 
