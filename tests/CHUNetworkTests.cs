@@ -157,9 +157,8 @@ namespace CardMaker.Tests {
 				int[] cancelled = states.Skip(1).Select(state => state.orderId).ToArray();
 				run(new PacketUpsertUserPrintCancel(cancelled));
 				run(new PacketGetUserCardPrintError());
-				for (int i = 0; user_.RecoveryPrintInfo.getCardByIndex(i) != null; ++i) {
-					Assert.DoesNotContain(user_.RecoveryPrintInfo.getCardByIndex(i).orderId, cancelled);
-				}
+				// Neither the printed card nor the cancelled ones are left to recover.
+				Assert.Null(user_.RecoveryPrintInfo.getCardByIndex(0));
 				common_.PrintLib.requestTerminate();
 			} finally {
 				if (Directory.Exists(prints)) Directory.Delete(prints, true);

@@ -245,6 +245,8 @@ namespace TitleServer
 						var state = req["userCardPrintState"].DeepClone().AsObject();
 						var old = arr(user, "userCardPrintStateList").FirstOrDefault(s => L(s["orderId"]) == L(state["orderId"]));
 						if (old == null) return code(0);
+						// The souls are paid for this order's print, so it is no longer pending.
+						state["hasCompleted"] = true;
 						put(arr(user, "userCardPrintStateList"), state, "orderId");
 						foreach (var item in (req["userItemList"] as JsonArray ?? new JsonArray())) put(arr(user, "userItemList"), item.DeepClone(), "itemKind", "itemId");
 						return done(api);
