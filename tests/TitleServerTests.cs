@@ -105,7 +105,7 @@ public class TitleServerTests : System.IDisposable
 		var connect = new CardMaker.Common.GetGameConnect();
 		Assert.True(query("", connect));
 		string root = "http://127.0.0.1:" + server_.Port + "/";
-		// modelKind as PacketGetGameConnect reads it: Chunithm, Maimai, Ongeki.
+		// modelKind as PacketGetGameConnect reads it: CHU, MAI, MU3.
 		Assert.Equal(new[] { root + "chu/", root + "mai/", root + "mu3/" },
 			connect.response_.gameConnectList.OrderBy(c => c.modelKind).Select(c => c.titleUri).ToArray());
 	}

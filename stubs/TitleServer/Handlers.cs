@@ -277,7 +277,7 @@ namespace TitleServer
 					return new JsonObject { ["gameSetting"] = data_["gameSetting"].DeepClone(), ["isDumpUpload"] = false, ["isAou"] = false };
 				case "GetGameConnectApi":
 					{
-						// modelKind as the client counts it: 0 Chunithm, 1 Maimai, 2 Ongeki.
+						// modelKind as the client counts it: 0 CHU, 1 MAI, 2 MU3.
 						var list = new JsonArray();
 						foreach (var (kind, path) in new[] { (0, "chu/"), (1, "mai/"), (2, "mu3/") })
 						{

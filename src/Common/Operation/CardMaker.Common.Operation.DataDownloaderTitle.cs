@@ -5,7 +5,7 @@ using CardMaker.Common;
 namespace CardMaker.Common.Operation
 {
 /// <summary>
-/// Keeps the Ongeki server marked online with its ping.
+/// Keeps the MU3 server marked online with its ping.
 /// </summary>
 public class DataDownloaderMU3 : DataDownloader
 {
@@ -16,7 +16,7 @@ public class DataDownloaderMU3 : DataDownloader
 }
 
 /// <summary>
-/// Keeps the Chunithm server marked online with its ping.
+/// Keeps the CHU server marked online with its ping.
 /// </summary>
 public class DataDownloaderCHU : DataDownloader
 {
@@ -27,7 +27,7 @@ public class DataDownloaderCHU : DataDownloader
 }
 
 /// <summary>
-/// Keeps the maimai server marked online with its ping.
+/// Keeps the MAI server marked online with its ping.
 /// </summary>
 public class DataDownloaderMAI : DataDownloader
 {

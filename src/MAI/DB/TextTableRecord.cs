@@ -1,7 +1,7 @@
 namespace CardMaker.MAI.DB
 {
     /// <summary>
-    /// maimai CardMaker用 ID定義
+    /// MAI用 ID定義
     /// textテーブルデータの単品
     /// </summary>
     public class TextTableRecord
