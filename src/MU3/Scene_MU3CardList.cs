@@ -248,7 +248,7 @@ namespace CardMaker.MU3
             Utility.unloadUnusedAssets();
             mode_ = new Mode<Scene_MU3CardList, State>(this);
             CommonContext context = CommonContext.Instance;
-            context.playBGM(Sound.SoundManager.Project.MU3, SoundID.MU3.BGM_2);
+            context.playMusicAsBGM(Sound.SoundManager.Project.MU3, SoundID.MU3.BGM_2);
             ContextUI contextUI = context.ContextUI;
             contextUI.Background = ContextUI.BackType.No00;
             canvas_.worldCamera = contextUI.MainCamera;
