@@ -1,5 +1,7 @@
-// Stands in for the Unity engine: asset bundles. A bundle here is a folder of pictures named by asset; a bundle file of the engine's own format cannot be read.
+// Stands in for the Unity engine: asset bundles. A bundle here is a zip archive of pictures named by asset; a bundle file of the engine's own format cannot be read.
+using System;
 using System.IO;
+using System.IO.Compression;
 
 namespace UnityEngine
 {
@@ -12,7 +14,7 @@ namespace UnityEngine
 		/// <summary>Opens the bundle at the path; null when nothing is there.</summary>
 		public static AssetBundle LoadFromFile(string path)
 		{
-			if (!File.Exists(path) && !Directory.Exists(path))
+			if (!File.Exists(path))
 			{
 				Debug.LogError("Unable to open archive file: " + path);
 				return null;
@@ -27,17 +29,18 @@ namespace UnityEngine
 			return request;
 		}
 
-		/// <summary>A picture (png, jpg) of that name in the bundle folder, as a Texture2D; null when there is none.</summary>
+		/// <summary>The picture (png, jpg) in the archive whose name without extension is the asset name (in any case), as a Texture2D; null when there is none.</summary>
 		public Object LoadAsset(string name)
 		{
-			if (!Directory.Exists(path_)) return null;
-			foreach (string ext in new[] { "", ".png", ".jpg", ".jpeg" })
-			{
-				string file = Path.Combine(path_, name + ext);
-				if (!File.Exists(file)) continue;
-				var tex = new Texture2D(2, 2) { name = Path.GetFileNameWithoutExtension(file) };
-				if (tex.LoadImage(File.ReadAllBytes(file))) return tex;
-			}
+			using (ZipArchive zip = ZipFile.OpenRead(path_))
+				foreach (ZipArchiveEntry entry in zip.Entries)
+				{
+					if (!string.Equals(Path.GetFileNameWithoutExtension(entry.FullName), name, StringComparison.OrdinalIgnoreCase)) continue;
+					var data = new MemoryStream();
+					using (Stream stream = entry.Open()) stream.CopyTo(data);
+					var tex = new Texture2D(2, 2) { name = name };
+					if (tex.LoadImage(data.ToArray())) return tex;
+				}
 			return null;
 		}
 
