@@ -398,7 +398,7 @@ public class SurfboardCast : Graphic {
           if (Layer3D) {
             if (canvas != null && canvas.worldCamera != null) {
               Camera cam = canvas.worldCamera;
-              // Plane billboarding turns the element's -Z normal onto the camera's facing
+              // Screen billboarding turns the element's -Z normal onto the camera's facing
               // direction, then removes the parent transform's rotation.
               Vector3 rot = cam.transform.rotation * Normal;
               Quaternion r = Quaternion.FromToRotation(Normal, rot);

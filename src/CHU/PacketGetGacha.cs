@@ -30,7 +30,7 @@ namespace CardMaker.CHU
 
 		public string serialize()
 		{
-			return NetPacketSerialize.toJson(this);
+			return NetPacketSerialize.toJson<GameGacha>(this);
 		}
 		public static GameGacha deserialize(string str)
 		{
@@ -51,7 +51,7 @@ namespace CardMaker.CHU
 
 		public string serialize()
 		{
-			return CardMaker.Common.NetPacketSerialize.toJson(this);
+			return CardMaker.Common.NetPacketSerialize.toJson<GetGameGachaRequest>(this);
 		}
 		public static GetGameGachaRequest deserialize(string str)
 		{
@@ -70,7 +70,7 @@ namespace CardMaker.CHU
 
 		public string serialize()
 		{
-			return CardMaker.Common.NetPacketSerialize.toJson(this);
+			return CardMaker.Common.NetPacketSerialize.toJson<GetGameGachaResponse>(this);
 		}
 		public static GetGameGachaResponse deserialize(string str)
 		{

@@ -22,7 +22,7 @@ namespace CardMaker.CHU
 
 		public string serialize()
 		{
-			return NetPacketSerialize.toJson(this);
+			return NetPacketSerialize.toJson<GameGachaCard>(this);
 		}
 		public static GameGachaCard deserialize(string str)
 		{
@@ -43,7 +43,7 @@ namespace CardMaker.CHU
 
 		public string serialize()
 		{
-			return CardMaker.Common.NetPacketSerialize.toJson(this);
+			return CardMaker.Common.NetPacketSerialize.toJson<GetGameGachaCardRequest>(this);
 		}
 		public static GetGameGachaCardRequest deserialize(string str)
 		{
@@ -65,7 +65,7 @@ namespace CardMaker.CHU
 
 		public string serialize()
 		{
-			return CardMaker.Common.NetPacketSerialize.toJson(this);
+			return CardMaker.Common.NetPacketSerialize.toJson<GetGameGachaCardResponse>(this);
 		}
 		public static GetGameGachaCardResponse deserialize(string str)
 		{

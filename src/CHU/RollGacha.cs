@@ -15,7 +15,7 @@ namespace CardMaker.CHU
 
         public string serialize()
         {
-            return NetPacketSerialize.toJson(this);
+            return NetPacketSerialize.toJson<RollGachaRequest>(this);
         }
 
         public static RollGachaRequest deserialize(string str)
@@ -32,7 +32,7 @@ namespace CardMaker.CHU
 
         public string serialize()
         {
-            return NetPacketSerialize.toJson(this);
+            return NetPacketSerialize.toJson<RollGachaResponse>(this);
         }
 
         public static RollGachaResponse deserialize(string str)

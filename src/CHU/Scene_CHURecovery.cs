@@ -597,12 +597,12 @@ namespace CardMaker.CHU
 		{
 			switch( state)
 			{
-			// Until the load completes the state stays at End, so this scene is not unloaded.
-			case SceneLoader.State_Preload:
+			// On a load error the state stays at End, so this scene is not unloaded.
+			case (int)SceneLoader.ResultCode.Error:
 				// エラー
 				break;
 
-			case SceneLoader.State_Completed:
+			case (int)SceneLoader.ResultCode.Ok:
 				mode_.set( State.GameEnd);
 				break;
 			}

@@ -54,7 +54,7 @@ namespace CardMaker.CHU
 
         public string serialize()
         {
-            return NetPacketSerialize.toJson(this);
+            return NetPacketSerialize.toJson<CMUpsertUserGacha>(this);
         }
 
         public static CMUpsertUserGacha deserialize(string str)
@@ -99,7 +99,7 @@ namespace CardMaker.CHU
 
         public string serialize()
         {
-            return NetPacketSerialize.toJson(this);
+            return NetPacketSerialize.toJson<UpsertUserGachaRequest>(this);
         }
 
         public static UpsertUserGachaRequest deserialize(string str)
@@ -117,7 +117,7 @@ namespace CardMaker.CHU
 
         public string serialize()
         {
-            return NetPacketSerialize.toJson(this);
+            return NetPacketSerialize.toJson<UpsertUserGachaResponse>(this);
         }
 
         public static UpsertUserGachaResponse deserialize(string str)

@@ -28,7 +28,7 @@ namespace CardMaker.CHU
 
         public string serialize()
         {
-            return NetPacketSerialize.toJson(this);
+            return NetPacketSerialize.toJson<UserPrintReserve>(this);
         }
 
         public static UserPrintReserve deserialize(string str)
@@ -90,7 +90,7 @@ namespace CardMaker.CHU
 
         public string serialize()
         {
-            return NetPacketSerialize.toJson(this);
+            return NetPacketSerialize.toJson<UserPrintDetail>(this);
         }
 
         public static UserPrintDetail deserialize(string str)
@@ -111,7 +111,7 @@ namespace CardMaker.CHU
 
         public string serialize()
         {
-            return NetPacketSerialize.toJson(this);
+            return NetPacketSerialize.toJson<UpsertUserPrintRequest>(this);
         }
 
         public static UpsertUserPrintRequest deserialize(string str)
@@ -130,7 +130,7 @@ namespace CardMaker.CHU
 
         public string serialize()
         {
-            return NetPacketSerialize.toJson(this);
+            return NetPacketSerialize.toJson<UpsertUserPrintResponse>(this);
         }
 
         public static UpsertUserPrintResponse deserialize(string str)

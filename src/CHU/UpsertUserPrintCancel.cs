@@ -16,7 +16,7 @@ namespace CardMaker.CHU
 
         public string serialize()
         {
-            return NetPacketSerialize.toJson(this);
+            return NetPacketSerialize.toJson<UpsertUserPrintCancelRequest>(this);
         }
 
         public static UpsertUserPrintCancelRequest deserialize(string str)
@@ -33,7 +33,7 @@ namespace CardMaker.CHU
 
         public string serialize()
         {
-            return NetPacketSerialize.toJson(this);
+            return NetPacketSerialize.toJson<UpsertUserPrintCancelResponse>(this);
         }
 
         public static UpsertUserPrintCancelResponse deserialize(string str)

@@ -18,7 +18,7 @@ namespace CardMaker.CHU
 
         public string serialize()
         {
-            return NetPacketSerialize.toJson(this);
+            return NetPacketSerialize.toJson<UpsertUserPrintSubtractRequest>(this);
         }
 
         public static UpsertUserPrintSubtractRequest deserialize(string str)
@@ -35,7 +35,7 @@ namespace CardMaker.CHU
 
         public string serialize()
         {
-            return NetPacketSerialize.toJson(this);
+            return NetPacketSerialize.toJson<UpsertUserPrintSubtractResponse>(this);
         }
 
         public static UpsertUserPrintSubtractResponse deserialize(string str)

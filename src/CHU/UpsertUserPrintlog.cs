@@ -64,7 +64,7 @@ namespace CardMaker.CHU
 
         public string serialize()
         {
-            return NetPacketSerialize.toJson(this);
+            return NetPacketSerialize.toJson<UserPrintlog>(this);
         }
 
         public static UserPrintlog deserialize(string str)
@@ -83,7 +83,7 @@ namespace CardMaker.CHU
 
         public string serialize()
         {
-            return NetPacketSerialize.toJson(this);
+            return NetPacketSerialize.toJson<UpsertUserPrintlogRequest>(this);
         }
 
         public static UpsertUserPrintlogRequest deserialize(string str)
@@ -102,7 +102,7 @@ namespace CardMaker.CHU
 
         public string serialize()
         {
-            return NetPacketSerialize.toJson(this);
+            return NetPacketSerialize.toJson<UpsertUserPrintlogResponse>(this);
         }
 
         public static UpsertUserPrintlogResponse deserialize(string str)

@@ -405,11 +405,11 @@ namespace CardMaker.MAI {
         public void endAllDialog()
         {
             if (dialog_ != null) {
-                dialog_.end(clearCallback: true);
+                dialog_.end(clearCallback:true);
                 dialog_ = null;
             }
             if (previewDialog_!=null) {
-                previewDialog_.end(clearCallback: true);
+                previewDialog_.end(clearCallback:true);
                 previewDialog_ = null;
             }
         }
@@ -1463,7 +1463,7 @@ namespace CardMaker.MAI {
         private void DispCardPreview_Term() 
         {
             if (previewDialog_!=null) {
-                previewDialog_.end(clearCallback: true);
+                previewDialog_.end(clearCallback:true);
                 previewDialog_ = null;
             }
         }
@@ -1477,7 +1477,7 @@ namespace CardMaker.MAI {
         void closePreviewDialog()
         {
             if (previewDialog_!=null) {
-                previewDialog_.end(clearCallback: true);
+                previewDialog_.end(clearCallback:true);
                 previewDialog_ = null;
             }
             // Closing the preview returns to chara selection. ProcSelectChara_Init then runs again

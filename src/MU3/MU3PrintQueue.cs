@@ -421,7 +421,7 @@ public class MU3PrintQueue : MonoBehaviour
 			}
 			return;
 		}
-		// addRequest is retried every frame until it returns Ok.
+		// addRequest is retried every frame until it returns Success.
 		if (PrintLib.Result.Success == PrintLib.addRequest(out future_, query_.printQuery_)) {
 			mode_.set(State.Print);
 		}

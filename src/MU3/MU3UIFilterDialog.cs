@@ -301,7 +301,7 @@ namespace CardMaker.MU3
                     // Turns off any other lit button so only the picked value stays on.
                     if (selectedValue_ != (int)buttons[i].Value)
                     {
-                        buttons[i].set(false, false);
+                        buttons[i].set(false);
                     }
                 }
             }

@@ -60,7 +60,7 @@ namespace CardMaker.MU3
 				disabledNotice_.gameObject.SetActive(value);
 				if (null != animator_)
 				{
-					animator_.SetInteger(CommonStatic.AnimID_State, value ? 4 : 1);
+					animator_.SetInteger(CommonStatic.AnimID_State, value ? State_Disable : State_Enable);
 				}
 			}
 		}

@@ -342,8 +342,8 @@ namespace CardMaker.MU3
       bool flag1 = num1 == 0 && userGacha.UseSelectPoint > 0;
       bool flag2 = gacha.IsCeiling && !flag1;
       MU3UIGachaSelectPoint.State state1 = flag2 ? MU3UIGachaSelectPoint.State.Display : MU3UIGachaSelectPoint.State.Hide;
-      // A value of 2 means points were already used. Otherwise the state is Recieving for a
-      // ceiling draw and CanNotGet for any other.
+      // A value of 2 means points were already used. Otherwise the state is Display for a
+      // ceiling draw and Hide for any other.
       MU3UIGachaSelectPoint.State state = (MU3UIGachaSelectPoint.State) (flag1 ? 2 : (int) state1);
       int num2 = num1 != 0 ? 0 : userGacha.SelectPoint;
       int maxSelectPoint = gacha.MaxSelectPoint;

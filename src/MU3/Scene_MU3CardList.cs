@@ -948,13 +948,13 @@ namespace CardMaker.MU3
         {
             switch (state)
             {
-                case SceneLoader.State_Preload:
+                case (int) SceneLoader.LoadState.Start:
                 {
                     mode_.@set(State.Load);
                     footer_.end();
                     break;
                 }
-                case SceneLoader.State_Completed:
+                case (int) SceneLoader.LoadState.End:
                 {
                     mode_.@set(State.End);
                     break;
@@ -966,13 +966,13 @@ namespace CardMaker.MU3
         {
             switch (state)
             {
-                case SceneLoader.State_Preload:
+                case (int) SceneLoader.LoadState.Start:
                 {
                     mode_.@set(State.Load);
                     footer_.end();
                     break;
                 }
-                case SceneLoader.State_Completed:
+                case (int) SceneLoader.LoadState.End:
                 {
                     mode_.@set(State.GameEnd);
                     break;

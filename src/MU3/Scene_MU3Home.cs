@@ -1066,7 +1066,7 @@ namespace CardMaker.MU3
                         //1は「ゲームを続ける」
                         topMenuHeader_.Enable = true;
                         // Continuing re-enables whichever page the header currently shows, with
-                        // LogoLeft meaning the top page.
+                        // State_Top meaning the top page.
                         if (topMenuHeader_.State == MU3_Topmenu_Header.State_Top)
                         {
                             topMenuTop_.Enable = true;

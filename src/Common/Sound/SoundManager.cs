@@ -597,7 +597,7 @@ namespace CardMaker.Common.Sound
         private Dictionary<AisacID, AisacControl> _globalAisacControls = new Dictionary<AisacID, AisacControl>();
 
         /// <summary>
-        /// Alert cues of the MU3 bank that the Aime dialog plays.
+        /// Alert cues of the MU3 bank that CommonAimeDialog plays.
         /// </summary>
         public enum UI : uint
         {
