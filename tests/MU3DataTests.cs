@@ -31,7 +31,7 @@ namespace CardMaker.Tests {
 			CardData card = manager.getCard(100002);
 			Assert.Equal(1002, card.CharaID.id);
 			Assert.Equal(RarityType.R, card.Rarity);
-			Assert.Equal(9, card.LevelParam.Count);
+			Assert.Equal(10, card.LevelParam.Count);
 			Assert.Equal(1001, manager.getCard(100001).CharaID.id);
 			Assert.Equal("Chara 1002", manager.getChara(1002).Name.str);
 			Assert.Equal(1, manager.getSkill(card, false).GetID());

@@ -8,7 +8,7 @@ namespace CardMaker.Tests {
 
 	/// <summary>
 	/// The MU3 card rules the card list, gacha and print screens rest on, for card 100002 of the
-	/// shipped data (rarity R, powers 100 150 160 170 180 190 210 230 250 at levels 1 50 55 60 65 70 80 90 100).
+	/// shipped data (rarity R, powers 100 150 160 170 180 190 210 230 250 at levels 1 50 55 60 65 70 80 90 100, and 270 after full awakening).
 	/// </summary>
 	[Collection("Engine")]
 	public class MU3RulesTests : IDisposable {
@@ -54,7 +54,7 @@ namespace CardMaker.Tests {
 			// Full awakening takes the last power whatever the level, and cannot come twice.
 			card.ChoKaikaDate = DateTime.Now;
 			Assert.Equal(2, card.AwakeNo);
-			Assert.Equal(250, card.Power);
+			Assert.Equal(270, card.Power);
 			Assert.False(card.IsEnableChoKaika);
 			Assert.True(card.IsKaikaInThisTime && card.IsChoKaikaInThisTime);
 		}
