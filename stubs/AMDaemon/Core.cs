@@ -19,6 +19,9 @@ namespace AMDaemon
         {
             if (!IsReady) {
                 executeCount_++;
+                if (IsReady) {
+                    global::System.Console.WriteLine("AMDaemon: ready");
+                }
                 return;
             }
             foreach (AimeUnit unit in Aime.Units) {

@@ -164,6 +164,7 @@ namespace UnityEngine.SceneManagement
 		{
 			if (mode == LoadSceneMode.Single)
 				foreach (int h in order_.ToArray()) Unload(h);
+			Debug.Log("Scene loaded: " + sceneName);
 			int handle = NewScene(sceneName);
 			if (mode == LoadSceneMode.Single || !scenes_.ContainsKey(active_)) active_ = handle;
 			int outer = loading_;
