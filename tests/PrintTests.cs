@@ -9,7 +9,8 @@ using Xunit;
 
 namespace CardMaker.Tests {
 
-	// One class: the printer stand-in is one device, so its tests run one after another.
+	// The printer stand-in is one device, shared with the title tests that print: these run in the engine collection, one at a time.
+	[Collection("Engine")]
 	public class PrintTests : IDisposable {
 
 		readonly string dir_ = Path.Combine(Path.GetTempPath(), "prints-" + Guid.NewGuid().ToString("N"));
