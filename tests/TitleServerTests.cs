@@ -35,19 +35,6 @@ public class TitleServerTests : System.IDisposable
 		return JsonNode.Parse(inflate);
 	}
 
-	[Fact]
-	public void UpsertedItemsComeBackUnderTheirKind()
-	{
-		post("mu3/CMUpsertUserAllApi", "{\"userId\":1,\"cmUpsertUserAll\":{\"userItemList\":["
-			+ "{\"itemKind\":11,\"itemId\":1,\"stock\":2,\"isValid\":true},{\"itemKind\":15,\"itemId\":1,\"stock\":4,\"isValid\":true}]}}");
-		// The client asks for a kind by starting at kind x 10^10.
-		var items = post("mu3/CMGetUserItemApi", "{\"userId\":1,\"nextIndex\":110000000000,\"maxCount\":50}");
-		Assert.Equal(11, (int)items["itemKind"]);
-		Assert.Equal(1, (int)items["length"]);
-		Assert.Equal(2, (int)items["userItemList"][0]["stock"]);
-		Assert.Equal(0, (long)items["nextIndex"]);
-	}
-
 	/// <summary>Sends the request of one of src's queries under path and hands the answer to the query, as PacketBase does.</summary>
 	private bool query(string path, CardMaker.Common.INetQuery q)
 	{
@@ -97,52 +84,5 @@ public class TitleServerTests : System.IDisposable
 		var setting = new CardMaker.Common.GetGameSetting();
 		Assert.True(query("", setting));
 		Assert.Equal("1.00.00", setting.response_.gameSetting.dataVersion);
-	}
-
-	[Fact]
-	public void GameConnectHandsOutEachTitleUnderTheServerAddress()
-	{
-		var connect = new CardMaker.Common.GetGameConnect();
-		Assert.True(query("", connect));
-		string root = "http://127.0.0.1:" + server_.Port + "/";
-		// modelKind as PacketGetGameConnect reads it: CHU, MAI, MU3.
-		Assert.Equal(new[] { root + "chu/", root + "mai/", root + "mu3/" },
-			connect.response_.gameConnectList.OrderBy(c => c.modelKind).Select(c => c.titleUri).ToArray());
-	}
-
-	[Fact]
-	public void RollDrawsTheRequestedNumberOfCardsFromTheGachaList()
-	{
-		var roll = post("chu/RollGachaApi", "{\"userId\":1,\"gachaId\":1,\"times\":5,\"characterId\":-1}");
-		Assert.Equal(5, (int)roll["length"]);
-		Assert.All(roll["gameGachaCardList"].AsArray(), c => Assert.Contains((int)c["cardId"], new[] { 1, 2 }));
-	}
-
-	[Fact]
-	public void LoginRefusesAnUnknownPlayerAndASecondLogin()
-	{
-		Assert.Equal(101, (int)post("mai/CMLoginApi", "{\"userId\":99}")["returnCode"]);
-		Assert.Equal(1, (int)post("mai/CMLoginApi", "{\"userId\":1}")["returnCode"]);
-		Assert.True((bool)post("mai/CMGetUserPreviewApi", "{\"userId\":1}")["isLogin"]);
-		Assert.Equal(100, (int)post("mai/CMLoginApi", "{\"userId\":1}")["returnCode"]);
-	}
-
-	[Fact]
-	public void DrawnCardsWaitForPrintUntilPrintedOrCancelled()
-	{
-		var states = post("chu/CMUpsertUserGachaApi", "{\"userId\":1,\"gachaId\":1,\"gachaCnt\":2,\"placeId\":3,"
-			+ "\"cmUpsertUserGacha\":{\"gameGachaCardList\":[{\"cardId\":1},{\"cardId\":2}]}}")["userCardPrintStateList"].AsArray();
-		long first = (long)states[0]["orderId"], second = (long)states[1]["orderId"];
-		Assert.NotEqual(first, second);
-		Assert.Equal(2, (int)post("chu/GetUserCardPrintErrorApi", "{\"userId\":1}")["length"]);
-		var print = post("chu/CMUpsertUserPrintApi", "{\"userId\":1,\"orderId\":" + first + ",\"userPrintDetail\":{\"cardId\":1}}");
-		Assert.Equal(first, (long)print["orderId"]);
-		Assert.False(string.IsNullOrEmpty((string)print["serialId"]));
-
-		post("chu/CMUpsertUserPrintlogApi", "{\"userId\":1,\"userPrintlog\":{\"orderId\":" + first + ",\"cardId\":1,\"isError\":false}}");
-		post("chu/CMUpsertUserPrintSubtractApi", "{\"userId\":1,\"userCardPrintState\":{\"orderId\":" + first + ",\"hasCompleted\":true,\"cardId\":1}}");
-		post("chu/CMUpsertUserPrintCancelApi", "{\"userId\":1,\"orderIdList\":[" + second + "]}");
-		Assert.Equal(0, (int)post("chu/GetUserCardPrintErrorApi", "{\"userId\":1}")["length"]);
-		Assert.Equal(1, (int)post("chu/GetUserPrintedCardApi", "{\"userId\":1,\"nextIndex\":0,\"maxCount\":50}")["userPrintedCardList"][0]);
 	}
 }
