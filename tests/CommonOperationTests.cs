@@ -26,8 +26,14 @@ namespace CardMaker.Tests {
 			try {
 				FrameDriver.Reset();
 				CommonStatic.initialize();
+				// Today's bookkeeping as a fresh run finds it, so only this test's coins are on it.
+				AMDaemon.Backup.ClearRecord(1);
 				CommonContext context = new GameObject("CommonContext").AddComponent<CommonContext>();
 				OperationManager operation = context.OperationManager;
+				while (!context.AMManager.IsReady) {
+					FrameDriver.Step();
+				}
+				Assert.True(AMDaemon.Credit.InsertCoin(0, 5));
 				Func<bool> uploaded = () => null != stored(server, "clientSettings") && null != stored(server, "clientBookkeepings");
 				Stopwatch watch = Stopwatch.StartNew();
 				while (watch.ElapsedMilliseconds < 10000 && !(operation.WasDownloadSuccessOnce && operation.IsAliveTitleAll && uploaded())) {
@@ -51,6 +57,37 @@ namespace CardMaker.Tests {
 				JsonNode bookkeeping = post(root + "GetClientBookkeepingApi", "{\"placeId\":" + AMDaemon.Allnet.Auth.LocationId + "}");
 				Assert.Equal(1, (int)bookkeeping["length"]);
 				Assert.Equal(NetPacketUtil.toString(DateTime.Now.Date), (string)bookkeeping["clientBookkeepingList"][0]["updateDate"]);
+				// The coins put in are booked as credits, on the day and in total, and uploaded.
+				Assert.Equal(5u, (uint)bookkeeping["clientBookkeepingList"][0]["coinCredit"]);
+				Assert.Equal(5u, (uint)bookkeeping["clientBookkeepingList"][0]["totalCredit"]);
+				Assert.Equal(5u, context.AMManager.Backup.Bookkeep.TotalLog.coinCredit);
+			} finally {
+				CommonContext.Instance?.AMManager.Credit.payGameCost(CardMaker.Common.AM.Credit.GameCost.Credit1, CommonContext.Instance.AMManager.Credit.Count);
+				FrameDriver.Reset();
+				Environment.SetEnvironmentVariable("AMDAEMON_SERVER_URI", null);
+				server.Stop();
+			}
+		}
+
+		[Fact]
+		public void WithTheServerUpAndNoClosingTimeNearTheAttractScreenIsOpen() {
+			TitleServer.Server server = TitleServer.Server.Start();
+			Environment.SetEnvironmentVariable("AMDAEMON_SERVER_URI", "http://127.0.0.1:" + server.Port + "/");
+			try {
+				FrameDriver.Reset();
+				CommonStatic.initialize();
+				CommonContext context = new GameObject("CommonContext").AddComponent<CommonContext>();
+				Stopwatch watch = Stopwatch.StartNew();
+				while (watch.ElapsedMilliseconds < 10000 && !context.OperationManager.WasDownloadSuccessOnce) {
+					FrameDriver.Step();
+					Thread.Sleep(2);
+				}
+				Assert.True(context.OperationManager.IsAuthGood);
+				// The closing panel of Scene_Advertise, with the text its prefab holds.
+				CommonClosing closing = new GameObject("CommonClosing").AddComponent<CommonClosing>();
+				typeof(CommonClosing).GetField("text_", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(closing, closing.gameObject.AddComponent<TMPro.TextMeshProUGUI>());
+				closing.update();
+				Assert.Equal(CommonClosing.State.Open, closing.Current);
 			} finally {
 				FrameDriver.Reset();
 				Environment.SetEnvironmentVariable("AMDAEMON_SERVER_URI", null);

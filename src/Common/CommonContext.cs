@@ -314,7 +314,6 @@ namespace CardMaker.Common
         public void clear()
         {
             stopBGM();
-            contextUI_ = null;
             Game = CommonStatic.Game.None;
             enableTestMode_ = true;
         }

@@ -325,8 +325,9 @@ namespace CardMaker.Common
         }
 
         /// <summary>
-        /// Picks the file in printer_firmware whose name ends in _APP_Ver&lt;hex&gt;.bin with the
-        /// highest version, e.g. x_APP_Ver0102.bin beats x_APP_Ver00FF.bin (0x102 = 258 over 255).
+        /// Picks the file in printer_firmware whose name ends in _APP_Ver&lt;digits&gt;.bin with the
+        /// highest version, the digits read as hex, e.g. x_APP_Ver0102.bin beats x_APP_Ver0099.bin
+        /// (0x102 = 258 over 153); a name with hex letters, such as x_APP_Ver00FF.bin, is not picked.
         /// </summary>
         private string getRFIDAppFirmFile(out uint version)
         {

@@ -22,7 +22,7 @@ namespace AMDaemon.Allnet
 
         public static bool IsAvailable { get { return Auth.IsGood; } }
 
-        public static bool IsReporting { get { return Auth.IsGood; } }
+        public static bool IsReporting { get { return false; } }
 
         public static AccountingUnit[] Players { get { return players_; } }
     }

@@ -1,4 +1,4 @@
-// Stand-in for AMDaemon.Credit: coin configuration, credits of player 0 and coin bookkeeping. Starts with no credit and not free play; only a test's InsertCoin adds coins.
+// Stand-in for AMDaemon.Credit: coin configuration, coin blocker, credits of player 0 and coin bookkeeping. Starts with no credit and not free play; only a test's InsertCoin adds coins.
 namespace AMDaemon
 {
     public sealed class CreditConfig
@@ -71,10 +71,13 @@ namespace AMDaemon
 
         public static CreditBookkeeping Bookkeeping { get { return bookkeeping_; } }
 
-        /// <summary>A test's coins dropped into a coin slot (0 or 1) for player 0; none go in past MaxCredit.</summary>
+        /// <summary>Whether the coin blocker shuts the coin slots.</summary>
+        public static bool IsCoinBlocked { get; set; }
+
+        /// <summary>A test's coins dropped into a coin slot (0 or 1) for player 0; none go in while blocked or past MaxCredit.</summary>
         public static bool InsertCoin(int slot, int count)
         {
-            if (!addCoin(count)) {
+            if (IsCoinBlocked || !addCoin(count)) {
                 return false;
             }
             bookkeeping_.Coins[slot] += (uint)count;

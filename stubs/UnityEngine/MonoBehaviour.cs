@@ -26,6 +26,7 @@ namespace UnityEngine
 				if (!registered_) { registered_ = true; FrameDriver.Register(this); }
 				FrameDriver.Call(this, "Awake");
 				if (destroyed_) return;
+				active = gameObject_.activeInHierarchy;
 			}
 			bool want = active && enabled && awoken_;
 			if (want && !enabledState_)

@@ -96,7 +96,7 @@ namespace CardMaker.Common.AM
 
             jvs_ = new JVS();
             backup_ = new Backup();
-            credit_ = new Credit();
+            credit_ = new Credit(backup_.Bookkeep);
             coinBlocker_ = new CoinBlocker();
             accounting_ = new Accounting();
             delivery_ = new Delivery();

@@ -60,6 +60,16 @@ namespace CardMaker.Common.AM
             }
         }
 
+        public void addCredit(uint coinCredit, uint emoneyCredit)
+        {
+            foreach (DailyLog log in change())
+            {
+                log.coinCredit += coinCredit;
+                log.emoneyCredit += emoneyCredit;
+                log.totalCredit += coinCredit + emoneyCredit;
+            }
+        }
+
         public void addUseCredit(CommonStatic.Game game, uint credit)
         {
             foreach (DailyLog log in change())

@@ -19,6 +19,7 @@ namespace CardMaker.Common.AM
             CommonContext context = ContextBase<CommonContext>.Instance;
             bool acceptable = (null == context || null == context.OperationManager || context.OperationManager.isCoinAcceptable());
             IsBlocked = IsBlockedInTestMode || !acceptable;
+            AMDaemon.Credit.IsCoinBlocked = IsBlocked;
         }
 
         public void terminate()

@@ -16,13 +16,46 @@ namespace CardMaker.Common.AM
         }
 
         int payed_;
+        Bookkeep bookkeep_;
+        uint coinCredit_;
+        uint emoneyCredit_;
 
-        public Credit()
+        /// <summary>
+        /// Credits the daemon takes in from now on are counted into the bookkeeping.
+        /// </summary>
+        public Credit(Bookkeep bookkeep)
         {
+            bookkeep_ = bookkeep;
+            coinCredit_ = CoinCredit;
+            emoneyCredit_ = EMoneyCredit;
         }
 
+        /// <summary>
+        /// Counts the credits taken in since the last frame; after the daemon's coin counts are
+        /// cleared, they count from zero again.
+        /// </summary>
         public void execute()
         {
+            uint coin = CoinCredit;
+            uint emoney = EMoneyCredit;
+            uint newCoin = (coinCredit_ <= coin) ? coin - coinCredit_ : coin;
+            uint newEMoney = (emoneyCredit_ <= emoney) ? emoney - emoneyCredit_ : emoney;
+            coinCredit_ = coin;
+            emoneyCredit_ = emoney;
+            if (0 < newCoin || 0 < newEMoney)
+            {
+                bookkeep_.addCredit(newCoin, newEMoney);
+            }
+        }
+
+        static uint CoinCredit
+        {
+            get { return (AMDaemon.Credit.Bookkeeping.Coins[0] + AMDaemon.Credit.Bookkeeping.Coins[1]) / (uint)AMDaemon.Credit.Config.CoinToCredit; }
+        }
+
+        static uint EMoneyCredit
+        {
+            get { return AMDaemon.Credit.Bookkeeping.EMoneyCoin / (uint)AMDaemon.Credit.Config.CoinToCredit; }
         }
 
         public void terminate()
