@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using CardMaker.Common;
+using CardMaker.MU3;
+using CardMaker.MU3.DB;
 using UnityEngine;
 using Xunit;
 
@@ -75,6 +77,20 @@ namespace CardMaker.Tests {
 			Assert.Null(db.load("no_such_bundle", "Shared"));
 			Assert.NotNull(db.load("ui_cmn_logo_ongeki", "UI_CMN_Logo_Ongeki"));
 			Assert.Null(db.getAssetBundle(1));
+		}
+
+		[Fact]
+		public void TheShippedMU3CardsHaveABlankPictureAndAnUnknownCardNone() {
+			Application.streamingAssetsPath = null;
+			AssetBundleDB.terminate(AssetBundleDB.Title.MU3);
+			AssetBundleDB.initialize(AssetBundleDB.Title.MU3);
+			try {
+				Assert.Equal(1, MU3ResourceManager.loadCharaCardTexture(100001, UiResourceKindID.Card).width);
+				Assert.NotNull(MU3ResourceManager.loadCharaCardImage(100002, UiResourceKindID.Card, MU3ResourceManager.UIResourceSize.S));
+				Assert.Null(MU3ResourceManager.loadCharaCardTexture(100003, UiResourceKindID.Card));
+			} finally {
+				AssetBundleDB.terminate(AssetBundleDB.Title.MU3);
+			}
 		}
 	}
 }
