@@ -114,6 +114,13 @@ namespace CardMaker.Tests {
 		}
 
 		[Fact]
+		public void AnUnknownCardHasNoPlayerData() {
+			var packet = new PacketGetUserData(new MU3User { UserID = 2 });
+			Assert.Equal(PacketBase.State.Done, run(packet));
+			Assert.False(packet.IsExistUser);
+		}
+
+		[Fact]
 		public void AGachaRollIsDrawnByTheServerAndItsUpsertSavesTheCardsAndCounters() {
 			MU3Context.create();
 			var user = login(MU3Context.Instance.User);

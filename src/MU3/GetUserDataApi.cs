@@ -118,7 +118,7 @@ namespace CardMaker.MU3 {
 	{
 		public long userId;
 		/// <summary>
-		/// userData is a class, so it can be null if the body lacks it.
+		/// userData is a class; a body without it, as for an unknown user, reads as one with default values.
 		/// </summary>
 		public UserData userData;
 		public static GetUserDataResponse create()

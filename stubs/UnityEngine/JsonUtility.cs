@@ -145,14 +145,17 @@ namespace UnityEngine
 
 		// ---- reading ----
 
+		static readonly JsonElement Empty = JsonDocument.Parse("{}").RootElement.Clone();
+
 		static void ReadObject(JsonElement el, object target, int depth)
 		{
 			if (el.ValueKind != JsonValueKind.Object || depth > MaxDepth) return;
 			foreach (FieldInfo f in Fields(target.GetType()))
 			{
-				if (!el.TryGetProperty(f.Name, out JsonElement v)) continue;
 				object current = f.GetValue(target);
-				if (TryRead(v, f.FieldType, current, depth, out object result)) f.SetValue(target, result);
+				if (el.TryGetProperty(f.Name, out JsonElement v) && TryRead(v, f.FieldType, current, depth, out object result)) f.SetValue(target, result);
+				// a serializable class the text lacks or gives as null is read as its default values, as the engine does
+				else if (current == null && IsSerializableComposite(f.FieldType)) { object made = New(f.FieldType); ReadObject(Empty, made, depth + 1); f.SetValue(target, made); }
 			}
 			(target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
 		}
