@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
 using CardMaker.Common;
 using CardMaker.MU3;
 using CardMaker.MU3.DataStudio;
@@ -17,10 +20,23 @@ namespace CardMaker.Tests {
 	[Collection("Engine")]
 	public class MU3NetworkTests : IDisposable {
 
-		readonly TitleServer.Server server_ = TitleServer.Server.Start();
+		readonly TitleServer.Server server_;
+		readonly string seed_ = Path.Combine(Path.GetTempPath(), "mu3-seed-" + Guid.NewGuid().ToString("N") + ".json");
 		readonly string savedUri_ = Environment.GetEnvironmentVariable("AMDAEMON_SERVER_URI");
 
 		public MU3NetworkTests() {
+			// The seed as shipped, with a second gacha that ended yesterday and converts select points
+			// until next week, on which the player holds 30 of them.
+			var seed = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")));
+			var ended = seed["mu3"]["gachas"][0].DeepClone();
+			ended["gachaId"] = 2;
+			ended["isCeiling"] = true;
+			ended["endDate"] = DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss");
+			ended["convertEndDate"] = DateTime.Now.AddDays(7).ToString("yyyy-MM-dd HH:mm:ss");
+			seed["mu3"]["gachas"].AsArray().Add(ended);
+			seed["mu3"]["users"]["1"]["userGachaList"].AsArray().Add(new JsonObject { ["gachaId"] = 2, ["selectPoint"] = 30, ["dailyGachaDate"] = "" });
+			File.WriteAllText(seed_, seed.ToJsonString());
+			server_ = TitleServer.Server.Start(0, seed_);
 			FrameDriver.Reset();
 			Environment.SetEnvironmentVariable("AMDAEMON_SERVER_URI", "http://127.0.0.1:" + server_.Port + "/");
 			CommonStatic.initialize();
@@ -53,6 +69,7 @@ namespace CardMaker.Tests {
 			Environment.SetEnvironmentVariable("AMDAEMON_SERVER_URI", savedUri_);
 			CommonStatic.initialize();
 			server_.Stop();
+			File.Delete(seed_);
 		}
 
 		static PacketBase.State run(PacketBase packet) {
@@ -63,6 +80,31 @@ namespace CardMaker.Tests {
 				System.Threading.Thread.Sleep(1);
 			}
 			return state;
+		}
+
+		/// <summary>
+		/// Scene_MU3Home's conversion of select points at the first login, from ConvUpsert to the state
+		/// it leads to (the screen is not started: its parts come from the scene).
+		/// </summary>
+		static string convertSelectPoints() {
+			const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+			var holder = new GameObject("Scene_MU3Home");
+			holder.SetActive(false);
+			var home = holder.AddComponent<Scene_MU3Home>();
+			Type state = typeof(Scene_MU3Home).GetNestedType("State", BindingFlags.NonPublic);
+			object mode = Activator.CreateInstance(typeof(Mode<,>).MakeGenericType(typeof(Scene_MU3Home), state), new object[] { home });
+			mode.GetType().GetMethod("set", new[] { state }).Invoke(mode, new[] { Enum.Parse(state, "ConvUpsert") });
+			serialized(home, "mode_", mode);
+			serialized(home, "localNow_", DateTime.Now);
+			Func<string> current = () => mode.GetType().GetMethod("get").Invoke(mode, null).ToString();
+			typeof(Scene_MU3Home).GetMethod("ConvUpsert_Init", Private).Invoke(home, null);
+			var watch = Stopwatch.StartNew();
+			while (current() == "ConvUpsert" && watch.ElapsedMilliseconds < 10000) {
+				typeof(Scene_MU3Home).GetMethod("ConvUpsert_Proc", Private).Invoke(home, null);
+				FrameDriver.Step();
+				System.Threading.Thread.Sleep(1);
+			}
+			return current();
 		}
 
 		/// <summary>The player's data and cards, after a printer login when asked (a second login is refused).</summary>
@@ -106,7 +148,7 @@ namespace CardMaker.Tests {
 				Assert.Equal(PacketBase.State.Done, run(new PacketGetGachaCard(gacha, gacha.ID, false)));
 			}
 			gachaContext.removeEmptyGacha();
-			Assert.Equal(new[] { 1 }, gachaContext.GachaList.Select(g => g.ID).ToArray());
+			Assert.Equal(new[] { 2, 1 }, gachaContext.GachaList.Select(g => g.ID).ToArray());
 
 			var logout = new PacketPrinterLogout(user);
 			Assert.Equal(PacketBase.State.Done, run(logout));
@@ -118,6 +160,18 @@ namespace CardMaker.Tests {
 			var packet = new PacketGetUserData(new MU3User { UserID = 2 });
 			Assert.Equal(PacketBase.State.Done, run(packet));
 			Assert.False(packet.IsExistUser);
+		}
+
+		[Fact]
+		public void AGachaEndedButInItsConversionPeriodReachesTheHomeWhichTurnsItsSelectPointsIntoJewels() {
+			MU3Context.create();
+			var user = login(MU3Context.Instance.User);
+			Assert.Equal(PacketBase.State.Done, run(new PacketGetUserGacha(user, false)));
+			Assert.Equal(PacketBase.State.Done, run(new PacketGetGacha(CommonContext.Instance.MU3GachaContext, false)));
+			Assert.True(CommonContext.Instance.MU3GachaContext.findGacha(2).inConvertPeriod(DateTime.Now));
+			int jewels = user.Data.AlmityJewel;
+			Assert.Equal("ConvDialog", convertSelectPoints());
+			Assert.Equal(jewels + 30, user.Data.AlmityJewel);
 		}
 
 		[Fact]

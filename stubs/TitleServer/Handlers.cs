@@ -62,7 +62,8 @@ namespace TitleServer
 					return code(user == null ? 101 : 1);
 				case "GetGameGachaApi":
 					{
-						var list = new JsonArray(arr(t, "gachas").Where(g => B(req["isAllGacha"]) || active(g)).Select(g => without(g, "cards")).ToArray());
+						// MU3 filters the list by date itself (notices, select-point conversion); CHU shows each gacha it gets as running.
+						var list = new JsonArray(arr(t, "gachas").Where(g => B(req["isAllGacha"]) || (title == "mu3" ? !over(g) : active(g))).Select(g => without(g, "cards")).ToArray());
 						return new JsonObject { ["length"] = list.Count, ["gameGachaList"] = list, ["registIdList"] = ids(list, "gachaId") };
 					}
 				case "GetGameGachaCardByIdApi":
@@ -387,6 +388,12 @@ namespace TitleServer
 			var now = DateTime.Now;
 			return (!DateTime.TryParse(S(g["startDate"]), CultureInfo.InvariantCulture, out var start) || start <= now)
 				&& (!DateTime.TryParse(S(g["endDate"]), CultureInfo.InvariantCulture, out var end) || now < end);
+		}
+
+		/// <summary>A gacha is over once the latest of its end, notice end and conversion end has passed.</summary>
+		private static bool over(JsonNode g)
+		{
+			return new[] { "endDate", "noticeEndDate", "convertEndDate" }.All(k => !DateTime.TryParse(S(g[k]), CultureInfo.InvariantCulture, out var end) || end <= DateTime.Now);
 		}
 
 		private static JsonArray arr(JsonObject o, string name) => o[name] as JsonArray ?? (JsonArray)(o[name] = new JsonArray());
