@@ -175,6 +175,22 @@ namespace CardMaker.Tests {
 		}
 
 		[Fact]
+		public void SelectPointsConvertedAtOneLoginAreNotConvertedAgainAtTheNext() {
+			MU3Context.create();
+			var user = login(MU3Context.Instance.User);
+			Assert.Equal(PacketBase.State.Done, run(new PacketGetUserGacha(user, false)));
+			Assert.Equal(PacketBase.State.Done, run(new PacketGetGacha(CommonContext.Instance.MU3GachaContext, false)));
+			Assert.Equal("ConvDialog", convertSelectPoints());
+
+			MU3Context.create();
+			var again = login(MU3Context.Instance.User, false);
+			Assert.Equal(PacketBase.State.Done, run(new PacketGetUserGacha(again, false)));
+			Assert.Equal(0, again.getUserGacha(2).SelectPoint);
+			Assert.Equal("Info", convertSelectPoints());
+			Assert.Equal(user.Data.AlmityJewel, again.Data.AlmityJewel);
+		}
+
+		[Fact]
 		public void AGachaRollIsDrawnByTheServerAndItsUpsertSavesTheCardsAndCounters() {
 			MU3Context.create();
 			var user = login(MU3Context.Instance.User);

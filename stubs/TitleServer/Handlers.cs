@@ -187,6 +187,7 @@ namespace TitleServer
 					foreach (var log in (req["selectGachaLogList"] as JsonArray ?? new JsonArray()))
 					{
 						var g = userGacha(user, L(log["gachaId"]));
+						g["selectPoint"] = L(g["selectPoint"]) - L(log["useSelectPoint"]);
 						g["useSelectPoint"] = L(g["useSelectPoint"]) + L(log["useSelectPoint"]);
 					}
 					return new JsonObject { ["returnCode"] = 1, ["apiName"] = 0 };
