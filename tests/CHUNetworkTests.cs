@@ -204,5 +204,13 @@ namespace CardMaker.Tests {
 			run(new PacketGetUserPreview(user_));
 			Assert.False(user_.Preview.IsLogin);
 		}
+
+		[Fact]
+		public void ABoostDrawGivesACardOfTheChosenCharacterEveryTime() {
+			for (int i = 0; i < 20; ++i) {
+				GameGachaCard card = run(new PacketRollGachaBoost(1, 20)).Cards.Single();
+				Assert.Equal(20, common_.CHUDataManager.getCard(card.cardId).chuniCharaName.id);
+			}
+		}
 	}
 }

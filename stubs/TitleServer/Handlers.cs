@@ -87,7 +87,9 @@ namespace TitleServer
 					}
 				case "RollGachaApi":
 					{
-						var cards = gachaCards(t, L(req["gachaId"]));
+						// A CHU boost draw names a character (0 or more): only that character's cards are drawn.
+						long chara = req["characterId"] == null ? -1 : L(req["characterId"]);
+						var cards = gachaCards(t, L(req["gachaId"])).Where(c => chara < 0 || L(c["characterId"]) == chara).ToList();
 						var drawn = new JsonArray();
 						long total = cards.Sum(c => L(c["weight"]));
 						for (long i = 0; total > 0 && i < L(req["times"]); ++i)
