@@ -62,7 +62,8 @@ namespace TitleServer
 					return code(user == null ? 101 : 1);
 				case "GetGameGachaApi":
 					{
-						var list = new JsonArray(arr(t, "gachas").Where(g => B(req["isAllGacha"]) || active(g)).Select(g => without(g, "cards")).ToArray());
+						// MU3 filters the list by date itself (notices, select-point conversion); CHU shows each gacha it gets as running.
+						var list = new JsonArray(arr(t, "gachas").Where(g => B(req["isAllGacha"]) || (title == "mu3" ? !over(g) : active(g))).Select(g => without(g, "cards")).ToArray());
 						return new JsonObject { ["length"] = list.Count, ["gameGachaList"] = list, ["registIdList"] = ids(list, "gachaId") };
 					}
 				case "GetGameGachaCardByIdApi":
@@ -86,7 +87,9 @@ namespace TitleServer
 					}
 				case "RollGachaApi":
 					{
-						var cards = gachaCards(t, L(req["gachaId"]));
+						// A CHU boost draw names a character (0 or more): only that character's cards are drawn.
+						long chara = req["characterId"] == null ? -1 : L(req["characterId"]);
+						var cards = gachaCards(t, L(req["gachaId"])).Where(c => chara < 0 || L(c["characterId"]) == chara).ToList();
 						var drawn = new JsonArray();
 						long total = cards.Sum(c => L(c["weight"]));
 						for (long i = 0; total > 0 && i < L(req["times"]); ++i)
@@ -186,6 +189,7 @@ namespace TitleServer
 					foreach (var log in (req["selectGachaLogList"] as JsonArray ?? new JsonArray()))
 					{
 						var g = userGacha(user, L(log["gachaId"]));
+						g["selectPoint"] = L(g["selectPoint"]) - L(log["useSelectPoint"]);
 						g["useSelectPoint"] = L(g["useSelectPoint"]) + L(log["useSelectPoint"]);
 					}
 					return new JsonObject { ["returnCode"] = 1, ["apiName"] = 0 };
@@ -387,6 +391,12 @@ namespace TitleServer
 			var now = DateTime.Now;
 			return (!DateTime.TryParse(S(g["startDate"]), CultureInfo.InvariantCulture, out var start) || start <= now)
 				&& (!DateTime.TryParse(S(g["endDate"]), CultureInfo.InvariantCulture, out var end) || now < end);
+		}
+
+		/// <summary>A gacha is over once the latest of its end, notice end and conversion end has passed.</summary>
+		private static bool over(JsonNode g)
+		{
+			return new[] { "endDate", "noticeEndDate", "convertEndDate" }.All(k => !DateTime.TryParse(S(g[k]), CultureInfo.InvariantCulture, out var end) || end <= DateTime.Now);
 		}
 
 		private static JsonArray arr(JsonObject o, string name) => o[name] as JsonArray ?? (JsonArray)(o[name] = new JsonArray());
