@@ -1085,8 +1085,8 @@ namespace CardMaker.CHU
             {
                 enableEMoney(false);
 
-                // WaitCancel_Proc and invoke both check Flag_DelayClick, so without that flag
-                // onClick_ runs once in invoke and again here when e-money goes inactive.
+                // WaitCancel_Proc and invoke both check Flag_DelayClick; invoke clears onClick_
+                // after calling it, so here it runs only for a dialog ended without a click.
                 if (!check(Flag_DelayClick))
                 {
                     if (null != onClick_)
@@ -1314,6 +1314,10 @@ namespace CardMaker.CHU
 
             for (; ; )
             {
+                if (check(Flag_End))
+                {
+                    yield break;
+                }
                 bool availEMoney = eMoney.CanOperateDeal;
                 int currentCredit = commonContext.AMManager.Credit.Count;
                 // Clamped at zero so that extra inserted credit shows as 0 remaining rather than a
@@ -1457,7 +1461,9 @@ namespace CardMaker.CHU
             {
                 if (null != onClick_)
                 {
-                    onClick_.Invoke(this, selected_);
+                    Action<CHUDialog, int> onClick = onClick_;
+                    onClick_ = null;
+                    onClick.Invoke(this, selected_);
                 }
             }
         }
