@@ -188,6 +188,7 @@ namespace CardMaker.CHU
             if (isBoost)
             {
                 gachaList_ = new List<CHUGameGacha>();
+                visibleTabLeftIndex_ = 0;
                 var context = ContextBase<CommonContext>.Instance.CHUGachaContext;
                 var resource = context.GachaList;
                 for (int cnt = 0; cnt < resource.Count; ++cnt)
