@@ -149,9 +149,9 @@ namespace CardMaker.CHU
 					if (0 < genericTypes.Length)
 					{
 						Type typeOfArray = genericTypes[0].MakeArrayType();
-						typeToSerializer_.Add(typeOfArray, setPrimitivePropertyArray );
-						traverse(genericTypes[0]);
+						typeToSerializer_[typeOfArray] = setPrimitivePropertyArray;
 						typeToSerializer_.Add(childType, setGenericProperty);
+						traverse(genericTypes[0]);
 					}
 				}
 				else
