@@ -561,11 +561,15 @@ namespace CardMaker.Common
 
         public virtual UnityEngine.AssetBundleCreateRequest createAssetBundleRequest(int id)
         {
-            this.stringBuilder_.Length = 0;
-            // This path always uses the streaming assets root and ignores add-on roots, unlike the
-            // synchronous load, which goes through findFile.
-            this.stringBuilder_.Append(UnityEngine.Application.streamingAssetsPath).Append(AssetDirs[title_]).Append(assetBundleSet_.assetBundles_[id].name_);
-            string path = this.stringBuilder_.ToString();
+            // Roots are searched through findFile, as in the synchronous load; the streaming
+            // assets root path is used when no root holds the file.
+            string path = findFile(assetBundleSet_.assetBundles_[id].name_);
+            if (null == path)
+            {
+                this.stringBuilder_.Length = 0;
+                this.stringBuilder_.Append(UnityEngine.Application.streamingAssetsPath).Append(AssetDirs[title_]).Append(assetBundleSet_.assetBundles_[id].name_);
+                path = this.stringBuilder_.ToString();
+            }
             UnityEngine.AssetBundleCreateRequest request = UnityEngine.AssetBundle.LoadFromFileAsync(path);
             // Status is set to Loading here but nothing in this class stores the resulting bundle;
             // the caller must hand it to setAssetBundle, which marks it Loaded.
@@ -1045,9 +1049,8 @@ namespace CardMaker.Common
         {
             get
             {
-                // Only true after loading has ended and the component has been disabled while
-                // async_ is still set, which only happens if someone else disables it mid-load.
-                return (false == this.enabled && null != async_);
+                // True while the component is enabled and a load started by create is pending.
+                return (true == this.enabled && null != async_);
             }
         }
 
