@@ -95,6 +95,7 @@ namespace CardMaker.Common
         public const int Flag_DelayClick = 0x0002;
         public const int Flag_EMoney = 0x0004;
         public const int Flag_End = 0x0008;
+        private const int Flag_Invoked = 0x0010;
         private Type type_;
         private Action<CommonDialog, int> onClick_;
         private Mode<CommonDialog, State> mode_;
@@ -324,8 +325,8 @@ namespace CardMaker.Common
                 }
                 createButtonsAsNum(transContent, 3);
 
-                // The StringBuilder is shared. Text is appended without clearing first, so any
-                // leftover content would be prefixed; it is cleared only before the second use.
+                // The shared StringBuilder comes back empty from the getter; it is cleared again
+                // before the second use.
                 StringBuilder sb = ContextBase<CommonContext>.Instance.StringBuilder;
 
                 MU3Text mu3Text_DialogNeeds = Utility.findChildRecursive<MU3Text>(transContent, NameCreditNeeds);
@@ -1002,9 +1003,9 @@ namespace CardMaker.Common
             {
                 enableEMoney(false);
 
-                // Mirrors invoke. Without Flag_DelayClick the callback may run a second time here,
-                // because invoke already called it once.
-                if (!check(Flag_DelayClick) && null != onClick_)
+                // Mirrors invoke. Without Flag_DelayClick the callback runs here unless invoke
+                // already called it.
+                if (!check(Flag_DelayClick) && !check(Flag_Invoked) && null != onClick_)
                 {
                     onClick_(this, selected_);
                 }
@@ -1305,7 +1306,7 @@ namespace CardMaker.Common
 
         /// <summary>
         /// Runs once per frame until the coin credit covers needs, then answers Yes by itself. It
-        /// stops when that happens or when the component is destroyed. The counter shows the
+        /// stops when that happens, when the dialog closes or when the component is destroyed. The counter shows the
         /// shortfall: needs 3 with 1 credit inserted shows 2.
         /// </summary>
         IEnumerator procCredit(int needs, MU3UICounter counter, Transform transCreditInfo, Transform transEMoneyInfo)
@@ -1375,6 +1376,11 @@ namespace CardMaker.Common
                     prevCredit = currentCredit;
 
                     Timer.addCount(MU3.DB.TimerIDEnum.getValue(MU3.DB.TimerID.Restore));
+                }
+
+                if (check(Flag_End))
+                {
+                    yield break;
                 }
 
                 // Checked after the counter update so the last frame shows 0 before the dialog
@@ -1488,6 +1494,7 @@ namespace CardMaker.Common
             // the flag, End_Proc calls it after the animation finishes.
             if (!check(Flag_DelayClick) && null != onClick_)
             {
+                set(Flag_Invoked);
                 onClick_(this, selected_);
             }
         }
@@ -1519,7 +1526,7 @@ namespace CardMaker.Common
         }
 
         /// <summary>
-        /// Appends to the shared StringBuilder without clearing it first.
+        /// Appends the number to the shared StringBuilder, which the getter hands back empty.
         /// </summary>
         static string toFullWidth(int num)
         {
