@@ -173,6 +173,7 @@ namespace CardMaker.Common {
 		public void start(int maxCount, int count, UnityAction<CommonTimer> onTimeOut = null, bool pause = false, bool timeupEffect = false, bool clearEffect = false) {
 			if (clearEffect) {
 				StopAllCoroutines();
+				procTimeOut_ = null;
 				Utility.destroyGameObject(ref animatorTimeUp_);
 			}
 			onTimeOut_ = onTimeOut;
@@ -192,6 +193,7 @@ namespace CardMaker.Common {
 			flags_ = new BitVector32();
 			onTimeOut_ = null;
 			StopAllCoroutines();
+			procTimeOut_ = null;
 			Utility.destroyGameObject(ref animatorTimeUp_);
 			Pause = true;
 			State = 0;
