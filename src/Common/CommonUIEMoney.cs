@@ -211,12 +211,15 @@ namespace CardMaker.Common {
 			}
 			brandCount_ = getNumBrands(payment);
 			// Capped to the number of slots; brand is incremented per listed brand, so the loop
-			// relies on that count fitting the slots.
+			// stops once every slot is filled.
 			brandCount_ = Mathf.Min(brandCount_, transBrands_.Length);
 			brands_ = new Brand[brandCount_];
 			int count = AMDaemon.EMoney.AvailableBrandCount;
 			int brand = 0;
 			for (int i = 0; i < count; i++) {
+				if (brandCount_ <= brand) {
+					break;
+				}
 				AMDaemon.EMoneyBrand availableBrand = AMDaemon.EMoney.AvailableBrands[i];
 				if (!payment && !availableBrand.HasBalance) {
 					continue;
@@ -271,7 +274,7 @@ namespace CardMaker.Common {
 			case State.SelectAmount:
 				AM.Credit credit = context.AMManager.Credit;
 				int cpc = credit.CoinsPerCredit;
-				for (int i = 0; i < maxCreditsAmountCount_; i++) {
+				for (int i = 0; amount_ != null && i < maxCreditsAmountCount_; i++) {
 					int coins = EMoney.Credits[i] * cpc;
 					amount_[i].Enable = (coins <= credit.AddableCoin);
 				}
