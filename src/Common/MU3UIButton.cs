@@ -248,7 +248,10 @@ namespace CardMaker.Common
 				if(HoldDelay <= time_)
 				{
 					state_ = State_Hold;
-					animator_.SetInteger(AnimID_State, State_Push);
+					if (animator_)
+					{
+						animator_.SetInteger(AnimID_State, State_Push);
+					}
 					if (null != onHold_)
 					{
 						onHold_(this);
