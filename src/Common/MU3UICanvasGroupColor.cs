@@ -216,6 +216,8 @@ namespace CardMaker.Common
     {
       // Un-saveable material のため、ここで設定。
       createMaterial(this.transform);
+      // The new materials carry no tint yet, so the colours are applied again.
+      reset();
     }
 
     void OnEnable()
