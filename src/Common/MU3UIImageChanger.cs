@@ -204,6 +204,7 @@ namespace CardMaker.Common
         /// </summary>
         protected override void OnDidApplyAnimationProperties()
         {
+            base.OnDidApplyAnimationProperties();
             applyImage();
             applyMask();
             if (_applyChildrenPatternNo)
@@ -395,6 +396,10 @@ namespace CardMaker.Common
                 if (null != sprite1)
                 {
                     updateUVParams(ref _uvOffsetScale, out _uvRange, sprite, sprite1, patternRate);
+                    if (graphic != null)
+                    {
+                        graphic.SetVerticesDirty();
+                    }
 
                     // The size is lerped with the fractional part. With frames of 100 and 200
                     // pixels and pattern 0.25, it is 125.
@@ -462,6 +467,10 @@ namespace CardMaker.Common
             if (null != mask && null != mask1)
             {
                 updateUVParams(ref _uvMaskOffsetScale, out _uvMaskRange, mask, mask1, patternRate);
+                if (graphic != null)
+                {
+                    graphic.SetVerticesDirty();
+                }
 
                 size = calcNativeSize(mask, mask1, patternRate);
             }
