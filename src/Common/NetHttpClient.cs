@@ -1018,7 +1018,14 @@ namespace CardMaker.Common
             try
             {
                 var entry = Dns.GetHostEntry(host);
-                ipv4 = BitConverter.ToUInt32(entry.AddressList[0].GetAddressBytes(), 0);
+                foreach (var address in entry.AddressList)
+                {
+                    if (address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
+                    {
+                        ipv4 = BitConverter.ToUInt32(address.GetAddressBytes(), 0);
+                        break;
+                    }
+                }
             }
             catch
             {
