@@ -105,8 +105,8 @@ namespace CardMaker.Common
         }
         /// <summary>
         /// A crypt version of zero or below sends the plain API name and is clamped to 0. Otherwise
-        /// the scrambled name is used. The shared builder is used without being cleared first, so
-        /// whatever it already holds comes before basePath.
+        /// the scrambled name is used. The shared builder comes back empty, so the path starts
+        /// with basePath.
         /// </summary>
         private static string getPath(out int cryptVersion, int gameID, INetQuery query, string basePath)
         {
@@ -145,9 +145,15 @@ namespace CardMaker.Common
             int cryptVersion;
             string path = getPath(out cryptVersion, gameId, query, basePath);
 
-            // TLS here follows NetConfig alone. reset turns it off for Chunithm and Maimai, so a
-            // retry can use a different scheme from the first attempt.
-            bool isTls = NetConfig.UseTLS;
+            // TLS is turned off for Chunithm and Maimai, the same as in reset, so every attempt
+            // uses the same scheme.
+            bool isTls;
+            switch (server)
+            {
+                case CommonStatic.Server.Chunithm:
+                case CommonStatic.Server.Maimai: isTls = false; break;
+                default: isTls = NetConfig.UseTLS; break;
+            }
             const ushort DefaultNetHttpVersion = 3;
             this.client_ = NetHttpClient.Create(gameId, port, host, hostPort, path, cryptVersion, isTls, DefaultNetHttpVersion);
             this.onFinishDelegate_ = onFinishDelegate;
