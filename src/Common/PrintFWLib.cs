@@ -246,6 +246,8 @@ public class PrintFWLib : IDisposable {
 		// 更新処理
 		bool updatedMain=false, updatedParam=false;
 		if( !string.IsNullOrEmpty(mainFirmwareFile) && fw.updateFirmware( true, mainFirmwareFile ) == Result_Update ) {
+			sw.Reset();
+			sw.Start();
 			for (;;) {
 				yield return Result_Update;
 				result = 0;
@@ -256,9 +258,16 @@ public class PrintFWLib : IDisposable {
 					updatedMain = true;
 					break;
 				}
+				if( WaitUpdateTimeInMSec < sw.ElapsedMilliseconds ) {
+					yield return Result_FailUpdate;
+					(fw as IDisposable).Dispose();
+					yield break;
+				}
 			}
 		}
 		if( !string.IsNullOrEmpty(paramFirmwareFile) && fw.updateFirmware( false, paramFirmwareFile ) == Result_Update ) {
+			sw.Reset();
+			sw.Start();
 			for (;;) {
 				yield return Result_Update;
 				result = 0;
@@ -266,6 +275,11 @@ public class PrintFWLib : IDisposable {
 				if( result != 2107 ) {
 					updatedParam = true;
 					break;;
+				}
+				if( WaitUpdateTimeInMSec < sw.ElapsedMilliseconds ) {
+					yield return Result_FailUpdate;
+					(fw as IDisposable).Dispose();
+					yield break;
 				}
 			}
 		}
