@@ -325,9 +325,8 @@ namespace CardMaker.Common
         }
 
         /// <summary>
-        /// Picks the file in printer_firmware whose name ends in _APP_Ver&lt;digits&gt;.bin with the
-        /// highest version, the digits read as hex, e.g. x_APP_Ver0102.bin beats x_APP_Ver0099.bin
-        /// (0x102 = 258 over 153); a name with hex letters, such as x_APP_Ver00FF.bin, is not picked.
+        /// Picks the file in printer_firmware whose name ends in _APP_Ver&lt;hex&gt;.bin with the
+        /// highest version, e.g. x_APP_Ver0102.bin beats x_APP_Ver00FF.bin (0x102 = 258 over 255).
         /// </summary>
         private string getRFIDAppFirmFile(out uint version)
         {
@@ -339,7 +338,7 @@ namespace CardMaker.Common
 				var dirPath = Application.streamingAssetsPath + "/printer_firmware";
                 var fileNames = Directory.GetFiles(dirPath);
                 // The unescaped dot before bin matches any character.
-                string pattern = ".+_APP_Ver(\\d+).bin$";
+                string pattern = ".+_APP_Ver([0-9A-Fa-f]+).bin$";
                 for (int i=0; i < fileNames.Length; ++i)
                 {
                     Match match = Regex.Match( fileNames[i], pattern, RegexOptions.IgnoreCase );
