@@ -416,7 +416,7 @@ namespace CardMaker.Common.TestMode
             {
                 text = gameObject.AddComponent<MU3Text>();
                 // _font may be null if none was assigned in the inspector.
-                text.font = _font;
+                text.font = (null != _font) ? _font : _defaultFont;
                 text.fontSize = FONT_SIZE;
             }
             return text;
