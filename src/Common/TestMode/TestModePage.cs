@@ -166,7 +166,7 @@ namespace CardMaker.Common.TestMode {
 		#region Local function
 		
 		protected void setCursor(int index) {
-			index = Mathf.Clamp(index, 0, _itemList.Count);
+			index = Mathf.Clamp(index, 0, Mathf.Max(_itemList.Count - 1, 0));
 			_cursorIndex = index;
 			updateCursor();
 		}
