@@ -287,6 +287,7 @@ namespace CardMaker.Common {
 				inst.setError( string.Empty );
 			} else {
 				inst.setError( "Timeout" );
+				inst.request_.Abort();
 			}
 		}
 
@@ -342,6 +343,7 @@ namespace CardMaker.Common {
 		//==============================================================
 		static void responseCallback( System.IAsyncResult asynchronousResult ) {
 			var inst    = asynchronousResult.AsyncState as UniHttp;
+			if( State.Done == inst.state_ ){ return; }
 
 			try {
 				HttpWebRequest  request = inst.request_;
@@ -363,6 +365,7 @@ namespace CardMaker.Common {
 
 		static void readCallback( System.IAsyncResult asynchronousResult ) {
 			var inst    = asynchronousResult.AsyncState as UniHttp;
+			if( State.Done == inst.state_ ){ return; }
 
 			try {
 				System.IO.Stream  stream    = inst.responseStream_;
