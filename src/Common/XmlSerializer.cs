@@ -87,7 +87,8 @@ namespace CardMaker.Common {
         /// <summary>
         /// Each type is registered before its property or element types are walked. A type that
         /// refers to itself therefore stops at the ContainsKey check instead of recursing forever.
-        /// Every non-array, non-enum type, generic ones included, is treated as compound.
+        /// Every non-array, non-enum, non-primitive type, generic ones included, is treated as
+        /// compound. Primitive types not registered in the constructor are left out and skipped.
         /// </summary>
         private void traverse(Type type) {
             if (typeToSerializer_.ContainsKey(type))
@@ -98,7 +99,7 @@ namespace CardMaker.Common {
                 traverse(type.GetElementType());
             } else if (type.IsEnum) {
                 typeToSerializer_.Add(type, createPrimitivePropertyEnum);
-            } else {
+            } else if (!type.IsPrimitive) {
                 typeToSerializer_.Add(type, createCompoundProperty);
 
                 var pi = type.GetProperties(System.Reflection.BindingFlags.Public
@@ -130,8 +131,9 @@ namespace CardMaker.Common {
 
         /// <summary>
         /// Returns null when value is not an array, including when it is null. Each item becomes a
-        /// child named after its element type's Name, so an int[] of {1, 2} gives
-        /// &lt;name&gt;&lt;Int32&gt;1&lt;/Int32&gt;&lt;Int32&gt;2&lt;/Int32&gt;&lt;/name&gt;.
+        /// child named after its element type's alias in XmlStatic.TypeAliases, or else its Name,
+        /// so an int[] of {1, 2} gives
+        /// &lt;name&gt;&lt;int&gt;1&lt;/int&gt;&lt;int&gt;2&lt;/int&gt;&lt;/name&gt;.
         /// </summary>
         private System.Xml.Linq.XElement createPrimitivePropertyArray(string name, object value) {
             var arr = value as System.Array;
@@ -153,9 +155,12 @@ namespace CardMaker.Common {
             // If the element type was never registered, the array element is written with no
             // children.
             if (typeToSerializer_.TryGetValue(elemType, out serializer)) {
+                string elemName;
+                if (!XmlStatic.TypeAliases.TryGetValue(elemType, out elemName))
+                    elemName = elemType.Name;
                 for (int i = 0; i < arr.Length; i++) {
                     // 要素ごとにシリアライズ
-                    var elem = serializer(elemType.Name, arr.GetValue(i));
+                    var elem = serializer(elemName, arr.GetValue(i));
 
                     // Items whose converter returns null are dropped, so the written count can be
                     // smaller than arr.Length.
@@ -163,7 +168,7 @@ namespace CardMaker.Common {
                         continue;
 
                     // 要素を追加する
-                    elem.Name = elemType.Name;
+                    elem.Name = elemName;
                     retValue.Add(elem);
                 }
             }
@@ -176,6 +181,9 @@ namespace CardMaker.Common {
         /// written only if its type was registered while walking the declared types.
         /// </summary>
         private System.Xml.Linq.XElement createCompoundProperty(string name, object value) {
+            if (value == null)
+                return null;
+
             // XML要素を作成
             var retValue = new System.Xml.Linq.XElement(name);
 
@@ -189,6 +197,9 @@ namespace CardMaker.Common {
                 var converter = default(Func<string, object, System.Xml.Linq.XElement>);
 
                 if (typeToSerializer_.TryGetValue(pi.PropertyType, out converter)) {
+                    if (pi.GetIndexParameters().Length > 0)
+                        continue;
+
                     var v = pi.GetValue(value, null);
 
                     // Null values and null converter results are left out, and no element is
@@ -321,9 +332,9 @@ namespace CardMaker.Common {
                     // are ignored.
                     var typeArgs = type_.GetGenericArguments();
                     if(0<typeArgs.Length) {
-                        typeToSerializer_.Add(typeArgs[0].MakeArrayType(), setPrimitivePropertyArray);
-                        traverse(typeArgs[0]);
+                        typeToSerializer_[typeArgs[0].MakeArrayType()] = setPrimitivePropertyArray;
                         typeToSerializer_.Add(type_, setGenericProperty);
+                        traverse(typeArgs[0]);
                     }
                 } else {
                     // Registered before the recursive call, so the nested traverse only caches the
