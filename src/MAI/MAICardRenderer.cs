@@ -298,8 +298,8 @@ namespace CardMaker.MAI
 		{
 			renderTo(tempHoloMask0_);
 			Color32[] pixels = tempHoloMask0_.GetPixels32();
-			// The buffers are sized from the first call's pixel count and reused after that.
-			if (binalized0_ == null)
+			// The buffers are sized from the pixel count and reused while that count stays the same.
+			if (binalized0_ == null || binalized0_.Length != pixels.Length)
 			{
 				binalized0_ = new byte[pixels.Length];
 				binalized1_ = new byte[pixels.Length];
