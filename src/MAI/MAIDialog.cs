@@ -650,8 +650,8 @@ namespace CardMaker.MAI
 			{
 				enableEMoney(false);
 
-				// Without Flag_DelayClick the callback runs here too, after invoke already ran it
-				// while the state was Init. With that flag it runs only in End_Proc.
+				// Without Flag_DelayClick the callback runs here, and invoke leaves it to this
+				// state. With that flag it runs only in End_Proc.
 				if (false == check(Flag_DelayClick) && null != onClick_)
 				{
 					onClick_(this, selected_);
@@ -896,6 +896,10 @@ namespace CardMaker.MAI
 			// first, Unity stops the coroutine with it.
 			for (; ;)
 			{
+				if (false != check(Flag_End))
+				{
+					break;
+				}
 				var availEMoney = emoney.CanOperateDeal;
 				var numCredit = commonContext.AMManager.Credit.Count;
 
@@ -1027,10 +1031,11 @@ namespace CardMaker.MAI
 		{
 			// selected_ is stored before the state changes because the callback may run later from
 			// WaitCancel_Proc or End_Proc.
+			var toWaitCancel = State.Init == (State)mode_.get() && ContextBase<CommonContext>.Exists;
 			selected_ = index;
 			setEndState();
 			
-			if (false == check(Flag_DelayClick) && null != onClick_)
+			if (false == toWaitCancel && false == check(Flag_DelayClick) && null != onClick_)
 			{
 				onClick_(this, selected_);				
 			}
