@@ -86,15 +86,14 @@ namespace CardMaker.MAI
 
 		private void setup( UI_CMA_CardData_00.DispInfo cardData, int orderIndex, System.Action<Texture2D, int> onFinishHoloRender)
 		{
-			// A non-holo card reports null to the caller right away, but execution falls through,
-			// so the mask is still rendered and the callback can fire a second time with a
-			// texture.
+			// A non-holo card reports null to the caller right away and no mask is rendered.
 			if( cardData.isHolo() == false )
 			{
 				if( onFinishHoloRender != null )
 				{
 					onFinishHoloRender(null, orderIndex);
 				}
+				return;
 			}
 
 			orderIndex_ = orderIndex;
