@@ -14,9 +14,9 @@ namespace CardMaker.MAI {
 
         public static string cardIdToCardTypeName(int cardId) {
             var table = cardIdToType(cardId);
-            // There is no null check here. An unknown card id turns into type None, and if None
-            // has no type data, reading title throws.
-            return MAIDataManager.GetInstance().getCardTypeData(table).title;
+            // An unknown card id turns into type None, and if None has no type data, this gives null.
+            var typeData = MAIDataManager.GetInstance().getCardTypeData(table);
+            return typeData == null ? null : typeData.title;
         }
 
         public static CardData getCardData(int cardId) {
