@@ -189,6 +189,7 @@ namespace CardMaker.MAI {
 				h.EnableGameOver = false;
  				h.Timer.Pause = true;
 				h.Timer.OnTimeOut = null;
+			MAIContext.Instance.PrintQueue.removeOnNetworkError( endAllDialog );
 		}
 
 		// すべてのダイアログを強制的に閉じる
