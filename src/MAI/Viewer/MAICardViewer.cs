@@ -1582,9 +1582,8 @@ namespace CardMaker.MAI.Viewer
 
             string[] versions = cardIdList.Select(MAIStudioHelper.cardIdToVersionStr).Distinct().OrderBy(y => y).ToArray();
 
-            // Always takes the second version in sorted order. This needs at least two different
-            // versions among the cards of the selected kind.
-            int verIndex = 1;
+            // Takes the second version in sorted order, or the only one when there is just one.
+            int verIndex = Math.Min(1, versions.Length - 1);
             List<int> sameVersionCardIdList = cardIdList.Where(x => MAIStudioHelper.cardIdToVersionStr(x) == versions[verIndex]).ToList();
             List<string> sameVersionCharaIdList = new List<string>();
             sameVersionCardIdList.ForEach(x =>
@@ -2279,8 +2278,7 @@ namespace CardMaker.MAI.Viewer
 
         /// <summary>
         /// Keeps only characters of the chosen version. An empty map name keeps every map of that
-        /// version. selectedIndex_ is not changed, so it still counts from the start of the new,
-        /// shorter list.
+        /// version. selectedIndex_ goes back to 0 when it falls past the end of the new list.
         /// </summary>
         private void onSelectedCardList(MAIGUIWindow.FilterData filterData)
         {
@@ -2293,6 +2291,10 @@ namespace CardMaker.MAI.Viewer
             else
             {
                 listCharaData_ = tmpListCharaData;
+            }
+            if (selectedIndex_ >= listCharaData_.Count)
+            {
+                selectedIndex_ = 0;
             }
             InitializeGuiCharacterWindow(); //  listCharaData_が更新されたのでウィンドウを更新
             // -1 shows no highlighted character, because the old index does not point to the same
