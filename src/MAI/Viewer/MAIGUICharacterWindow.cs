@@ -62,6 +62,7 @@ namespace CardMaker.MAI.Viewer {
         // unity methods
 
         void Start() {
+            windowRect_.x = Screen.width - 700;
             windowId_ = 1;
         }
 
@@ -77,8 +78,11 @@ namespace CardMaker.MAI.Viewer {
         // private methods
 
         private void InitializeGUIStyle() {
-            // The styles and textures are rebuilt on every OnGUI call, which can run several times
-            // per frame, and the old textures are not destroyed here.
+            // The styles and textures are built once, on the first OnGUI call, which can run several
+            // times per frame, and are reused afterwards.
+            if (this.styleWindow != null) {
+                return;
+            }
             this.styleWindow = new GUIStyle("window");
             var bgtex = this.CreateTexture(24, 24, TextureFormat.Alpha8, new Color(0f, 0f, 0f, 0.7f));
             bgtex.Apply();
@@ -158,10 +162,10 @@ namespace CardMaker.MAI.Viewer {
 
         private int windowId_;
         /// <summary>
-        /// X is taken from the screen width when the component is created, so a later resolution
+        /// X is taken from the screen width when the component starts, so a later resolution
         /// change leaves the window where it was.
         /// </summary>
-        private Rect windowRect_ = new Rect(Screen.width - 700, 50, 400, 400);
+        private Rect windowRect_ = new Rect(0, 50, 400, 400);
         private int current_;
 
         private StringBuilder stringBuilder_ = new StringBuilder(64);
