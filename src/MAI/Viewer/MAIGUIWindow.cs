@@ -78,11 +78,14 @@ namespace CardMaker.MAI.Viewer {
         // unity methods
 
         void Start() {
+            windowRect_.x = Screen.width - 700;
             windowId_ = 0;
         }
 
         void OnGUI() {
-            InitializeGUIStyle();
+            if (this.styleButton == null) {
+                InitializeGUIStyle();
+            }
             windowRect_ = GUI.Window(windowId_, windowRect_, windowCardListFunc, "バージョンリスト", styleWindow);
         }
 
@@ -283,7 +286,7 @@ namespace CardMaker.MAI.Viewer {
         private string[] versions_;
 
         private int windowId_;
-        private Rect windowRect_ = new Rect(Screen.width - 700, 50, 400, 400);
+        private Rect windowRect_ = new Rect(0, 50, 400, 400);
         private int currentVerIndex_;
         private int currentMapIndex_;
         private bool onClickedVersions;
