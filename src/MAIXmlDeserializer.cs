@@ -115,9 +115,9 @@ namespace MAI {
 					// constructor taking T[], as List<T> has.
 					Type[] generic_arguments = prop_type.GetGenericArguments();
 					if (0 < generic_arguments.Length) {
-						typeToSerializer_.Add(generic_arguments[0].MakeArrayType(), setPrimitivePropertyArray);
-						traverse(generic_arguments[0]);
+						typeToSerializer_[generic_arguments[0].MakeArrayType()] = setPrimitivePropertyArray;
 						typeToSerializer_.Add(prop_type, setGenericProperty);
+						traverse(generic_arguments[0]);
 					}
 				} else {
 					typeToSerializer_.Add(prop_type, setCompoundProperty);
