@@ -157,7 +157,7 @@ namespace CardMaker.MU3
                 // The configured path is only used when it is non-empty and that directory exists.
                 // Otherwise the built-in default below is used.
                 if( !string.IsNullOrEmpty(setting.path_) && 
-                    System.IO.Directory.Exists(setting.path_))
+                    System.IO.Directory.Exists(Application.streamingAssetsPath + setting.path_))
                 {
                     path = Application.streamingAssetsPath + setting.path_;
                 }
