@@ -36,8 +36,8 @@ namespace CardMaker.MU3
         private Texture2D tempHoloMask0_ = null;
 
         /// <summary>
-        /// Ping-pong buffers for the dilation passes. They are sized on first use and never
-        /// resized, so a later render at a larger size than the first would index past their end.
+        /// Ping-pong buffers for the dilation passes. They are sized on first use and grown again
+        /// whenever a later render needs more pixels than they hold.
         /// </summary>
         private byte[] binalized0_ = null;
         private byte[] binalized1_ = null;
@@ -267,7 +267,7 @@ namespace CardMaker.MU3
             Color32[] colors = tempHoloMask0_.GetPixels32();
 
             // Both buffers are created together, so checking one of them is enough.
-            if (null == binalized0_)
+            if (null == binalized0_ || binalized0_.Length < colors.Length)
             {
                 binalized0_ = new byte[colors.Length];
                 binalized1_ = new byte[colors.Length];
