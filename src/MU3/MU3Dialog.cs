@@ -1865,8 +1865,8 @@ namespace CardMaker.MU3 {
         /// Waits for credit while the dialog is open and answers Yes by itself once enough is in.
         /// It only ever answers Yes; a No can only come from the Cancel button. Each pass works out
         /// the shortfall and shows it, e.g. needs 3 with 1 credit in gives 2, and with 4 in gives
-        /// 0. The loop runs once per frame until the cost is met or the coroutine is stopped along
-        /// with this object.
+        /// 0. The loop runs once per frame until the cost is met, the dialog ends or the coroutine is
+        /// stopped along with this object.
         /// </summary>
         IEnumerator procCredit(int needs, MU3UICounter counter, Transform transCreditInfo, Transform transEMoneyInfo)
         {
@@ -1885,6 +1885,9 @@ namespace CardMaker.MU3 {
             GameObject emoneyInfo = null;
 
             for (;;) {
+                if (check(Flag_End)) {
+                    yield break;
+                }
                 bool availEMoney = emoney.CanOperateDeal;
                 int currentCredit = commonContext.AMManager.Credit.Count;
                 // Clamped at zero so the counter never shows a negative number when more credit
@@ -2020,7 +2023,9 @@ namespace CardMaker.MU3 {
             // Without Flag_DelayClick the caller hears the answer at once, while the closing
             // animation is still to come.
             if (!check(Flag_DelayClick) && null != onClick_) {
-                onClick_(this, selected_);
+                Action<MU3Dialog, int> onClick = onClick_;
+                onClick_ = null;
+                onClick(this, selected_);
             }
         }
 
