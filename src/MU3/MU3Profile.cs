@@ -136,9 +136,9 @@ namespace CardMaker.MU3 {
 		void End_Proc () {
 			// A normalizedTime of 1 or more means that animator's current state has played through
 			// once. This waits until all three have.
-			if (1.0f > this.animLogo_.GetCurrentAnimatorStateInfo(0).normalizedTime)        return;
-			if (1.0f > this.animMain_.GetCurrentAnimatorStateInfo(0).normalizedTime)        return;
-			if (1.0f > this.animFooter_.GetCurrentAnimatorStateInfo(0).normalizedTime)      return;
+			if (this.animLogo_.IsInTransition(0) || MU3Static.AnimID_Loop == this.animLogo_.GetCurrentAnimatorStateInfo(0).shortNameHash || 1.0f > this.animLogo_.GetCurrentAnimatorStateInfo(0).normalizedTime)        return;
+			if (this.animMain_.IsInTransition(0) || MU3Static.AnimID_Loop == this.animMain_.GetCurrentAnimatorStateInfo(0).shortNameHash || 1.0f > this.animMain_.GetCurrentAnimatorStateInfo(0).normalizedTime)        return;
+			if (this.animFooter_.IsInTransition(0) || MU3Static.AnimID_Loop == this.animFooter_.GetCurrentAnimatorStateInfo(0).shortNameHash || 1.0f > this.animFooter_.GetCurrentAnimatorStateInfo(0).normalizedTime)      return;
 			
 			if(this.onFinish_ != null) {
 				this.onFinish_(this.result_);

@@ -55,6 +55,9 @@ namespace UnityEngine
 			return states_.TryGetValue(layerIndex, out AnimatorStateInfo s) ? s : default(AnimatorStateInfo);
 		}
 
+		/// <summary>Nothing plays, so no transition is under way.</summary>
+		public bool IsInTransition(int layerIndex) { return false; }
+
 		/// <summary>Nothing is animated: time does not move the state.</summary>
 		public void Update(float deltaTime) { }
 	}
