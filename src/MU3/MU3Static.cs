@@ -85,7 +85,7 @@ namespace CardMaker.MU3
 		public static readonly	int[]				GachaSelectPointBonus		= { 1, 5, 11 };
 		public static readonly	DateTime			GachaMaxDate				= new DateTime( 2099, 1, 1 );
 		public static readonly	string				GachaDateInvalidString		= string.Empty;
-		public const			string				GachaDateFormatString		= "yyyy年MM月dd日＜hh:mm＞まで";
+		public const			string				GachaDateFormatString		= "yyyy年MM月dd日＜HH:mm＞まで";
 		public const			string				GachaBonusFormatString		= "オールマイティジュエル ×{0}";
 
 		/// <summary>
