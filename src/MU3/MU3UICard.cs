@@ -73,6 +73,8 @@ namespace CardMaker.MU3 {
 				printable_.SetActive(false);
 				unprintableCover_.SetActive(false);
 				printableExpired_.SetActive(false);
+				printDeadline_.transform.parent.gameObject.SetActive(false);
+				this.setEnableNewIcon(false);
 
 				if(null == sprite) {
 					image_.enabled = false;
