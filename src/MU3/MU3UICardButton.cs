@@ -47,7 +47,7 @@ namespace CardMaker.MU3
 			lastClicked_ = eventData.clickTime;
 			// A gap of 0.01 s or less is treated as the same click reported twice. A double click
 			// suppresses the normal onClick.
-			if ( 0.01f < diff && diff < MU3UICardButton.DoubleClickThreshold )
+			if ( IsActive() && IsInteractable() && 0.01f < diff && diff < MU3UICardButton.DoubleClickThreshold )
 			{
 				this.onDoubleClick.Invoke ();
 				return;
@@ -58,7 +58,8 @@ namespace CardMaker.MU3
 		public override void OnPointerDown ( PointerEventData eventData )
 		{
 			base.OnPointerDown ( eventData );
-			time_ = 0f;
+			if ( IsActive() && IsInteractable() )
+				time_ = 0f;
 		}
 
 		public override void OnPointerUp ( PointerEventData eventData )
