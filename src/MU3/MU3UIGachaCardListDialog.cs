@@ -368,8 +368,8 @@ namespace CardMaker.MU3
 
 			textTitle_.text = Utility.removeEscapedLineFeed(ContextBase<CommonContext>.Instance.StringBuilder, gacha.Name);
 			// End dates at or past GachaMaxDate count as open-ended and show the fixed string
-			// instead. "hh" is the 12-hour clock.
-			textDate_.text = (gacha.EndDate < MU3Static.GachaMaxDate) ? gacha.EndDate.ToString("yyyy年MM月dd日＜hh:mm＞まで") : MU3Static.GachaDateInvalidString;
+			// instead. "HH" is the 24-hour clock.
+			textDate_.text = (gacha.EndDate < MU3Static.GachaMaxDate) ? gacha.EndDate.ToString("yyyy年MM月dd日＜HH:mm＞まで") : MU3Static.GachaDateInvalidString;
 
 			// 天井関連
 			if(ceilingAttention_ != null)
@@ -382,7 +382,7 @@ namespace CardMaker.MU3
             {
 				// With no pick-mode cards nothing is preselected, and the close button stays
 				// disabled.
-				if (entries.Length <= 0)
+				if (g <= 0)
 					return;
 
 				// 使えるなら表示
