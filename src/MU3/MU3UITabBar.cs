@@ -126,7 +126,7 @@ public class MU3UITabBar : MonoBehaviour {
 		// Stops at three visible slots or at the list end, whichever comes first; any leftover
 		// slots are hidden below.
 		for(int j = leftIndex_; j < gachaList_.Count && i < NumTabs; ++i, ++j) {
-			if(tabs_[i].gameObject.activeSelf) {
+			if(!tabs_[i].gameObject.activeSelf) {
 				tabs_[i].gameObject.SetActive(true);
 			}
 			tabs_[i].set(gachaList_[j], selected_ == j);
