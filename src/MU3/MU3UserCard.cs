@@ -479,7 +479,7 @@ namespace CardMaker.MU3 {
 			// The first matching interval wins, so a boundary level such as 50 takes ratio 1 in
 			// the lower interval. Levels below 1 or beyond the scanned intervals match nothing and
 			// give 0.
-			for(var i = 0; i < maxCount - 2; i++) {
+			for(var i = 0; i < maxCount - 1; i++) {
 				if((LevelLimits[i] <= level) && (level <= LevelLimits[i + 1])) {
 					limitIndex = i;
 					break;
