@@ -293,7 +293,7 @@ namespace CardMaker.MU3
         this.textTitle_.text = Utility.removeEscapedLineFeed(ContextBase<CommonContext>.Instance.StringBuilder, gacha.Name);
         // End dates at or past GachaMaxDate are shown as the invalid-date string instead of a
         // date.
-        this.textDate_.text = gacha.EndDate < MU3Static.GachaMaxDate ? gacha.EndDate.ToString("yyyy年MM月dd日＜hh:mm＞まで") : MU3Static.GachaDateInvalidString;
+        this.textDate_.text = gacha.EndDate < MU3Static.GachaMaxDate ? gacha.EndDate.ToString("yyyy年MM月dd日＜HH:mm＞まで") : MU3Static.GachaDateInvalidString;
       }
     }
 
@@ -559,9 +559,8 @@ namespace CardMaker.MU3
         if (card == null)
         {
           this.toNetworkError();
-          // On an unknown card this moves to Error, but the mode is then set to UpsertUserData on
-          // the next line, which overrides that state.
-          break;
+          // On an unknown card this moves to Error and stops here, so no upsert follows.
+          return;
         }
         gachaRollInfo.setGachaCard(index, new MU3GachaCard()
         {
