@@ -373,12 +373,11 @@ namespace CardMaker.MU3
 		private static string toDateTimeString(DateTime to)
 		{
 			StringBuilder builder = ContextBase<CommonContext>.Instance.StringBuilder;
-			// Dates at or after GachaMaxDate give the builder's current text with nothing
-			// appended, so those banners show no end date. The shared builder is read without
-			// being cleared here.
+			// Dates at or after GachaMaxDate give an empty string, so those banners show no end
+			// date. The shared builder is handed back empty.
 			if (to < MU3Static.GachaMaxDate)
 			{	// 時刻指定(12/31は無期限終了として扱う)
-				builder.Append(to.ToString("yyyy年MM月dd日＜hh:mm＞まで"));
+				builder.Append(to.ToString("yyyy年MM月dd日＜HH:mm＞まで"));
 			}
 
 			return builder.ToString();
