@@ -665,7 +665,7 @@ namespace CardMaker.MU3
             imageQR_.transform.parent.gameObject.SetActive       (!cardData_.hideQRCode_);
             digitalMark_.SetActive                                 (cardData_.degitalOnly_);
 
-            textCardNo_.gameObject.SetActive(true);
+            textCardNo_.gameObject.SetActive(!cardData_.hideCardNo_);
             textSerial_.gameObject.SetActive   (true);
             textCardNo_.transform.parent.gameObject.SetActive  (true);
 
