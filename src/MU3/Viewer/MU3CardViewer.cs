@@ -1543,7 +1543,7 @@ namespace CardMaker.MU3.Viewer
 			enableUI(true);
 
 			// The name is the card ID plus time to the minute, for example 123_202401011530.png. A
-			// second save of the same card within that minute overwrites the first file.
+			// later save of the same card within that minute gets a numbered suffix instead.
 			var fileName = selectedCardData_.data_.GetID() + "_" + System.DateTime.Now.ToString("yyyyMMddHHmm") + ".png";
 
 			// Alpha is filled before encoding so the PNG is written from the adjusted pixels.
@@ -1560,6 +1560,10 @@ namespace CardMaker.MU3.Viewer
 				}
 
 				var path = "exportImages/" + fileName;
+				for (int n = 1; File.Exists(path); ++n)
+				{
+					path = "exportImages/" + Path.GetFileNameWithoutExtension(fileName) + "_" + n + ".png";
+				}
 				File.WriteAllBytes(path, bin);     // ゲーム画像書き出し.
 			}
 			catch
