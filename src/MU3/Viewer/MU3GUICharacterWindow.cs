@@ -82,6 +82,7 @@ namespace CardMaker.MU3.Viewer
         /// </summary>
         void Start()
         {
+			this.windowRect_.x = Screen.width - 450;
  			this.windowId_ = 10;
        }
         /// <summary>
@@ -205,9 +206,9 @@ namespace CardMaker.MU3.Viewer
 
 		/// <summary>
 		/// The window is placed against the right edge, using the screen width at the time the
-		/// component is constructed.
+		/// component starts.
 		/// </summary>
-		private Rect windowRect_  = new Rect(Screen.width-450, 50, 450, maxHeight);
+		private Rect windowRect_  = new Rect(0, 50, 450, maxHeight);
 		private Vector2 scrollPosition_;
 		private System.Action<MU3CardList.Card> onSelected_;
 		#endregion
