@@ -173,9 +173,8 @@ namespace CardMaker.MU3.Viewer
             {
                 if(charaId == cards[i].charaData_.GetID())
                 {
-                    // This is a substring match against "ID Name". A card whose name is contained
-                    // in another card's label can match first.
-                    if(this.cardNames_[selectedCardIndex_].Contains(cards[i].cardData_.Name.str))
+                    // This is an exact match against the "ID Name" label built in rebuildCards.
+                    if(this.cardNames_[selectedCardIndex_] == string.Format("{0} {1}", cards[i].cardData_.GetID(), cards[i].cardData_.Name.str))
                     {
                         cardId = cards[i].cardData_.GetID();
                         break;
