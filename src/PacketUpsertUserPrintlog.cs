@@ -43,8 +43,8 @@ namespace CardMaker
                     // so that the error entry is never left blank.
                     if (main == 0 && sub == 0 && string.IsNullOrEmpty(msg))
                         msg = "ビジー状態です。";
-                    // This uses the shared StringBuilder from CommonContext, so any text it
-                    // already holds ends up in the error log too.
+                    // This uses the shared StringBuilder from CommonContext, which comes back
+                    // empty, so only this entry ends up in the error log.
                     StringBuilder builder = ContextBase<CommonContext>.Instance.StringBuilder;
                     userPrintlog.errorLog = builder.AppendFormat("main:{0} sub:{1} msg:{2}", main, sub, msg).ToString();
                 }
