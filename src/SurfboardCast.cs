@@ -291,7 +291,7 @@ public class SurfboardCast : Graphic {
       worldScale.y = DefaultLocalScale.y * parent.worldScale.y;
       worldScale.z = DefaultLocalScale.z * parent.worldScale.z;
       if (Layer3D) {
-        worldRotation = transform.rotation * parent.worldRotation;
+        worldRotation = transform.rotation;
       } else {
         Quaternion re = Quaternion.Euler(RotationEulerAngles);
         worldRotation = re * parent.worldRotation;
@@ -419,14 +419,14 @@ public class SurfboardCast : Graphic {
               transform.LookAt(canvas.worldCamera.transform.position);
               transform.localRotation *= Quaternion.Euler(0f, 180f, 0f);
             }
-          } else {
+          } else if (parent != null) {
             transform.localRotation = Quaternion.Inverse(parent.worldRotation);
             transform.localRotation *= Quaternion.Euler(RotationEulerAngles);
             worldRotation = transform.localRotation * parent.worldRotation;
           }
         } else if (BillboardType == SbuBillboardType.World) {
           if (Layer3D) {
-            if (canvas != null && canvas.worldCamera != null) {
+            if (canvas != null && canvas.worldCamera != null && parent != null) {
               transform.localRotation = Quaternion.Inverse(parent.worldRotation);
             }
           }
