@@ -26,5 +26,22 @@ namespace CardMaker.Tests {
 			Assert.Equal(Kind.Second, entry.kind);
 			Assert.Equal(new[] { 1, 2 }, entry.values);
 		}
+
+		public class Node {
+			public int[] ids { get; set; }
+			public System.Collections.Generic.List<int> more { get; set; }
+			public System.Collections.Generic.List<Node> children { get; set; }
+		}
+
+		[Fact]
+		public void ReadsAListBesideAnArrayOfTheSameTypeAndAListOfItsOwnType() {
+			XElement root = XElement.Parse(
+				"<Node><ids><int>1</int></ids><more><int>2</int><int>3</int></more>" +
+				"<children><Node><ids><int>4</int></ids></Node></children></Node>");
+			Node node = (Node)new MAIXmlDeserializer(typeof(Node)).deserialize(root);
+			Assert.Equal(new[] { 1 }, node.ids);
+			Assert.Equal(new[] { 2, 3 }, node.more);
+			Assert.Equal(new[] { 4 }, Assert.Single(node.children).ids);
+		}
 	}
 }
