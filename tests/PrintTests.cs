@@ -82,5 +82,23 @@ namespace CardMaker.Tests {
 				Application.streamingAssetsPath = null;
 			}
 		}
+
+		[Fact]
+		public void PowerOnTestHandsThePrinterTheAppFirmwareWithTheHighestHexVersion() {
+			Directory.CreateDirectory(Path.Combine(assets_, "printer_firmware"));
+			File.WriteAllBytes(Path.Combine(assets_, "printer_firmware", "C310_APP_Ver0099.bin"), new byte[0]);
+			File.WriteAllBytes(Path.Combine(assets_, "printer_firmware", "C310_APP_Ver00FF.bin"), new byte[0]);
+			Application.streamingAssetsPath = assets_;
+			try {
+				var screen = new GameObject("PowerOnTest").AddComponent<Scene_PowerOnTest>();
+				object[] args = { 0u };
+				var file = (string)typeof(Scene_PowerOnTest).GetMethod("getRFIDAppFirmFile", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(screen, args);
+				Assert.Equal("C310_APP_Ver00FF.bin", Path.GetFileName(file));
+				Assert.Equal(0xFFu, (uint)args[0]);
+			} finally {
+				Application.streamingAssetsPath = null;
+				FrameDriver.Reset();
+			}
+		}
 	}
 }
