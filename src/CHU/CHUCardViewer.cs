@@ -1289,6 +1289,9 @@ public class CHUCardViewer : MonoBehaviour {
 				Directory.CreateDirectory(outputFolderName);
 			}
 			string path = outputFolderName + "/" + name;
+			for (int n = 1; File.Exists(path); ++n) {
+				path = outputFolderName + "/" + Path.GetFileNameWithoutExtension(name) + "_" + n + ".png";
+			}
 			File.WriteAllBytes(path, bytes);
 		} catch { }
 	}
@@ -1300,8 +1303,8 @@ public class CHUCardViewer : MonoBehaviour {
 	private void onFinishRenderSave(int width, int height, Texture2D image) {
 		enableUI(true);
 		
-		// The file name is the digits of the card name plus the time to the minute. Saving the
-		// same card twice in one minute overwrites the earlier file.
+		// The file name is the digits of the card name plus the time to the minute. A later save
+		// of the same card within that minute gets a numbered suffix instead.
 		string chuniSerialID = Regex.Replace(selectedCardData_.Data.name.str, "[^0-9]", string.Empty);
 		string name = chuniSerialID+ "_" + DateTime.Now.ToString("yyyyMMddHHmm") + ".png";
 		Save(name, image);
