@@ -58,5 +58,11 @@ namespace CardMaker.Tests {
 			Assert.False(card.IsEnableChoKaika);
 			Assert.True(card.IsKaikaInThisTime && card.IsChoKaikaInThisTime);
 		}
+
+		[Fact]
+		public void ABannerShowsAnAfternoonEndTimeOnTheTwentyFourHourClock() {
+			var toDateTimeString = typeof(MU3_Topmenu_Top).GetMethod("toDateTimeString", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+			Assert.Equal("2030年06月30日＜15:00＞まで", toDateTimeString.Invoke(null, new object[] { new DateTime(2030, 6, 30, 15, 0, 0) }));
+		}
 	}
 }
