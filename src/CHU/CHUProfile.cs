@@ -129,11 +129,11 @@ namespace CardMaker.CHU
         {
             // normalizedTime reaches 1.0 at the end of one pass of the out-animation; all three
             // must finish before reporting.
-            if (1.0f <= this.animLogo_.GetCurrentAnimatorStateInfo(0).normalizedTime)
+            if (!this.animLogo_.IsInTransition(0) && CHUStatic.AnimID_Loop != this.animLogo_.GetCurrentAnimatorStateInfo(0).shortNameHash && 1.0f <= this.animLogo_.GetCurrentAnimatorStateInfo(0).normalizedTime)
             {
-                if (1.0f <= this.animMain_.GetCurrentAnimatorStateInfo(0).normalizedTime)
+                if (!this.animMain_.IsInTransition(0) && CHUStatic.AnimID_Loop != this.animMain_.GetCurrentAnimatorStateInfo(0).shortNameHash && 1.0f <= this.animMain_.GetCurrentAnimatorStateInfo(0).normalizedTime)
                 {
-                    if (1.0f <= this.animFooter_.GetCurrentAnimatorStateInfo(0).normalizedTime)
+                    if (!this.animFooter_.IsInTransition(0) && CHUStatic.AnimID_Loop != this.animFooter_.GetCurrentAnimatorStateInfo(0).shortNameHash && 1.0f <= this.animFooter_.GetCurrentAnimatorStateInfo(0).normalizedTime)
                     {
                         // onFinishが定義されていたら呼ばれる
                         if (null != onFinish_)
