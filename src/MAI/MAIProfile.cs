@@ -120,9 +120,9 @@ namespace CardMaker.MAI {
         private void End_Proc() {
             // Waits until all three out animations have played through before reporting and
             // destroying.
-            if ( 1.0f <= animLogo_.GetCurrentAnimatorStateInfo( 0 ).normalizedTime
-            && 1.0f <= animMain_.GetCurrentAnimatorStateInfo( 0 ).normalizedTime
-            && 1.0f <= animFooter_.GetCurrentAnimatorStateInfo( 0 ).normalizedTime
+            if ( !animLogo_.IsInTransition( 0 ) && MAIStatic.AnimID_Loop != animLogo_.GetCurrentAnimatorStateInfo( 0 ).shortNameHash && 1.0f <= animLogo_.GetCurrentAnimatorStateInfo( 0 ).normalizedTime
+            && !animMain_.IsInTransition( 0 ) && MAIStatic.AnimID_Loop != animMain_.GetCurrentAnimatorStateInfo( 0 ).shortNameHash && 1.0f <= animMain_.GetCurrentAnimatorStateInfo( 0 ).normalizedTime
+            && !animFooter_.IsInTransition( 0 ) && MAIStatic.AnimID_Loop != animFooter_.GetCurrentAnimatorStateInfo( 0 ).shortNameHash && 1.0f <= animFooter_.GetCurrentAnimatorStateInfo( 0 ).normalizedTime
             ) {
                 if ( null != onFinish_ ) {
                     onFinish_( result_ );
