@@ -2,6 +2,7 @@ using System;
 using CardMaker.Common;
 using CardMaker.MU3;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace CardMaker.Tests {
@@ -63,6 +64,21 @@ namespace CardMaker.Tests {
 		public void ABannerShowsAnAfternoonEndTimeOnTheTwentyFourHourClock() {
 			var toDateTimeString = typeof(MU3_Topmenu_Top).GetMethod("toDateTimeString", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
 			Assert.Equal("2030年06月30日＜15:00＞まで", toDateTimeString.Invoke(null, new object[] { new DateTime(2030, 6, 30, 15, 0, 0) }));
+		}
+
+		[Fact]
+		public void ADisabledCardTileTakesNoDoubleClickOrHold() {
+			var button = new GameObject("Card").AddComponent<MU3UICardButton>();
+			button.interactable = false;
+			int fired = 0;
+			button.onDoubleClick.AddListener(() => ++fired);
+			button.onHold.AddListener(() => ++fired);
+			// Two taps 0.2 s apart, then a press held for a second.
+			button.OnPointerClick(new PointerEventData { clickTime = 1f });
+			button.OnPointerClick(new PointerEventData { clickTime = 1.2f });
+			button.OnPointerDown(new PointerEventData());
+			for (int i = 0; i < 60; ++i) FrameDriver.Step();
+			Assert.Equal(0, fired);
 		}
 	}
 }
