@@ -80,5 +80,45 @@ namespace CardMaker.Tests {
 			for (int i = 0; i < 60; ++i) FrameDriver.Step();
 			Assert.Equal(0, fired);
 		}
+
+		[Fact]
+		public void ADialogWithoutDelayedClickAnswersItsCallerOnce() {
+			const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+			Action<object, string, object> serialized = (target, field, value) => target.GetType().GetField(field, Private).SetValue(target, value);
+			var context = CommonContext.Instance;
+			context.setSoundManager(new CardMaker.Common.Sound.SoundManager());
+			// The credit panel and the header timer, as their prefabs make them.
+			var parts = new GameObject("Parts");
+			parts.SetActive(false);
+			context.setContextUI(new GameObject("ContextUI").AddComponent<ContextUI>());
+			serialized(context.ContextUI, "uiCredit_", parts.AddComponent<CommonCredit>());
+			serialized(context.ContextUI.UICredit, "emoneyMenu_", parts.AddComponent<CommonEMoneyMenu>());
+			MU3Context.create();
+			try {
+				serialized(MU3Context.Instance.UIHeader, "timer_", parts.AddComponent<CommonTimer>());
+				// The error panel with its text and button slots.
+				var content = new GameObject("Error");
+				foreach (string name in new[] { MU3Dialog.NameText, MU3Dialog.NameOK, MU3Dialog.NameYes, MU3Dialog.NameNo }) {
+					var child = new GameObject(name);
+					child.transform.SetParent(content.transform);
+					if (name == MU3Dialog.NameText) child.AddComponent<MU3Text>();
+				}
+				var contents = new GameObject[(int)MU3Dialog.Type.Error + 1];
+				contents[(int)MU3Dialog.Type.Error] = content;
+				var dialog = new GameObject("Dialog").AddComponent<MU3Dialog>();
+				serialized(dialog, "animator_", dialog.gameObject.AddComponent<Animator>());
+				serialized(dialog, "contents_", contents);
+				serialized(dialog, "window0_", parts.AddComponent<MU3UIContains>());
+				serialized(dialog, "window1_", parts.AddComponent<MU3UIContains>());
+
+				// Answered by its timeout of a tenth of a second.
+				int answers = 0;
+				dialog.initialize("Error", 0, (d, selected) => ++answers, 0.1f, MU3Dialog.Flag_AutoDestroy);
+				for (int i = 0; i < 120; ++i) FrameDriver.Step();
+				Assert.Equal(1, answers);
+			} finally {
+				MU3Context.destroy();
+			}
+		}
 	}
 }
