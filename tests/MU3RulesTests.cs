@@ -81,42 +81,88 @@ namespace CardMaker.Tests {
 			Assert.Equal(0, fired);
 		}
 
-		[Fact]
-		public void ADialogWithoutDelayedClickAnswersItsCallerOnce() {
-			const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-			Action<object, string, object> serialized = (target, field, value) => target.GetType().GetField(field, Private).SetValue(target, value);
+		static void serialized(object target, string field, object value) {
+			target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+		}
+
+		/// <summary>
+		/// Makes the MU3 context with the credit panel and the header timer, as their prefabs make them,
+		/// and a dialog whose panel of the given type holds the named slots, as the dialog prefab does.
+		/// </summary>
+		static MU3Dialog createDialog(MU3Dialog.Type type, params string[] slots) {
 			var context = CommonContext.Instance;
 			context.setSoundManager(new CardMaker.Common.Sound.SoundManager());
-			// The credit panel and the header timer, as their prefabs make them.
 			var parts = new GameObject("Parts");
 			parts.SetActive(false);
 			context.setContextUI(new GameObject("ContextUI").AddComponent<ContextUI>());
 			serialized(context.ContextUI, "uiCredit_", parts.AddComponent<CommonCredit>());
-			serialized(context.ContextUI.UICredit, "emoneyMenu_", parts.AddComponent<CommonEMoneyMenu>());
+			// The e-money menu with the state machine its Start makes.
+			var emoneyMenu = parts.AddComponent<CommonEMoneyMenu>();
+			var menuMode = typeof(Mode<,>).MakeGenericType(typeof(CommonEMoneyMenu), typeof(CommonEMoneyMenu).GetNestedType("State", System.Reflection.BindingFlags.NonPublic));
+			serialized(emoneyMenu, "mode_", Activator.CreateInstance(menuMode, new object[] { emoneyMenu }));
+			serialized(context.ContextUI.UICredit, "emoneyMenu_", emoneyMenu);
 			MU3Context.create();
-			try {
-				serialized(MU3Context.Instance.UIHeader, "timer_", parts.AddComponent<CommonTimer>());
-				// The error panel with its text and button slots.
-				var content = new GameObject("Error");
-				foreach (string name in new[] { MU3Dialog.NameText, MU3Dialog.NameOK, MU3Dialog.NameYes, MU3Dialog.NameNo }) {
-					var child = new GameObject(name);
-					child.transform.SetParent(content.transform);
-					if (name == MU3Dialog.NameText) child.AddComponent<MU3Text>();
-				}
-				var contents = new GameObject[(int)MU3Dialog.Type.Error + 1];
-				contents[(int)MU3Dialog.Type.Error] = content;
-				var dialog = new GameObject("Dialog").AddComponent<MU3Dialog>();
-				serialized(dialog, "animator_", dialog.gameObject.AddComponent<Animator>());
-				serialized(dialog, "contents_", contents);
-				serialized(dialog, "window0_", parts.AddComponent<MU3UIContains>());
-				serialized(dialog, "window1_", parts.AddComponent<MU3UIContains>());
+			var timer = parts.AddComponent<CommonTimer>();
+			serialized(timer, "animator_", parts.AddComponent<Animator>());
+			serialized(timer, "uiCounter_", parts.AddComponent<MU3UICounter>());
+			serialized(MU3Context.Instance.UIHeader, "timer_", timer);
+			var content = new GameObject(type.ToString());
+			foreach (string name in slots) {
+				var child = new GameObject(name);
+				child.transform.SetParent(content.transform);
+				if (name.StartsWith("TXT_")) child.AddComponent<MU3Text>();
+				if (name == MU3Dialog.NameCreditCount) child.AddComponent<MU3UICounter>();
+			}
+			var contents = new GameObject[(int)type + 1];
+			contents[(int)type] = content;
+			var dialog = new GameObject("Dialog").AddComponent<MU3Dialog>();
+			content.transform.SetParent(dialog.transform);
+			serialized(dialog, "animator_", dialog.gameObject.AddComponent<Animator>());
+			serialized(dialog, "contents_", contents);
+			serialized(dialog, "window0_", parts.AddComponent<MU3UIContains>());
+			serialized(dialog, "window1_", parts.AddComponent<MU3UIContains>());
+			var button = new GameObject("Button").AddComponent<CommonDialogButton>();
+			serialized(button, "imageChanger_", button.gameObject.AddComponent<MU3UIImageChanger>());
+			serialized(dialog, "prefabButton_", button.gameObject);
+			serialized(dialog, "prefabCreditInfo_", new GameObject("CreditInfo"));
+			return dialog;
+		}
 
+		[Fact]
+		public void ADialogWithoutDelayedClickAnswersItsCallerOnce() {
+			try {
+				var dialog = createDialog(MU3Dialog.Type.Error, MU3Dialog.NameText, MU3Dialog.NameOK, MU3Dialog.NameYes, MU3Dialog.NameNo);
 				// Answered by its timeout of a tenth of a second.
 				int answers = 0;
 				dialog.initialize("Error", 0, (d, selected) => ++answers, 0.1f, MU3Dialog.Flag_AutoDestroy);
 				for (int i = 0; i < 120; ++i) FrameDriver.Step();
 				Assert.Equal(1, answers);
 			} finally {
+				MU3Context.destroy();
+			}
+		}
+
+		[Fact]
+		public void ACreditDialogCancelledWhileItClosesStaysCancelledWhenCreditComesIn() {
+			for (int i = 0; i < 10 && !CommonContext.Instance.AMManager.IsReady; ++i) FrameDriver.Step();
+			var credit = CommonContext.Instance.AMManager.Credit;
+			try {
+				var dialog = createDialog(MU3Dialog.Type.Credit, MU3Dialog.NameCreditNeeds, MU3Dialog.NameCreditConsume, MU3Dialog.NameCreditCount,
+					MU3Dialog.NameInsertCoins, MU3Dialog.NameEMoneyUsable, MU3Dialog.NameOK, MU3Dialog.NameYes, MU3Dialog.NameNo);
+				int answer = -1;
+				dialog.initializeCredit(1, (d, selected) => answer = selected, false);
+				FrameDriver.Step();
+				// The player presses Cancel, then puts in the credit before the dialog has closed.
+				var cancel = dialog.GetComponentInChildren<CommonDialogButton>();
+				cancel.OnPointerDown(new PointerEventData());
+				cancel.OnPointerUp(new PointerEventData());
+				AMDaemon.Credit.InsertCoin(0, credit.CoinsPerCredit);
+				for (int i = 0; i < 10; ++i) FrameDriver.Step();
+				dialog.GetComponent<Animator>().Play(CommonStatic.AnimID_Out, 0, 1f);
+				FrameDriver.Step();
+				Assert.Equal(MU3Dialog.Result_No, answer);
+			} finally {
+				credit.payGameCost(CardMaker.Common.AM.Credit.GameCost.Credit1, credit.Count);
 				MU3Context.destroy();
 			}
 		}
