@@ -124,10 +124,10 @@ namespace CardMaker.Common
                 case PrintLib.Status.ErrorInitialize:
                     // Open, select and initialise failures all share one error number; an RFID
                     // comm failure has its own.
-                    error = 6804;
+                    error = CommonStatic.ErrorNo_PrinterNotFound;
                     break;
                 case PrintLib.Status.ErrorRFIDCommError:
-                    error = 6818;
+                    error = CommonStatic.ErrorNo_PrinterRFIDCommError;
                     break;
                 default:
                     break;
@@ -165,7 +165,7 @@ namespace CardMaker.Common
 
             if (!UnityEngine.Input.touchSupported)
             {
-                AMDaemon.Error.Set(5501);
+                AMDaemon.Error.Set(CommonStatic.ErrorNo_TouchPanelNotFound);
                 this.selfTestMessage_.setValueString((int)MessageLine.TouchPanel, BAD);
             }
             else
@@ -189,7 +189,7 @@ namespace CardMaker.Common
                     this.selfTestMessage_.setValueString((int)MessageLine.CoinAssign, GOOD);
                     break;
                 default:
-                    AMDaemon.Error.Set(920);
+                    AMDaemon.Error.Set(CommonStatic.ErrorNo_WrongCoinAssignment);
                     this.selfTestMessage_.setValueString((int)MessageLine.CoinAssign, BAD);
                     break;
             }

@@ -17,9 +17,9 @@ namespace CardMaker.Common.TestMode
         public static int getRemainHoloCount()
         {
             var backupSetting = ContextBase<CommonContext>.Instance.AMManager.Backup.Setting;
-            // Holo capacity is fixed at 200 prints. A negative stored count is treated as 0, and
+            // Holo capacity is fixed at HoloRibbonPrintCount prints. A negative stored count is treated as 0, and
             // the result is clamped so it never goes below 0.
-            int remainingCount = Mathf.Max(200 -
+            int remainingCount = Mathf.Max(CommonStatic.HoloRibbonPrintCount -
                                            Mathf.Max(backupSetting.HoloPrintCount, 0), 0);
 
             return remainingCount;
