@@ -40,9 +40,9 @@ namespace CardMaker.CHU
     /// </summary>
     private static readonly CHUGachaRollInfo.MedalTrophy[] MedalTrophyTbl = new CHUGachaRollInfo.MedalTrophy[3]
     {
-      new CHUGachaRollInfo.MedalTrophy(10, 6104),
-      new CHUGachaRollInfo.MedalTrophy(50, 6105),
-      new CHUGachaRollInfo.MedalTrophy(100, 6106)
+      new CHUGachaRollInfo.MedalTrophy(10, CHUStatic.TrophyPresentIdMedal_10),
+      new CHUGachaRollInfo.MedalTrophy(50, CHUStatic.TrophyPresentIdMedal_50),
+      new CHUGachaRollInfo.MedalTrophy(100, CHUStatic.TrophyPresentIdMedal_100)
     };
     static Func<RollCardLog, bool> fo;
     static Func<RollCardLog, bool> fp;

@@ -267,7 +267,7 @@ namespace CardMaker.CHU {
         public CHUUserItem getUserItemSoul() {
             // The soul is the ticket item 8020. It is created with stock 0 on first use, so the
             // result is never null.
-            CHUUserItem userItem = getUserItem(PacketDefine.ITEMKIND.TICKET, 8020);
+            CHUUserItem userItem = getUserItem(PacketDefine.ITEMKIND.TICKET, CHUStatic.ItemIdSoul);
             if (userItem == null) {
                 userItem = new CHUUserItem();
                 userItem.setAsSoulCreate();

@@ -63,7 +63,7 @@ namespace CardMaker.CHU {
 
         public void setAsSoulCreate() {
             userItem_.itemKind = (int)PacketDefine.ITEMKIND.TICKET;
-            userItem_.itemId = 8020;
+            userItem_.itemId = CHUStatic.ItemIdSoul;
             // The soul ticket is created with stock 0, and stock is added later through addStock.
             userItem_.stock = 0;
             userItem_.isValid = true;
@@ -149,7 +149,7 @@ namespace CardMaker.CHU {
         public int getMaxStock() {
             switch (Kind) {
             case PacketDefine.ITEMKIND.TICKET:
-                if (ID == 8020) {
+                if (ID == CHUStatic.ItemIdSoul) {
                     return GamePointIDEnum.getRealMax(GamePointID.MaxSoul);
                 }
                 break;
