@@ -95,12 +95,12 @@ namespace CardMaker.MU3
         private int prevSelectPoints_;
         private GachaCard[] rawGachaCards_;
         /// <summary>
-        /// These arrays are fixed at 11, so any index passed to the accessors must be 0 to 10.
+        /// These arrays are fixed at MaxGachaRollCount (11), so any index passed to the accessors must be 0 to 10.
         /// </summary>
-        private MU3UserCard[] userCards_ = new MU3UserCard[11];
-        private MU3GachaCard[] gachaCards_ = new MU3GachaCard[11];
-        private UserCardLog[] cardLog_ = new UserCardLog[11];
-        private int[] firstTimeKaikaCardID_ = new int[11];
+        private MU3UserCard[] userCards_ = new MU3UserCard[MU3Static.MaxGachaRollCount];
+        private MU3GachaCard[] gachaCards_ = new MU3GachaCard[MU3Static.MaxGachaRollCount];
+        private UserCardLog[] cardLog_ = new UserCardLog[MU3Static.MaxGachaRollCount];
+        private int[] firstTimeKaikaCardID_ = new int[MU3Static.MaxGachaRollCount];
 
         public MU3GachaRollInfo()
         {
@@ -204,7 +204,7 @@ namespace CardMaker.MU3
             rawGachaCards_ = null;
             // A new array is made here, while the card and log arrays are left alone; they only
             // become valid again once set for the next draw.
-            this.firstTimeKaikaCardID_ = new int[11];
+            this.firstTimeKaikaCardID_ = new int[MU3Static.MaxGachaRollCount];
         }
 
         public MU3UserCard getUserCard(int index)
