@@ -144,8 +144,8 @@ namespace CardMaker.MAI
 		/// </summary>
 		private IEnumerator procRenderHoloMask(MAIUICardS cardData, OnFinishRender onFinishRender)
 		{
-			int width = 256;
-			int height = 351;
+			int width = MAIStatic.HoloSWidthInPixels;
+			int height = MAIStatic.HoloSHeightInPixels;
 			setSize(width, height);
 			createTempHoloMaskTexture(width, height);
 			// The card is set up by setupRefCopy rather than copyFrom, and the result is always
@@ -168,13 +168,13 @@ namespace CardMaker.MAI
 			int height;
 			if (printMask)
 			{
-				width = 256;
-				height = 351;
+				width = MAIStatic.HoloSWidthInPixels;
+				height = MAIStatic.HoloSHeightInPixels;
 			}
 			else
 			{
-				width = 256;
-				height = 351;
+				width = MAIStatic.HoloSWidthInPixels;
+				height = MAIStatic.HoloSHeightInPixels;
 			}
 			setSize(width, height);
 			createTempHoloMaskTexture(width, height);

@@ -718,7 +718,7 @@ namespace CardMaker.MAI
         public static int calAndCheckRating(int rating)
         {
             // 0 - 99999
-            if (rating < 0 || 99999 < rating)
+            if (rating < 0 || MAIStatic.MaxRatingDigit < rating)
             {
                 rating = 0;
             }
