@@ -317,17 +317,17 @@ public class CHUCardViewer : MonoBehaviour {
 			} else {
 				// 共有クラスに格納する。
 
-				var wk = new CardMaker.Common.CommonContext();
+				var context = new CardMaker.Common.CommonContext();
 
-				Type type1 = wk.GetType();
+				Type type = context.GetType();
 				// The CommonContext singleton and its data manager are private. They are set
 				// through reflection so shared code sees the data loaded here. Renaming either
 				// field breaks this with a null FieldInfo.
-				FieldInfo finfo1 = type1.GetField("instance_", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy);
-				finfo1.SetValue(wk, wk);
+				FieldInfo instanceField = type.GetField("instance_", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy);
+				instanceField.SetValue(context, context);
 
-				FieldInfo finfo2 = type1.GetField("chuDataManager_", BindingFlags.NonPublic | BindingFlags.Instance);
-				finfo2.SetValue(wk, chuDataManager_);
+				FieldInfo dataManagerField = type.GetField("chuDataManager_", BindingFlags.NonPublic | BindingFlags.Instance);
+				dataManagerField.SetValue(context, chuDataManager_);
 
 				// to Init;
 				mode_.set(State.Init);
