@@ -400,40 +400,40 @@ namespace CardMaker.Common
         }
         private void NetworkTest_Proc()
         {
-            NetworkTestInfo powerOnTestInfo_ = AMDaemon.Network.PowerOnTestInfo;
+            NetworkTestInfo powerOnTestInfo = AMDaemon.Network.PowerOnTestInfo;
 
             if (this._currentServer < 0)
             {
-                int num = 0;
-                bool flag = false;
-                foreach (NetworkTestItem current in powerOnTestInfo_.AvailableItems)
+                int row = 0;
+                bool anyFailed = false;
+                foreach (NetworkTestItem current in powerOnTestInfo.AvailableItems)
                 {
                     string text = string.Empty;
                     // Once one item has failed, items not yet started show N/A instead of blank.
-                    if (!powerOnTestInfo_.IsBusy(current) && !powerOnTestInfo_.IsDone(current))
+                    if (!powerOnTestInfo.IsBusy(current) && !powerOnTestInfo.IsDone(current))
                     {
-                        text = (flag ? NetworkTest_Text_NA : string.Empty);
+                        text = (anyFailed ? NetworkTest_Text_NA : string.Empty);
                     }
-                    else if (powerOnTestInfo_.IsBusy(current))
+                    else if (powerOnTestInfo.IsBusy(current))
                     {
-                        if (powerOnTestInfo_.GetResult(current) == TestResult.NG)
+                        if (powerOnTestInfo.GetResult(current) == TestResult.NG)
                         {
-                            flag = true;
+                            anyFailed = true;
                             text = NetworkTest_Text_BAD;
                         }
                         else if (current == NetworkTestItem.Sntp && NetworkTimeout < this._timer.ElapsedMilliseconds)
                         {
-                            flag = true;
+                            anyFailed = true;
                             text = NetworkTest_Text_BAD;
                         }
                         else if (current == NetworkTestItem.AllnetAuth && this.isAimeError())
                         {
-                            flag = true;
+                            anyFailed = true;
                             text = NetworkTest_Text_BAD;
                         }
                         else if (current == NetworkTestItem.OnlineHealth && this.isErrorOccurred())
                         {
-                            flag = true;
+                            anyFailed = true;
                             text = NetworkTest_Text_NA;
                         }
                         else
@@ -441,13 +441,13 @@ namespace CardMaker.Common
                             text = (Utility.isBlinkDisp(this._timer) ? NetworkTest_Text_Check : string.Empty);
                         }
                     }
-                    else if (!powerOnTestInfo_.IsBusy(current) && powerOnTestInfo_.IsDone(current))
+                    else if (!powerOnTestInfo.IsBusy(current) && powerOnTestInfo.IsDone(current))
                     {
-                        TestResult result = powerOnTestInfo_.GetResult(current);
+                        TestResult result = powerOnTestInfo.GetResult(current);
                         switch (result)
                         {
                             case TestResult.OK:
-                                text = ((current == NetworkTestItem.Tracert) ? powerOnTestInfo_.Hops.ToString() : NetworkTest_Text_Good);
+                                text = ((current == NetworkTestItem.Tracert) ? powerOnTestInfo.Hops.ToString() : NetworkTest_Text_Good);
                                 break;
                             case TestResult.NA:
                                 text = NetworkTest_Text_NA;
@@ -458,14 +458,14 @@ namespace CardMaker.Common
                         }
                     }
 
-                    this._selfTestMessage.setLabelText(num, NetworkTestItemExtension.ToText(current));
-                    this._selfTestMessage.setValueString(num, text);
-                    ++num;
+                    this._selfTestMessage.setLabelText(row, NetworkTestItemExtension.ToText(current));
+                    this._selfTestMessage.setValueString(row, text);
+                    ++row;
                 }
 
                 // Title server tests begin when all daemon tests finish, or as soon as any has
                 // failed.
-                bool flag2 = powerOnTestInfo_.IsCompleted || flag;
+                bool flag2 = powerOnTestInfo.IsCompleted || anyFailed;
                 if (flag2)
                 {
                     this._currentServer = 0;
@@ -495,59 +495,59 @@ namespace CardMaker.Common
                 int num2 = this._currentServer;
                 CommonStatic.Server server = this._titleServers[i];
 
-                string text2 = string.Empty;
+                string serverName = string.Empty;
                 switch (server)
                 {
                     case CommonStatic.Server.CardMaker:
                         {
-                            text2 = "カードメイカーサーバー";
+                            serverName = "カードメイカーサーバー";
                             break;
                         }
                     case CommonStatic.Server.Ongeki:
                         {
-                            text2 = "オンゲキサーバー";
+                            serverName = "オンゲキサーバー";
                             break;
                         }
                     case CommonStatic.Server.Chunithm:
                         {
-                            text2 = "チュウニズムサーバー";
+                            serverName = "チュウニズムサーバー";
                             break;
                         }
                     case CommonStatic.Server.Maimai:
                         {
-                            text2 = "マイマイサーバー";
+                            serverName = "マイマイサーバー";
                             break;
                         }
                 }
 
-                string text3 = string.Empty;
+                string resultText = string.Empty;
                 // Rows past the current server are blank, the current one blinks, and finished
                 // ones show N/A when network auth is not good.
                 if (num2 < i)
                 {
-                    text3 = string.Empty;
+                    resultText = string.Empty;
                 }
                 else if (num2 == i)
                 {
-                    text3 = (Utility.isBlinkDisp(this._timer) ? NetworkTest_Text_Check : string.Empty);
+                    resultText = (Utility.isBlinkDisp(this._timer) ? NetworkTest_Text_Check : string.Empty);
                 }
                 else if (!AMDaemon.Allnet.Auth.IsGood)
                 {
-                    text3 = NetworkTest_Text_NA;
+                    resultText = NetworkTest_Text_NA;
                 }
                 else if (ContextBase<CommonContext>.Instance.OperationManager.isAlive(server))
                 {
-                    text3 = NetworkTest_Text_Good;
+                    resultText = NetworkTest_Text_Good;
                 }
                 else
                 {
-                    text3 = NetworkTest_Text_BAD;
+                    resultText = NetworkTest_Text_BAD;
                 }
 
                 // Server rows sit directly below the daemon test rows.
-                int num3 = powerOnTestInfo_.AvailableItemCount + i;
-                this._selfTestMessage.setLabelText(num3, text2);
-                this._selfTestMessage.setValueString(num3, text3);
+                int row = powerOnTestInfo.AvailableItemCount + i;
+                this._selfTestMessage.setLabelText(row, serverName);
+                this._selfTestMessage.setValueString(row, resultText);
             }
         }
         private void NetworkTestPost_Init()
