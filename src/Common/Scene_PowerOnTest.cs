@@ -465,8 +465,7 @@ namespace CardMaker.Common
 
                 // Title server tests begin when all daemon tests finish, or as soon as any has
                 // failed.
-                bool flag2 = powerOnTestInfo.IsCompleted || anyFailed;
-                if (flag2)
+                if (powerOnTestInfo.IsCompleted || anyFailed)
                 {
                     this._currentServer = 0;
                     ContextBase<CommonContext>.Instance.OperationManager.startTest(this._titleServers[this._currentServer]);
@@ -474,8 +473,7 @@ namespace CardMaker.Common
             }
             else
             {
-                bool flag3 = ContextBase<CommonContext>.Instance.OperationManager.isBusy(this._titleServers[this._currentServer]);
-                if (!flag3)
+                if (!ContextBase<CommonContext>.Instance.OperationManager.isBusy(this._titleServers[this._currentServer]))
                 {
                     // Servers are tested one at a time; after the last goes idle the sequence
                     // moves on.
@@ -492,7 +490,6 @@ namespace CardMaker.Common
 
             for (int i = 0; i < this._titleServers.Length; i++)
             {
-                int num2 = this._currentServer;
                 CommonStatic.Server server = this._titleServers[i];
 
                 string serverName = string.Empty;
@@ -523,11 +520,11 @@ namespace CardMaker.Common
                 string resultText = string.Empty;
                 // Rows past the current server are blank, the current one blinks, and finished
                 // ones show N/A when network auth is not good.
-                if (num2 < i)
+                if (this._currentServer < i)
                 {
                     resultText = string.Empty;
                 }
-                else if (num2 == i)
+                else if (this._currentServer == i)
                 {
                     resultText = (Utility.isBlinkDisp(this._timer) ? NetworkTest_Text_Check : string.Empty);
                 }
