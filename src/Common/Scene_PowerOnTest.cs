@@ -228,12 +228,12 @@ namespace CardMaker.Common
                 return;
             }
 
-            object obj = this.procFirmwareUpdate_.Current;
+            object status = this.procFirmwareUpdate_.Current;
             string value = Scene_PowerOnTest.Message_Initializing;
 			// The firmware routine yields 1 while updating and 2 while restarting; anything else
 			// shows as initialising.
-			if (obj is int) {
-                switch ((int)obj) {
+			if (status is int) {
+                switch ((int)status) {
                 case 1:
 					value = Scene_PowerOnTest.Message_Updating;
                     break;
