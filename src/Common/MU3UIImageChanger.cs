@@ -373,20 +373,20 @@ namespace CardMaker.Common
             {
                 // C# % keeps the sign of the dividend, so negatives are wrapped. With 4 sprites
                 // and pattern -1 this gives 3, and the next frame is 0.
-                int num3 = patternNoInteger % _sprites.Length;
-                int num4 = (patternNoInteger + 1) % _sprites.Length;
-                if (num3 < 0)
+                int index = patternNoInteger % _sprites.Length;
+                int nextIndex = (patternNoInteger + 1) % _sprites.Length;
+                if (index < 0)
                 {
-                    num3 += _sprites.Length;
+                    index += _sprites.Length;
                 }
-                if (num4 < 0)
+                if (nextIndex < 0)
                 {
-                    num4 += _sprites.Length;
+                    nextIndex += _sprites.Length;
                 }
                 // A null entry in _sprites means no override is applied at all, and the previous
                 // sprite stays.
-                sprite = _sprites[num3];
-                sprite1 = _sprites[num4];
+                sprite = _sprites[index];
+                sprite1 = _sprites[nextIndex];
             }
 
             if (null != sprite)
@@ -442,17 +442,17 @@ namespace CardMaker.Common
             if (_masks != null && 0 < _masks.Length)
             {
                 // Pattern numbers are wrapped into range before %. For example, with 3 masks, -4
-                // becomes 2, so num3 is 2 and num4 wraps to 0.
+                // becomes 2, so index is 2 and nextIndex wraps to 0.
                 while (patternNoInteger < 0)
                 {
                     patternNoInteger += _masks.Length;
                 }
-                int num3 = patternNoInteger % _masks.Length;
+                int index = patternNoInteger % _masks.Length;
                 // The frame after the last wraps to 0, so a blend from the last mask goes towards
                 // the first.
-                int num4 = _masks.Length - 1 <= num3 ? 0 : num3 + 1;
-                mask = _masks[num3];
-                mask1 = _masks[num4];
+                int nextIndex = _masks.Length - 1 <= index ? 0 : index + 1;
+                mask = _masks[index];
+                mask1 = _masks[nextIndex];
             }
 
             if (null != image)
