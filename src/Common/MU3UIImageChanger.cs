@@ -628,7 +628,7 @@ namespace CardMaker.Common
             // than an offset from stretched anchors.
             image.rectTransform.anchorMax = image.rectTransform.anchorMin;
             // With pixelsPerUnit 2, a 200-pixel frame gives a size of 100.
-            image.rectTransform.sizeDelta = size / (float)image.pixelsPerUnit ;
+            image.rectTransform.sizeDelta = size / image.pixelsPerUnit ;
             image.SetAllDirty();
         }
         #endregion
