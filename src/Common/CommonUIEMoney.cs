@@ -125,10 +125,10 @@ namespace CardMaker.Common {
 				for (int i = 0; i < maxCreditsAmountCount_; i++) {
 					GameObject obj = Utility.Instantiate(prefabCreditDemand_, transCredits_[i]);
 					Transform trans = obj.transform;
-					TextMeshProUGUI num0 = Utility.findChildRecursive<TextMeshProUGUI>(trans, "TXT_Credit_00");
-					TextMeshProUGUI num2 = Utility.findChildRecursive<TextMeshProUGUI>(trans, "TXT_Credit_02");
-					num0.text = EMoney.Credits[i].ToString();
-					num2.text = string.Format("￥{0}", credit.CoinsPerCredit * EMoney.Credits[i] * coin);
+					TextMeshProUGUI creditText = Utility.findChildRecursive<TextMeshProUGUI>(trans, "TXT_Credit_00");
+					TextMeshProUGUI priceText = Utility.findChildRecursive<TextMeshProUGUI>(trans, "TXT_Credit_02");
+					creditText.text = EMoney.Credits[i].ToString();
+					priceText.text = string.Format("￥{0}", credit.CoinsPerCredit * EMoney.Credits[i] * coin);
 					amount_[i] = obj.GetComponent<MU3UIButton>();
 					int index = i;
 					amount_[i].OnClick = (MU3UIButton button) => { onClickAmount(index); };
