@@ -192,15 +192,15 @@ namespace CardMaker.Common {
 			if (payment) {
 				return AMDaemon.EMoney.AvailableBrandCount;
 			} else {
-				int num = 0;
+				int balanceBrandCount = 0;
 				int brandCount = AMDaemon.EMoney.AvailableBrandCount;
 				for (int i = 0; i < brandCount; i++) {
 					if (!AMDaemon.EMoney.AvailableBrands[i].HasBalance) {
 						continue;
 					}
-					num++;
+					balanceBrandCount++;
 				}
-				return num;
+				return balanceBrandCount;
 			}
 		}
 
