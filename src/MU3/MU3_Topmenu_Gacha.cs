@@ -147,11 +147,11 @@ namespace CardMaker.MU3
 
     private void createGachaList()
     {
-      CommonContext instance1 = ContextBase<CommonContext>.Instance;
-      MU3DataManager dataManager = instance1.MU3DataManager;
+      CommonContext commonContext = ContextBase<CommonContext>.Instance;
+      MU3DataManager dataManager = commonContext.MU3DataManager;
       MU3User user = MU3Context.Instance.User;
       DateTime localNow = NetPacketUtil.LocalNow;
-      List<MU3Gacha> gachaList = instance1.MU3GachaContext.GachaList;
+      List<MU3Gacha> gachaList = commonContext.MU3GachaContext.GachaList;
       this.gachaList_ = new List<MU3Gacha>(gachaList.Count);
       for (int index = 0; index < gachaList.Count; ++index)
       {
@@ -240,9 +240,9 @@ namespace CardMaker.MU3
       }
       else
       {
-        MU3Context instance1 = MU3Context.Instance;
+        MU3Context mu3Context = MU3Context.Instance;
         MU3Gacha gacha = this.gachaList_[this.selectedGachaIndex_];
-        MU3UserGacha userGacha = instance1.User.getUserGacha(gacha.ID, false);
+        MU3UserGacha userGacha = mu3Context.User.getUserGacha(gacha.ID, false);
         GachaData gacha1 = ContextBase<CommonContext>.Instance.MU3DataManager.getGacha(gacha.ID);
         int num1 = 0;
         if (MU3_Topmenu_Gacha.isFreeGacha(gacha1))
@@ -260,7 +260,7 @@ namespace CardMaker.MU3
               MU3UserItem ownedGachaTicket = this.findOwnedGachaTicket(gacha.ID, MU3Static.GachaRollCounts[0]);
               num1 = ownedGachaTicket != null ? ownedGachaTicket.Stock : 0;
               int gachaRollCount = MU3Static.GachaRollCounts[index];
-              bool flag = !instance1.IsRollGacha(gachaRollCount);
+              bool flag = !mu3Context.IsRollGacha(gachaRollCount);
               this.gachaFreeButtons_[index].update(gacha, userGacha, ownedGachaTicket, flag, gachaRollCount);
             }
           }
@@ -278,8 +278,8 @@ namespace CardMaker.MU3
               if ((UnityEngine.Object) null != (UnityEngine.Object) this.gachaFreeButtons_[index])
                 ((Component) this.gachaFreeButtons_[index]).gameObject.SetActive(false);
               int gachaRollCount = MU3Static.GachaRollCounts[index];
-              bool flag1 = !instance1.IsPrintCard(gachaRollCount);
-              bool flag2 = !instance1.IsRollGacha(gachaRollCount);
+              bool flag1 = !mu3Context.IsPrintCard(gachaRollCount);
+              bool flag2 = !mu3Context.IsRollGacha(gachaRollCount);
               this.transButtonGacha_[index].gameObject.SetActive(true);
               this.gachaButtons_[index].update(gacha, userGacha, flag1, flag2);
             }
@@ -818,12 +818,12 @@ namespace CardMaker.MU3
 
     private void createGachaDialog(MU3Dialog commonDialog)
     {
-      CommonContext instance1 = ContextBase<CommonContext>.Instance;
+      CommonContext commonContext = ContextBase<CommonContext>.Instance;
       // A pick-a-card draw always costs the single-roll price.
       this.selectedRollCountIndex_ = this.isClickedSelectGachaButton_ ? 0 : this.selectedRollCountIndex_;
       int gachaCreditCost = MU3Static.GachaCreditCosts[this.selectedRollCountIndex_];
       int gachaAlmityBonu1 = MU3Static.GachaAlmityBonus[this.selectedRollCountIndex_];
-      bool flag = instance1.AMManager.Credit.isGameCostEnough(Credit.GameCost.Credit1, gachaCreditCost);
+      bool flag = commonContext.AMManager.Credit.isGameCostEnough(Credit.GameCost.Credit1, gachaCreditCost);
       Sprite sprite = MU3ResourceManager.loadGachaBannerImage(this.gachaList_[this.selectedGachaIndex_].ID, MU3ResourceManager.UIResourceSize.S);
       bool isBookUse = 0 <= this.usedBook_;
       if (this.isClickedSelectGachaButton_)
@@ -871,7 +871,6 @@ namespace CardMaker.MU3
       this.isClickedSelectGachaButton_ = true;
       this.topMenuHeader_.Enable = false;
       this.Enable = false;
-      CommonContext instance1 = ContextBase<CommonContext>.Instance;
       MU3Dialog mu3Dialog = MU3Context.Instance.createDialog(CommonStatic.CanvasLayer.Dialog);
       this.dialog_ = ((Component) mu3Dialog).gameObject;
       this.createGachaDialog(mu3Dialog);
@@ -917,10 +916,10 @@ namespace CardMaker.MU3
       this.endDialog();
       if (this.gachaList_.Count <= this.selectedGachaIndex_)
         return;
-      MU3Context instance1 = MU3Context.Instance;
+      MU3Context mu3Context = MU3Context.Instance;
       // Before the pick is sent, time, print, roll and credit are all checked again. If any fails,
       // the pick is dropped without a message.
-      if (instance1.UIHeader.Timer.Counter <= -0.99f || !instance1.IsPrintCard(1) || (!instance1.IsRollGacha(1) || !ContextBase<CommonContext>.Instance.AMManager.Credit.isGameCostEnough(Credit.GameCost.Credit1, MU3Static.GachaCreditCosts[this.selectedRollCountIndex_])))
+      if (mu3Context.UIHeader.Timer.Counter <= -0.99f || !mu3Context.IsPrintCard(1) || (!mu3Context.IsRollGacha(1) || !ContextBase<CommonContext>.Instance.AMManager.Credit.isGameCostEnough(Credit.GameCost.Credit1, MU3Static.GachaCreditCosts[this.selectedRollCountIndex_])))
         return;
       this.isSelectPrint_ = true;
       this.selectCardID_ = selectedCardID;
