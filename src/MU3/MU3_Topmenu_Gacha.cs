@@ -805,9 +805,9 @@ namespace CardMaker.MU3
       else if ((UnityEngine.Object) null != (UnityEngine.Object) gachaBookButton && gachaBookButton.Checked && (this.books_[this.selectedRollCountIndex_].item_ != null && 0 < this.books_[this.selectedRollCountIndex_].item_.Stock))
       {
         this.usedBook_ = this.selectedRollCountIndex_;
-        int gachaAlmityBonu = MU3Static.GachaAlmityBonus[this.selectedRollCountIndex_];
+        int gachaAlmityBonus = MU3Static.GachaAlmityBonus[this.selectedRollCountIndex_];
         Sprite sprite = MU3ResourceManager.loadGachaBannerImage(this.gachaList_[this.selectedGachaIndex_].ID, MU3ResourceManager.UIResourceSize.S);
-        mu3Dialog.initializeBookGachaDialog(this.selectedRollCountIndex_, gachaAlmityBonu, this.books_[this.selectedRollCountIndex_], sprite, new Action<MU3Dialog, int>(this.onClickBookGachaDialog), -1f, 3);
+        mu3Dialog.initializeBookGachaDialog(this.selectedRollCountIndex_, gachaAlmityBonus, this.books_[this.selectedRollCountIndex_], sprite, new Action<MU3Dialog, int>(this.onClickBookGachaDialog), -1f, 3);
       }
       else
       {
@@ -822,7 +822,7 @@ namespace CardMaker.MU3
       // A pick-a-card draw always costs the single-roll price.
       this.selectedRollCountIndex_ = this.isClickedSelectGachaButton_ ? 0 : this.selectedRollCountIndex_;
       int gachaCreditCost = MU3Static.GachaCreditCosts[this.selectedRollCountIndex_];
-      int gachaAlmityBonu1 = MU3Static.GachaAlmityBonus[this.selectedRollCountIndex_];
+      int gachaAlmityBonus = MU3Static.GachaAlmityBonus[this.selectedRollCountIndex_];
       bool flag = commonContext.AMManager.Credit.isGameCostEnough(Credit.GameCost.Credit1, gachaCreditCost);
       Sprite sprite = MU3ResourceManager.loadGachaBannerImage(this.gachaList_[this.selectedGachaIndex_].ID, MU3ResourceManager.UIResourceSize.S);
       bool isBookUse = 0 <= this.usedBook_;
@@ -838,9 +838,9 @@ namespace CardMaker.MU3
         }
       }
       else if (flag)
-        commonDialog.initializeGachaDialog(0, gachaAlmityBonu1, this.selectedRollCountIndex_, sprite, isBookUse, new Action<MU3Dialog, int>(this.onClickGachaDialog), -1f, 3);
+        commonDialog.initializeGachaDialog(0, gachaAlmityBonus, this.selectedRollCountIndex_, sprite, isBookUse, new Action<MU3Dialog, int>(this.onClickGachaDialog), -1f, 3);
       else
-        commonDialog.initializeGachaDialog(gachaCreditCost, gachaAlmityBonu1, this.selectedRollCountIndex_, sprite, isBookUse, new Action<MU3Dialog, int>(this.onClickCreditDialog), -1f, 3);
+        commonDialog.initializeGachaDialog(gachaCreditCost, gachaAlmityBonus, this.selectedRollCountIndex_, sprite, isBookUse, new Action<MU3Dialog, int>(this.onClickCreditDialog), -1f, 3);
     }
 
     private void onClickTabBar(int selected)
