@@ -167,18 +167,18 @@ namespace CardMaker.MU3
       user.findBook(out this.books_[2], BookType.FixSSR);
       // Book buttons are used in all three slots only when a FixSSR book is in stock. That book
       // sits at books_[2]; slots 0 and 1 keep default books.
-      bool flag = this.books_[2].item_ != null && 0 < this.books_[2].item_.Stock;
+      bool hasFixSSRBook = this.books_[2].item_ != null && 0 < this.books_[2].item_.Stock;
       for (int index = 0; index < 3; ++index)
       {
         if ((UnityEngine.Object) null == (UnityEngine.Object) this.gachaButtons_[index])
         {
           Utility.disableImageComponent(this.transButtonGacha_[index]);
           Action<MU3UIButton> action;
-          if (flag)
+          if (hasFixSSRBook)
           {
-            MU3UIGachaBookButton chil = Utility.Instantiate<MU3UIGachaBookButton>(this.prefabButtonGachaBook_, this.transButtonGacha_[index]);
-            chil.initialize(index, this.books_[index], false);
-            this.gachaButtons_[index] = chil;
+            MU3UIGachaBookButton bookButton = Utility.Instantiate<MU3UIGachaBookButton>(this.prefabButtonGachaBook_, this.transButtonGacha_[index]);
+            bookButton.initialize(index, this.books_[index], false);
+            this.gachaButtons_[index] = bookButton;
             action = new Action<MU3UIButton>(this.onClickGachaButton);
           }
           else
@@ -243,9 +243,9 @@ namespace CardMaker.MU3
         MU3Context mu3Context = MU3Context.Instance;
         MU3Gacha gacha = this.gachaList_[this.selectedGachaIndex_];
         MU3UserGacha userGacha = mu3Context.User.getUserGacha(gacha.ID, false);
-        GachaData gacha1 = ContextBase<CommonContext>.Instance.MU3DataManager.getGacha(gacha.ID);
-        int num1 = 0;
-        if (MU3_Topmenu_Gacha.isFreeGacha(gacha1))
+        GachaData gachaData = ContextBase<CommonContext>.Instance.MU3DataManager.getGacha(gacha.ID);
+        int ticketStock = 0;
+        if (MU3_Topmenu_Gacha.isFreeGacha(gachaData))
         {
           for (int index = 0; index < 3; ++index)
           {
@@ -258,15 +258,15 @@ namespace CardMaker.MU3
               // Every free button shows the stock of the single-roll ticket. Larger rolls use the
               // same ticket, only more of it.
               MU3UserItem ownedGachaTicket = this.findOwnedGachaTicket(gacha.ID, MU3Static.GachaRollCounts[0]);
-              num1 = ownedGachaTicket != null ? ownedGachaTicket.Stock : 0;
+              ticketStock = ownedGachaTicket != null ? ownedGachaTicket.Stock : 0;
               int gachaRollCount = MU3Static.GachaRollCounts[index];
-              bool flag = !mu3Context.IsRollGacha(gachaRollCount);
-              this.gachaFreeButtons_[index].update(gacha, userGacha, ownedGachaTicket, flag, gachaRollCount);
+              bool isNGRoll = !mu3Context.IsRollGacha(gachaRollCount);
+              this.gachaFreeButtons_[index].update(gacha, userGacha, ownedGachaTicket, isNGRoll, gachaRollCount);
             }
           }
           this.prefabFreeGachaPop_.SetActive(true);
           this.changeGachaPopPattern(gacha.GachaDataType);
-          this.textGachaTicketNum_.Counter = num1;
+          this.textGachaTicketNum_.Counter = ticketStock;
         }
         else
         {
@@ -278,16 +278,16 @@ namespace CardMaker.MU3
               if ((UnityEngine.Object) null != (UnityEngine.Object) this.gachaFreeButtons_[index])
                 ((Component) this.gachaFreeButtons_[index]).gameObject.SetActive(false);
               int gachaRollCount = MU3Static.GachaRollCounts[index];
-              bool flag1 = !mu3Context.IsPrintCard(gachaRollCount);
-              bool flag2 = !mu3Context.IsRollGacha(gachaRollCount);
+              bool isNGPrint = !mu3Context.IsPrintCard(gachaRollCount);
+              bool isNGRoll = !mu3Context.IsRollGacha(gachaRollCount);
               this.transButtonGacha_[index].gameObject.SetActive(true);
-              this.gachaButtons_[index].update(gacha, userGacha, flag1, flag2);
+              this.gachaButtons_[index].update(gacha, userGacha, isNGPrint, isNGRoll);
             }
           }
           this.prefabFreeGachaPop_.SetActive(false);
         }
         this.UpdateSelectPoint(gacha, userGacha);
-        this.UpdateSelectGachaButton(gacha, userGacha, gacha1);
+        this.UpdateSelectGachaButton(gacha, userGacha, gachaData);
         this.buttonDetail_.Enable = true;
         this.imageBanner_.sprite = MU3ResourceManager.loadGachaBannerImage(gacha.ID, MU3ResourceManager.UIResourceSize.L);
         this.textTitle_.text = Utility.removeEscapedLineFeed(ContextBase<CommonContext>.Instance.StringBuilder, gacha.Name);
@@ -304,11 +304,11 @@ namespace CardMaker.MU3
     {
       if ((UnityEngine.Object) null == (UnityEngine.Object) this.selectPoint_)
         return;
-      bool flag1 = this.selectPoint_.IsFull();
-      bool flag2 = userGacha != null && userGacha.UseSelectPoint > 0;
+      bool isFull = this.selectPoint_.IsFull();
+      bool usedSelectPoint = userGacha != null && userGacha.UseSelectPoint > 0;
       // The select button is shown when points were already spent, or when the gauge is full.
-      int num = !(flag2 || !flag1) ? 1 : 0;
-      if (num == 0)
+      int showSelectButton = !(usedSelectPoint || !isFull) ? 1 : 0;
+      if (showSelectButton == 0)
       {
         this.selectGachaButton_.Enable = false;
         ((Component) this.selectGachaButton_).gameObject.SetActive(false);
@@ -328,9 +328,9 @@ namespace CardMaker.MU3
         }
         MU3Context instance = MU3Context.Instance;
         int gachaRollCount = MU3Static.GachaRollCounts[0];
-        bool flag3 = !instance.IsPrintCard(gachaRollCount);
-        bool flag4 = !instance.IsRollGacha(gachaRollCount);
-        this.selectGachaButton_.update(gacha, userGacha, flag3, flag4);
+        bool isNGPrint = !instance.IsPrintCard(gachaRollCount);
+        bool isNGRoll = !instance.IsRollGacha(gachaRollCount);
+        this.selectGachaButton_.update(gacha, userGacha, isNGPrint, isNGRoll);
       }
     }
 
@@ -338,16 +338,16 @@ namespace CardMaker.MU3
     {
       if ((UnityEngine.Object) null == (UnityEngine.Object) this.selectPoint_)
         return;
-      int num1 = userGacha == null ? 1 : 0;
-      bool flag1 = num1 == 0 && userGacha.UseSelectPoint > 0;
-      bool flag2 = gacha.IsCeiling && !flag1;
-      MU3UIGachaSelectPoint.State state1 = flag2 ? MU3UIGachaSelectPoint.State.Display : MU3UIGachaSelectPoint.State.Hide;
+      int noUserGacha = userGacha == null ? 1 : 0;
+      bool usedSelectPoint = noUserGacha == 0 && userGacha.UseSelectPoint > 0;
+      bool isDisplayed = gacha.IsCeiling && !usedSelectPoint;
+      MU3UIGachaSelectPoint.State ceilingState = isDisplayed ? MU3UIGachaSelectPoint.State.Display : MU3UIGachaSelectPoint.State.Hide;
       // A value of 2 means points were already used. Otherwise the state is Display for a
       // ceiling draw and Hide for any other.
-      MU3UIGachaSelectPoint.State state = (MU3UIGachaSelectPoint.State) (flag1 ? 2 : (int) state1);
-      int num2 = num1 != 0 ? 0 : userGacha.SelectPoint;
+      MU3UIGachaSelectPoint.State state = (MU3UIGachaSelectPoint.State) (usedSelectPoint ? 2 : (int) ceilingState);
+      int currentSelectPoint = noUserGacha != 0 ? 0 : userGacha.SelectPoint;
       int maxSelectPoint = gacha.MaxSelectPoint;
-      MU3UIGachaSelectPoint.SelectPoint selectPoint = new MU3UIGachaSelectPoint.SelectPoint(state, num2, maxSelectPoint);
+      MU3UIGachaSelectPoint.SelectPoint selectPoint = new MU3UIGachaSelectPoint.SelectPoint(state, currentSelectPoint, maxSelectPoint);
       this.selectPoint_.Initialize(selectPoint);
       // A full gauge plays animation 2, and anything else plays animation 1.
       MU3UIGachaSelectPoint.AnimState animState = (MU3UIGachaSelectPoint.AnimState) (this.selectPoint_.IsFull() ? 2 : 1);
@@ -484,17 +484,17 @@ namespace CardMaker.MU3
         book = this.books_[this.selectedRollCountIndex_].item_.ID;
         useNum = 1;
       }
-      bool flag = false;
+      bool changeRate = false;
       // The bonus flag is tied to the slot size. The middle roll count asks for the 5-SR bonus
       // only when the user has it, and the largest roll count sets the flag on every paid draw.
       if (MU3Static.GachaRollCounts[1] == gachaRollInfo.NumCards)
       {
-        flag = !gachaRollInfo.FreeGacha && instance.hasRoll5SRBonus(gachaRollInfo.GachaId);
-        gachaRollInfo.Roll5SRBonus = flag;
+        changeRate = !gachaRollInfo.FreeGacha && instance.hasRoll5SRBonus(gachaRollInfo.GachaId);
+        gachaRollInfo.Roll5SRBonus = changeRate;
       }
       else if (MU3Static.GachaRollCounts[2] == gachaRollInfo.NumCards)
-        flag = !gachaRollInfo.FreeGacha;
-      this.packet_ = (Packet) new PacketRollGacha(mu3Gacha.ID, gachaRollInfo.NumCards, flag, book, useNum);
+        changeRate = !gachaRollInfo.FreeGacha;
+      this.packet_ = (Packet) new PacketRollGacha(mu3Gacha.ID, gachaRollInfo.NumCards, changeRate, book, useNum);
     }
 
     private void SendRoll_Proc()
@@ -823,12 +823,12 @@ namespace CardMaker.MU3
       this.selectedRollCountIndex_ = this.isClickedSelectGachaButton_ ? 0 : this.selectedRollCountIndex_;
       int gachaCreditCost = MU3Static.GachaCreditCosts[this.selectedRollCountIndex_];
       int gachaAlmityBonus = MU3Static.GachaAlmityBonus[this.selectedRollCountIndex_];
-      bool flag = commonContext.AMManager.Credit.isGameCostEnough(Credit.GameCost.Credit1, gachaCreditCost);
+      bool isCreditEnough = commonContext.AMManager.Credit.isGameCostEnough(Credit.GameCost.Credit1, gachaCreditCost);
       Sprite sprite = MU3ResourceManager.loadGachaBannerImage(this.gachaList_[this.selectedGachaIndex_].ID, MU3ResourceManager.UIResourceSize.S);
       bool isBookUse = 0 <= this.usedBook_;
       if (this.isClickedSelectGachaButton_)
       {
-        if (flag)
+        if (isCreditEnough)
         {
           commonDialog.initializeGachaSelectPrintDialog(new Action<MU3Dialog, int>(this.onClickSelectGachaConfirmDialog));
         }
@@ -837,7 +837,7 @@ namespace CardMaker.MU3
           commonDialog.initializeCredit(gachaCreditCost, new Action<MU3Dialog, int>(this.onClickCreditDialog), false);
         }
       }
-      else if (flag)
+      else if (isCreditEnough)
         commonDialog.initializeGachaDialog(0, gachaAlmityBonus, this.selectedRollCountIndex_, sprite, isBookUse, new Action<MU3Dialog, int>(this.onClickGachaDialog), -1f, 3);
       else
         commonDialog.initializeGachaDialog(gachaCreditCost, gachaAlmityBonus, this.selectedRollCountIndex_, sprite, isBookUse, new Action<MU3Dialog, int>(this.onClickCreditDialog), -1f, 3);
