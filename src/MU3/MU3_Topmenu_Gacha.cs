@@ -79,7 +79,7 @@ namespace CardMaker.MU3
           {
             this.gachaButtons_[index].Enable = false;
             MU3UIGachaBookButton gachaButton = this.gachaButtons_[index] as MU3UIGachaBookButton;
-            if ((UnityEngine.Object) null != (UnityEngine.Object) gachaButton)
+            if (null != gachaButton)
               gachaButton.EnableUseButton = this.gachaButtons_[index].Enable;
             this.gachaFreeButtons_[index].Enable = false;
           }
@@ -170,7 +170,7 @@ namespace CardMaker.MU3
       bool hasFixSSRBook = this.books_[2].item_ != null && 0 < this.books_[2].item_.Stock;
       for (int index = 0; index < 3; ++index)
       {
-        if ((UnityEngine.Object) null == (UnityEngine.Object) this.gachaButtons_[index])
+        if (null == this.gachaButtons_[index])
         {
           Utility.disableImageComponent(this.transButtonGacha_[index]);
           Action<MU3UIButton> action;
@@ -189,7 +189,7 @@ namespace CardMaker.MU3
           }
           this.gachaButtons_[index].OnClick = action;
         }
-        if ((UnityEngine.Object) null == (UnityEngine.Object) this.gachaFreeButtons_[index])
+        if (null == this.gachaFreeButtons_[index])
         {
           this.gachaFreeButtons_[index] = Utility.Instantiate<MU3UIGachaFreeButton>(this.prefabButtonGachaFree_, this.transButtonGacha_[index]);
           this.gachaFreeButtons_[index].OnClick = new Action<MU3UIButton>(this.onClickGachaButton);
@@ -198,14 +198,14 @@ namespace CardMaker.MU3
         this.gachaFreeButtons_[index].Enable = false;
         // Free buttons are created for every slot but stay hidden until a free draw is selected.
         this.gachaFreeButtons_[index].initialize(index);
-        ((Component) this.gachaFreeButtons_[index]).gameObject.SetActive(false);
+        this.gachaFreeButtons_[index].gameObject.SetActive(false);
       }
       // The select button sits in the middle slot and starts hidden. updateGachaButtons decides
       // whether it shows.
       this.selectGachaButton_ = Utility.Instantiate<MU3UIGachaBookButton>(this.prefabButtonGachaBook_, this.transButtonGacha_[1]);
       this.selectGachaButton_.initialize(0, this.books_[0], true);
       this.selectGachaButton_.OnClick = new Action<MU3UIButton>(this.onClickSelectGachaButton);
-      ((Component) this.selectGachaButton_).gameObject.SetActive(false);
+      this.selectGachaButton_.gameObject.SetActive(false);
       Utility.disableImageComponent(this.transButtonDetail_);
       this.buttonDetail_ = Utility.Instantiate<MU3UIButton>(this.prefabButtonDetail_, this.transButtonDetail_);
       this.buttonDetail_.OnClick = new Action<MU3UIButton>(this.onClickGachaDetail);
@@ -225,7 +225,7 @@ namespace CardMaker.MU3
             return items[index];
         }
       }
-      return (MU3UserItem) null;
+      return null;
     }
 
     private void updateGachaButtons()
@@ -249,11 +249,11 @@ namespace CardMaker.MU3
         {
           for (int index = 0; index < 3; ++index)
           {
-            if (!((UnityEngine.Object) null == (UnityEngine.Object) this.gachaFreeButtons_[index]))
+            if (!(null == this.gachaFreeButtons_[index]))
             {
-              if ((UnityEngine.Object) null != (UnityEngine.Object) this.gachaButtons_[index])
-                ((Component) this.gachaButtons_[index]).gameObject.SetActive(false);
-              ((Component) this.gachaFreeButtons_[index]).gameObject.SetActive(true);
+              if (null != this.gachaButtons_[index])
+                this.gachaButtons_[index].gameObject.SetActive(false);
+              this.gachaFreeButtons_[index].gameObject.SetActive(true);
               this.transButtonGacha_[index].gameObject.SetActive(true);
               // Every free button shows the stock of the single-roll ticket. Larger rolls use the
               // same ticket, only more of it.
@@ -272,11 +272,11 @@ namespace CardMaker.MU3
         {
           for (int index = 0; index < 3; ++index)
           {
-            if (!((UnityEngine.Object) null == (UnityEngine.Object) this.gachaButtons_[index]))
+            if (!(null == this.gachaButtons_[index]))
             {
-              ((Component) this.gachaButtons_[index]).gameObject.SetActive(true);
-              if ((UnityEngine.Object) null != (UnityEngine.Object) this.gachaFreeButtons_[index])
-                ((Component) this.gachaFreeButtons_[index]).gameObject.SetActive(false);
+              this.gachaButtons_[index].gameObject.SetActive(true);
+              if (null != this.gachaFreeButtons_[index])
+                this.gachaFreeButtons_[index].gameObject.SetActive(false);
               int gachaRollCount = MU3Static.GachaRollCounts[index];
               bool isNGPrint = !mu3Context.IsPrintCard(gachaRollCount);
               bool isNGRoll = !mu3Context.IsRollGacha(gachaRollCount);
@@ -302,7 +302,7 @@ namespace CardMaker.MU3
       MU3UserGacha userGacha,
       GachaData gachaData)
     {
-      if ((UnityEngine.Object) null == (UnityEngine.Object) this.selectPoint_)
+      if (null == this.selectPoint_)
         return;
       bool isFull = this.selectPoint_.IsFull();
       bool usedSelectPoint = userGacha != null && userGacha.UseSelectPoint > 0;
@@ -311,17 +311,17 @@ namespace CardMaker.MU3
       if (showSelectButton == 0)
       {
         this.selectGachaButton_.Enable = false;
-        ((Component) this.selectGachaButton_).gameObject.SetActive(false);
+        this.selectGachaButton_.gameObject.SetActive(false);
       }
       else
       {
-        ((Component) this.selectGachaButton_).gameObject.SetActive(true);
+        this.selectGachaButton_.gameObject.SetActive(true);
         this.selectGachaButton_.Enable = true;
         this.prefabFreeGachaPop_.SetActive(false);
         for (int index = 0; index < 3; ++index)
         {
-          ((Component) this.gachaFreeButtons_[index]).gameObject.SetActive(false);
-          ((Component) this.gachaButtons_[index]).gameObject.SetActive(false);
+          this.gachaFreeButtons_[index].gameObject.SetActive(false);
+          this.gachaButtons_[index].gameObject.SetActive(false);
           // In pick-a-card mode only the middle slot is shown, because the select button lives
           // under transButtonGacha_[1].
           this.transButtonGacha_[index].gameObject.SetActive(index == 1);
@@ -336,7 +336,7 @@ namespace CardMaker.MU3
 
     private void UpdateSelectPoint(MU3Gacha gacha, MU3UserGacha userGacha)
     {
-      if ((UnityEngine.Object) null == (UnityEngine.Object) this.selectPoint_)
+      if (null == this.selectPoint_)
         return;
       int noUserGacha = userGacha == null ? 1 : 0;
       bool usedSelectPoint = noUserGacha == 0 && userGacha.UseSelectPoint > 0;
@@ -376,12 +376,12 @@ namespace CardMaker.MU3
 
     private void endDialog()
     {
-      if (!((UnityEngine.Object) null != (UnityEngine.Object) this.dialog_))
+      if (!(null != this.dialog_))
         return;
       MU3Dialog component = this.dialog_.GetComponent<MU3Dialog>();
-      if ((UnityEngine.Object) null != (UnityEngine.Object) component)
+      if (null != component)
         component.end(true);
-      this.dialog_ = (GameObject) null;
+      this.dialog_ = null;
     }
 
     private void toEnd()
@@ -423,7 +423,7 @@ namespace CardMaker.MU3
       this.Enable = false;
       this.topMenuHeader_.Enable = false;
       MU3UIHeader uiHeader = MU3Context.Instance.UIHeader;
-      uiHeader.OnGameEnd = (Action) null;
+      uiHeader.OnGameEnd = null;
       uiHeader.EnableGameOver = false;
       uiHeader.Timer.OnTimeOut = null;
       // Menu timeout and game-over are turned off while a draw is sent, so a send is never
@@ -478,7 +478,7 @@ namespace CardMaker.MU3
       int useNum = 0;
       // A book is sent only on a paid draw, only when the button at the selected slot is a book
       // button and is checked, and only when a book item exists in that slot.
-      if (!gachaRollInfo.FreeGacha && (UnityEngine.Object) null != (UnityEngine.Object) gachaButton && this.books_[this.selectedRollCountIndex_].item_ != null && gachaButton.Checked)
+      if (!gachaRollInfo.FreeGacha && null != gachaButton && this.books_[this.selectedRollCountIndex_].item_ != null && gachaButton.Checked)
       {
         gachaRollInfo.SSRBox = true;
         book = this.books_[this.selectedRollCountIndex_].item_.ID;
@@ -494,7 +494,7 @@ namespace CardMaker.MU3
       }
       else if (MU3Static.GachaRollCounts[2] == gachaRollInfo.NumCards)
         changeRate = !gachaRollInfo.FreeGacha;
-      this.packet_ = (Packet) new PacketRollGacha(mu3Gacha.ID, gachaRollInfo.NumCards, changeRate, book, useNum);
+      this.packet_ = new PacketRollGacha(mu3Gacha.ID, gachaRollInfo.NumCards, changeRate, book, useNum);
     }
 
     private void SendRoll_Proc()
@@ -512,7 +512,7 @@ namespace CardMaker.MU3
 
     private void SendRoll_Term()
     {
-      this.packet_ = (Packet) null;
+      this.packet_ = null;
     }
 
     private void SendSelect_Init()
@@ -586,11 +586,11 @@ namespace CardMaker.MU3
       // counts.
       this.updateUserData();
       if (this.isSelectPrint_)
-        this.packet_ = (Packet) new PacketUpsertUserSelectGacha(user, userGacha, this.selectCardID_);
+        this.packet_ = new PacketUpsertUserSelectGacha(user, userGacha, this.selectCardID_);
       else if (instance.IsSupply)
-        this.packet_ = (Packet) new PacketUpsertUserGachaSupply(user);
+        this.packet_ = new PacketUpsertUserGachaSupply(user);
       else
-        this.packet_ = (Packet) new PacketUpsertUserGacha(user, userGacha, gachaRollInfo.NumCards, gachaRollInfo.RawGachaCards);
+        this.packet_ = new PacketUpsertUserGacha(user, userGacha, gachaRollInfo.NumCards, gachaRollInfo.RawGachaCards);
     }
 
     private void UpsertUserData_Proc()
@@ -608,7 +608,7 @@ namespace CardMaker.MU3
 
     private void UpsertUpdaData_Term()
     {
-      this.packet_ = (Packet) null;
+      this.packet_ = null;
     }
 
     private void updateUserData()
@@ -661,7 +661,7 @@ namespace CardMaker.MU3
           instance.User.Data.addGachaBonusMoney(limitBreakOverBonus);
         }
       }
-      MU3UserItem ticket = (MU3UserItem) null;
+      MU3UserItem ticket = null;
       // Paid draws earn points, bonuses and menu time, and may use a book. Free draws only spend
       // tickets.
       if (!gachaRollInfo.FreeGacha)
@@ -699,7 +699,7 @@ namespace CardMaker.MU3
 
     private void SendFreeLog_Init()
     {
-      this.packet_ = (Packet) new PacketUpsertUserPrintPlaylog(MU3Context.Instance.User, 2, 0);
+      this.packet_ = new PacketUpsertUserPrintPlaylog(MU3Context.Instance.User, 2, 0);
     }
 
     private void SendFreeLog_Proc()
@@ -717,7 +717,7 @@ namespace CardMaker.MU3
 
     private void SendFreeLog_Term()
     {
-      this.packet_ = (Packet) null;
+      this.packet_ = null;
     }
 
     private void End_Init()
@@ -741,7 +741,7 @@ namespace CardMaker.MU3
       {
         for (int index = 0; index < this.gachaButtons_.Length; ++index)
         {
-          if ((UnityEngine.Object) button == (UnityEngine.Object) this.gachaButtons_[index])
+          if (button == this.gachaButtons_[index])
             return index;
         }
       }
@@ -749,7 +749,7 @@ namespace CardMaker.MU3
       {
         for (int index = 0; index < this.gachaFreeButtons_.Length; ++index)
         {
-          if ((UnityEngine.Object) button == (UnityEngine.Object) this.gachaFreeButtons_[index])
+          if (button == this.gachaFreeButtons_[index])
             return index;
         }
       }
@@ -765,13 +765,13 @@ namespace CardMaker.MU3
     private GachaData getFreeGachaData()
     {
       GachaData gacha = ContextBase<CommonContext>.Instance.MU3DataManager.getGacha(this.gachaList_[this.selectedGachaIndex_].ID);
-      return MU3_Topmenu_Gacha.isFreeGacha(gacha) ? gacha : (GachaData) null;
+      return MU3_Topmenu_Gacha.isFreeGacha(gacha) ? gacha : null;
     }
 
     private void onClickGachaButton(MU3UIButton button)
     {
       // Clicks are ignored while a dialog is open, and when no draw is selected.
-      if (this.gachaList_.Count <= this.selectedGachaIndex_ || (UnityEngine.Object) null != (UnityEngine.Object) this.dialog_)
+      if (this.gachaList_.Count <= this.selectedGachaIndex_ || null != this.dialog_)
         return;
       this.selectedRollCountIndex_ = this.findGachaButtonIndex(button);
       if (this.selectedRollCountIndex_ < 0)
@@ -784,7 +784,7 @@ namespace CardMaker.MU3
       this.topMenuHeader_.Enable = false;
       this.Enable = false;
       MU3Dialog mu3Dialog = MU3Context.Instance.createDialog(CommonStatic.CanvasLayer.Dialog);
-      this.dialog_ = ((Component) mu3Dialog).gameObject;
+      this.dialog_ = mu3Dialog.gameObject;
       MU3UIGachaBookButton gachaBookButton = button as MU3UIGachaBookButton;
       GachaData freeGachaData = this.getFreeGachaData();
       if (freeGachaData != null)
@@ -802,7 +802,7 @@ namespace CardMaker.MU3
           mu3Dialog.initializeFreeGachaDialog(this.selectedRollCountIndex_, ticket, freeGachaData, new Action<MU3Dialog, int>(this.onClickGachaDialog), -1f, 3);
         }
       }
-      else if ((UnityEngine.Object) null != (UnityEngine.Object) gachaBookButton && gachaBookButton.Checked && (this.books_[this.selectedRollCountIndex_].item_ != null && 0 < this.books_[this.selectedRollCountIndex_].item_.Stock))
+      else if (null != gachaBookButton && gachaBookButton.Checked && (this.books_[this.selectedRollCountIndex_].item_ != null && 0 < this.books_[this.selectedRollCountIndex_].item_.Stock))
       {
         this.usedBook_ = this.selectedRollCountIndex_;
         int gachaAlmityBonus = MU3Static.GachaAlmityBonus[this.selectedRollCountIndex_];
@@ -853,7 +853,7 @@ namespace CardMaker.MU3
 
     private void onClickGachaDetail(MU3UIButton button)
     {
-      if (this.gachaList_.Count <= this.selectedGachaIndex_ || (UnityEngine.Object) null != (UnityEngine.Object) this.dialog_)
+      if (this.gachaList_.Count <= this.selectedGachaIndex_ || null != this.dialog_)
         return;
       Canvas canvas = ContextBase<CommonContext>.Instance.ContextUI.getCanvas(CommonStatic.CanvasLayer.Dialog, true);
       this.dialog_ = Utility.Instantiate(this.prefabGachaCardListDialog_, canvas.transform);
@@ -866,20 +866,20 @@ namespace CardMaker.MU3
 
     private void onClickSelectGachaButton(MU3UIButton button)
     {
-      if (this.gachaList_.Count <= this.selectedGachaIndex_ || (UnityEngine.Object) null != (UnityEngine.Object) this.dialog_)
+      if (this.gachaList_.Count <= this.selectedGachaIndex_ || null != this.dialog_)
         return;
       this.isClickedSelectGachaButton_ = true;
       this.topMenuHeader_.Enable = false;
       this.Enable = false;
       MU3Dialog mu3Dialog = MU3Context.Instance.createDialog(CommonStatic.CanvasLayer.Dialog);
-      this.dialog_ = ((Component) mu3Dialog).gameObject;
+      this.dialog_ = mu3Dialog.gameObject;
       this.createGachaDialog(mu3Dialog);
     }
 
     private void SetupSelectGachaDetail()
     {
       this.selectGachaButton_.Enable = false;
-      this.onClickGachaDetail((MU3UIButton) null);
+      this.onClickGachaDetail(null);
     }
 
     private void onClickSelectGachaConfirmDialog(MU3Dialog dialog, int selected)
@@ -906,7 +906,7 @@ namespace CardMaker.MU3
       this.tabBar_.set(selected, leftIndex);
       this.selectedGachaIndex_ = selected;
       // The card-list dialog destroys itself, so only the reference is cleared here.
-      this.dialog_ = (GameObject) null;
+      this.dialog_ = null;
       this.updateGachaButtons();
     }
 
@@ -941,7 +941,7 @@ namespace CardMaker.MU3
         case 0:
           MU3Context instance = MU3Context.Instance;
           MU3Dialog mu3Dialog = instance.createDialog(CommonStatic.CanvasLayer.Dialog);
-          this.dialog_ = ((Component) mu3Dialog).gameObject;
+          this.dialog_ = mu3Dialog.gameObject;
           // Choice 0 goes back to the confirmation dialog. createGachaDialog checks credit again,
           // so it loops until there is enough credit or the user cancels.
           this.createGachaDialog(mu3Dialog);
@@ -964,7 +964,7 @@ namespace CardMaker.MU3
       {
         case 0:
           MU3Dialog mu3Dialog = instance.createDialog(CommonStatic.CanvasLayer.Dialog);
-          this.dialog_ = ((Component) mu3Dialog).gameObject;
+          this.dialog_ = mu3Dialog.gameObject;
           this.createGachaDialog(mu3Dialog);
           break;
         case 1:
