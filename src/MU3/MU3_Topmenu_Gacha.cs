@@ -342,15 +342,15 @@ namespace CardMaker.MU3
       bool usedSelectPoint = noUserGacha == 0 && userGacha.UseSelectPoint > 0;
       bool isDisplayed = gacha.IsCeiling && !usedSelectPoint;
       MU3UIGachaSelectPoint.State ceilingState = isDisplayed ? MU3UIGachaSelectPoint.State.Display : MU3UIGachaSelectPoint.State.Hide;
-      // A value of 2 means points were already used. Otherwise the state is Display for a
+      // Limit means points were already used. Otherwise the state is Display for a
       // ceiling draw and Hide for any other.
-      MU3UIGachaSelectPoint.State state = (MU3UIGachaSelectPoint.State) (usedSelectPoint ? 2 : (int) ceilingState);
+      MU3UIGachaSelectPoint.State state = usedSelectPoint ? MU3UIGachaSelectPoint.State.Limit : ceilingState;
       int currentSelectPoint = noUserGacha != 0 ? 0 : userGacha.SelectPoint;
       int maxSelectPoint = gacha.MaxSelectPoint;
       MU3UIGachaSelectPoint.SelectPoint selectPoint = new MU3UIGachaSelectPoint.SelectPoint(state, currentSelectPoint, maxSelectPoint);
       this.selectPoint_.Initialize(selectPoint);
-      // A full gauge plays animation 2, and anything else plays animation 1.
-      MU3UIGachaSelectPoint.AnimState animState = (MU3UIGachaSelectPoint.AnimState) (this.selectPoint_.IsFull() ? 2 : 1);
+      // A full gauge plays Max_Loop, and anything else plays Loop.
+      MU3UIGachaSelectPoint.AnimState animState = this.selectPoint_.IsFull() ? MU3UIGachaSelectPoint.AnimState.Max_Loop : MU3UIGachaSelectPoint.AnimState.Loop;
       this.selectPoint_.PlayAnimation(animState);
     }
 
