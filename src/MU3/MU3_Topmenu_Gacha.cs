@@ -48,9 +48,9 @@ namespace CardMaker.MU3
     private Mode<MU3_Topmenu_Gacha, MU3_Topmenu_Gacha.State> mode_;
     private MU3_Topmenu_Header topMenuHeader_;
     private List<MU3Gacha> gachaList_;
-    private MU3UIGachaButton[] gachaButtons_ = new MU3UIGachaButton[3];
-    private MU3UIGachaFreeButton[] gachaFreeButtons_ = new MU3UIGachaFreeButton[3];
-    private MU3User.Book[] books_ = new MU3User.Book[3];
+    private MU3UIGachaButton[] gachaButtons_ = new MU3UIGachaButton[NumGachaButtons];
+    private MU3UIGachaFreeButton[] gachaFreeButtons_ = new MU3UIGachaFreeButton[NumGachaButtons];
+    private MU3User.Book[] books_ = new MU3User.Book[NumGachaButtons];
     private MU3UIGachaBookButton selectGachaButton_;
     private MU3UIButton buttonDetail_;
     private int selectedGachaIndex_;
@@ -168,7 +168,7 @@ namespace CardMaker.MU3
       // Book buttons are used in all three slots only when a FixSSR book is in stock. That book
       // sits at books_[2]; slots 0 and 1 keep default books.
       bool hasFixSSRBook = this.books_[2].item_ != null && 0 < this.books_[2].item_.Stock;
-      for (int index = 0; index < 3; ++index)
+      for (int index = 0; index < NumGachaButtons; ++index)
       {
         if (null == this.gachaButtons_[index])
         {
@@ -247,7 +247,7 @@ namespace CardMaker.MU3
         int ticketStock = 0;
         if (MU3_Topmenu_Gacha.isFreeGacha(gachaData))
         {
-          for (int index = 0; index < 3; ++index)
+          for (int index = 0; index < NumGachaButtons; ++index)
           {
             if (!(null == this.gachaFreeButtons_[index]))
             {
@@ -270,7 +270,7 @@ namespace CardMaker.MU3
         }
         else
         {
-          for (int index = 0; index < 3; ++index)
+          for (int index = 0; index < NumGachaButtons; ++index)
           {
             if (!(null == this.gachaButtons_[index]))
             {
@@ -318,7 +318,7 @@ namespace CardMaker.MU3
         this.selectGachaButton_.gameObject.SetActive(true);
         this.selectGachaButton_.Enable = true;
         this.prefabFreeGachaPop_.SetActive(false);
-        for (int index = 0; index < 3; ++index)
+        for (int index = 0; index < NumGachaButtons; ++index)
         {
           this.gachaFreeButtons_[index].gameObject.SetActive(false);
           this.gachaButtons_[index].gameObject.SetActive(false);
