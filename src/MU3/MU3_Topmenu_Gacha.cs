@@ -551,7 +551,7 @@ namespace CardMaker.MU3
       MU3DataManager dataManager = ContextBase<CommonContext>.Instance.MU3DataManager;
       int[] supplyCardList = MU3Context.Instance.User.SupplyData.supplyCardList_;
       // At most 11 supply cards are recorded, even when the supply list is longer.
-      gachaRollInfo.NumCards = Mathf.Min(supplyCardList.Length, 11);
+      gachaRollInfo.NumCards = Mathf.Min(supplyCardList.Length, MU3Static.MaxGachaRollCount);
       for (int index = 0; index < gachaRollInfo.NumCards; ++index)
       {
         int cardID = supplyCardList[index];
