@@ -293,7 +293,7 @@ namespace CardMaker.MU3
         this.textTitle_.text = Utility.removeEscapedLineFeed(ContextBase<CommonContext>.Instance.StringBuilder, gacha.Name);
         // End dates at or past GachaMaxDate are shown as the invalid-date string instead of a
         // date.
-        this.textDate_.text = gacha.EndDate < MU3Static.GachaMaxDate ? gacha.EndDate.ToString("yyyy年MM月dd日＜HH:mm＞まで") : MU3Static.GachaDateInvalidString;
+        this.textDate_.text = gacha.EndDate < MU3Static.GachaMaxDate ? gacha.EndDate.ToString(MU3Static.GachaDateFormatString) : MU3Static.GachaDateInvalidString;
       }
     }
 
