@@ -1596,8 +1596,6 @@ namespace CardMaker.MAI.Viewer
             });
             sameVersionCharaIdList = sameVersionCharaIdList.Distinct().ToList();
 
-            int tmpVersionid2 = MAIStudioHelper.cardIdToVersionId(cardId);
-
             // GUIの選択ウィンドウ
             if (guiCardWindow_.Enable && cardData != null)
             {
