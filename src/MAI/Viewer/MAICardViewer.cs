@@ -357,11 +357,11 @@ namespace CardMaker.MAI.Viewer
                 {
                     // Runs once, when the loader has no more steps and reported no error.
                     MAIContext maiContext = new MAIContext();
-                    var tmp = maiContext.GetType();
+                    var type = maiContext.GetType();
                     // Writes the new MAIContext into its private static field "instance_", so code
                     // that reaches MAIContext through that field gets this object. The data load
                     // must have finished first, so this happens only on the success branch.
-                    FieldInfo fi = tmp.GetField("instance_", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.FlattenHierarchy);
+                    FieldInfo fi = type.GetField("instance_", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.FlattenHierarchy);
                     fi.SetValue(maiContext, maiContext);
                     // data setup
                     mode_.set(State.Init);
@@ -1588,8 +1588,8 @@ namespace CardMaker.MAI.Viewer
             List<string> sameVersionCharaIdList = new List<string>();
             sameVersionCardIdList.ForEach(x =>
             {
-                StringsCollection tmp = MAIStudioHelper.getCharaList(x);
-                foreach (StringID strID in tmp.list)
+                StringsCollection charaList = MAIStudioHelper.getCharaList(x);
+                foreach (StringID strID in charaList.list)
                 {
                     sameVersionCharaIdList.Add(MAIStudioHelper.charaIdToMapStr(strID.id));
                 }
