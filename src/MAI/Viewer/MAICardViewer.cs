@@ -186,15 +186,13 @@ namespace CardMaker.MAI.Viewer
             // endAutoPrint can turn scrolling back on after the run.
             set
             {
-                bool tmpEnableMouseWheelScroll = value;
-
                 // 自動印刷中は切り替わらない
                 if (mode_.get() == (int)State.AutoPrintPrinting)
                 {
-                    tmpEnableMouseWheelScroll = false;
+                    value = false;
                 }
 
-                enableMouseWheelScroll_ = tmpEnableMouseWheelScroll;
+                enableMouseWheelScroll_ = value;
                 
             }
         }
