@@ -57,7 +57,7 @@ namespace CardMaker.MU3
             var maxLv = MU3UserCard.calcMaxLevel(cardData.Rarity, ownCount, isKaika);
             // Rarity N or below shows 11 star slots, higher rarities 5. For example, rarity above
             // N with ownCount 2 gives stars 0-1 full, 2-4 empty and the rest hidden.
-            var countNum = cardData.Rarity <= RarityType.N ? 11 : 5;
+            var countNum = cardData.Rarity <= RarityType.N ? MU3Static.CardOwnCountMaxNormal : MU3Static.CardOwnCountMaxRare;
             counterMaxAttack_.CounterAsInt = MU3UserCard.calcLevelPower(cardData.LevelParam, maxLv, isChoKaika);
             // ownCount must not exceed imageLimitBreak_.Length. A count above countNum is shown as
             // all slots full, because the last loop hides every slot from countNum on.

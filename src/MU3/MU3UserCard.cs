@@ -442,7 +442,7 @@ namespace CardMaker.MU3 {
 			// 超解による引数 (超解で+40, カットで+0)
 			Int32 kaika = (isKaika) ? 1 : 0;
 			// ランクによる引数 (ランクホワイトで所持枚数11、それ以外は所持枚数5)
-			Int32 rare = ((RarityType.white >= rarity) ? 11 : 5);
+			Int32 rare = ((RarityType.white >= rarity) ? MU3Static.CardOwnCountMaxNormal : MU3Static.CardOwnCountMaxRare);
 			ownCount = Mathf.Clamp(ownCount, 1, rare) - 1;
 			return 10 + ownCount * 5 + kaika * 40;
 		}
@@ -455,7 +455,7 @@ namespace CardMaker.MU3 {
 			RarityType rarity = cardData.Rarity;
 			// Must use the same 11/5 split as calcMaxLevel, or the owned-count cap and the level
 			// cap diverge.
-			return ((RarityType.white >= rarity) ? 11 : 5);
+			return ((RarityType.white >= rarity) ? MU3Static.CardOwnCountMaxNormal : MU3Static.CardOwnCountMaxRare);
 		}
 
 		/// <summary>

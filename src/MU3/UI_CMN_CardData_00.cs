@@ -511,7 +511,7 @@ namespace CardMaker.MU3
             // Non-positive rarity values get 11 limit-break pips, all others get 5. The pip loops
             // below index imageLimitBreak_ up to this count, so that array must hold at least 11
             // entries.
-            var limitBreak = (0 >= (int)cardData_.rarity_) ? 11 : 5;
+            var limitBreak = (0 >= (int)cardData_.rarity_) ? MU3Static.CardOwnCountMaxNormal : MU3Static.CardOwnCountMaxRare;
             // ownCount is clamped to the pip count so the filled-pip loop stays in range. Example:
             // a rarity with 5 pips and ownCount_ 8 gives ownCount 5, and all 5 pips are filled.
             var ownCount   = Mathf.Min(cardData_.ownCount_, limitBreak);
