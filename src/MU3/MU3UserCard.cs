@@ -444,7 +444,7 @@ namespace CardMaker.MU3 {
 			// ランクによる引数 (ランクホワイトで所持枚数11、それ以外は所持枚数5)
 			Int32 rare = ((RarityType.white >= rarity) ? MU3Static.CardOwnCountMaxNormal : MU3Static.CardOwnCountMaxRare);
 			ownCount = Mathf.Clamp(ownCount, 1, rare) - 1;
-			return 10 + ownCount * 5 + kaika * 40;
+			return MU3Static.MaxLevelBase + ownCount * MU3Static.LevelMaxGainPerCard + kaika * MU3Static.LevelMaxGainPerPrint;
 		}
 
 		/// <summary>
