@@ -369,7 +369,7 @@ namespace CardMaker.MU3
 			textTitle_.text = Utility.removeEscapedLineFeed(ContextBase<CommonContext>.Instance.StringBuilder, gacha.Name);
 			// End dates at or past GachaMaxDate count as open-ended and show the fixed string
 			// instead. "HH" is the 24-hour clock.
-			textDate_.text = (gacha.EndDate < MU3Static.GachaMaxDate) ? gacha.EndDate.ToString("yyyy年MM月dd日＜HH:mm＞まで") : MU3Static.GachaDateInvalidString;
+			textDate_.text = (gacha.EndDate < MU3Static.GachaMaxDate) ? gacha.EndDate.ToString(MU3Static.GachaDateFormatString) : MU3Static.GachaDateInvalidString;
 
 			// 天井関連
 			if(ceilingAttention_ != null)

@@ -377,7 +377,7 @@ namespace CardMaker.MU3
 			// date. The shared builder is handed back empty.
 			if (to < MU3Static.GachaMaxDate)
 			{	// 時刻指定(12/31は無期限終了として扱う)
-				builder.Append(to.ToString("yyyy年MM月dd日＜HH:mm＞まで"));
+				builder.Append(to.ToString(MU3Static.GachaDateFormatString));
 			}
 
 			return builder.ToString();
