@@ -63,8 +63,8 @@ namespace CardMaker.MU3
       bool isMaxLevel;
       bool isMaxAttack;
       // Selects the flags for the before and after values: already ChoKaika shows the maximum on
-      // both sides; ChoKaika becoming available raises only the level cap on the after side;
-      // otherwise only the after side's level flag changes.
+      // both sides; ChoKaika becoming available keeps the awakened level cap on both sides and
+      // raises only the after side's attack; otherwise only the after side's level flag changes.
       if (isChoKaika) {
         enableMaxLevel = enableMaxAttack = true;
         isMaxLevel = isMaxAttack = true;
