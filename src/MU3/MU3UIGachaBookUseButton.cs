@@ -11,7 +11,7 @@ namespace CardMaker.MU3
     public void initialize( int numBooks, Action<MU3UIButton> onClick )
     {
       var builder = CommonContext.Instance.StringBuilder;
-      // The builder is shared, and this code relies on ToString leaving it ready for the next use.
+      // The builder is shared, but the StringBuilder getter hands it back empty each time.
       textNumber_.text = builder.AppendFormat( "{0}", numBooks ).ToString();
       // Starts at pattern 0 while checked_ is false. update() and the Checked setter then use 0
       // for checked and 1 for unchecked.
