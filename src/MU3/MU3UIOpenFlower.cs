@@ -58,31 +58,31 @@ namespace CardMaker.MU3
       cardHolder.SetTexture(cardBoarder);
       animatorAwake_ = awakeAnim.GetComponentInChildren<Animator>();
 
-      bool enableMaxLevel;
-      bool enableMaxAttack;
-      bool isMaxLevel;
-      bool isMaxAttack;
+      bool kaikaLevel;
+      bool nextKaikaLevel;
+      bool choKaikaPower;
+      bool nextChoKaikaPower;
       // Selects the flags for the before and after values: already ChoKaika shows the maximum on
       // both sides; ChoKaika becoming available keeps the awakened level cap on both sides and
       // raises only the after side's attack; otherwise only the after side's level flag changes.
       if (isChoKaika) {
-        enableMaxLevel = enableMaxAttack = true;
-        isMaxLevel = isMaxAttack = true;
+        kaikaLevel = nextKaikaLevel = true;
+        choKaikaPower = nextChoKaikaPower = true;
       }
       else if (enableChoKaika) {
-        enableMaxLevel = enableMaxAttack = true;
-        isMaxLevel = false;
-        isMaxAttack = true;
+        kaikaLevel = nextKaikaLevel = true;
+        choKaikaPower = false;
+        nextChoKaikaPower = true;
       }
       else {
-        enableMaxLevel = false;
-        enableMaxAttack = true;
-        isMaxLevel = isMaxAttack = false;
+        kaikaLevel = false;
+        nextKaikaLevel = true;
+        choKaikaPower = nextChoKaikaPower = false;
       }
-      int maxLevel = MU3UserCard.calcMaxLevel(cardData.Rarity, ownCount, enableMaxLevel);
-      int maxAttack = MU3UserCard.calcLevelPower(cardData.LevelParam, maxLevel, isMaxLevel);
-      int nextMaxLevel = MU3UserCard.calcMaxLevel(cardData.Rarity, ownCount, enableMaxAttack);
-      int nextMaxAttack = MU3UserCard.calcLevelPower(cardData.LevelParam, nextMaxLevel, isMaxAttack);
+      int maxLevel = MU3UserCard.calcMaxLevel(cardData.Rarity, ownCount, kaikaLevel);
+      int maxAttack = MU3UserCard.calcLevelPower(cardData.LevelParam, maxLevel, choKaikaPower);
+      int nextMaxLevel = MU3UserCard.calcMaxLevel(cardData.Rarity, ownCount, nextKaikaLevel);
+      int nextMaxAttack = MU3UserCard.calcLevelPower(cardData.LevelParam, nextMaxLevel, nextChoKaikaPower);
 
       // The level counters can be left unassigned in a layout, but the attack counters are always
       // required.
