@@ -306,7 +306,7 @@ namespace CardMaker.MU3
         return;
       bool isFull = this.selectPoint_.IsFull();
       bool usedSelectPoint = userGacha != null && userGacha.UseSelectPoint > 0;
-      // The select button is shown when points were already spent, or when the gauge is full.
+      // The select button is shown only when the gauge is full and no points were spent yet.
       int showSelectButton = !(usedSelectPoint || !isFull) ? 1 : 0;
       if (showSelectButton == 0)
       {
