@@ -95,7 +95,6 @@ namespace CardMaker.Common
         public const int Flag_DelayClick = 0x0002;
         public const int Flag_EMoney = 0x0004;
         public const int Flag_End = 0x0008;
-        private const int Flag_Invoked = 0x0010;
         private Type type_;
         private Action<CommonDialog, int> onClick_;
         private Mode<CommonDialog, State> mode_;
@@ -1003,9 +1002,9 @@ namespace CardMaker.Common
             {
                 enableEMoney(false);
 
-                // Mirrors invoke. Without Flag_DelayClick the callback runs here unless invoke
-                // already called it.
-                if (!check(Flag_DelayClick) && !check(Flag_Invoked) && null != onClick_)
+                // Mirrors invoke, which clears onClick_ after calling it, so without Flag_DelayClick
+                // the callback runs here only for a dialog ended without a click.
+                if (!check(Flag_DelayClick) && null != onClick_)
                 {
                     onClick_(this, selected_);
                 }
@@ -1494,8 +1493,9 @@ namespace CardMaker.Common
             // the flag, End_Proc calls it after the animation finishes.
             if (!check(Flag_DelayClick) && null != onClick_)
             {
-                set(Flag_Invoked);
-                onClick_(this, selected_);
+                Action<CommonDialog, int> onClick = onClick_;
+                onClick_ = null;
+                onClick(this, selected_);
             }
         }
 
