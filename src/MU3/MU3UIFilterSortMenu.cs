@@ -10,7 +10,7 @@ namespace CardMaker.MU3
   public class MU3UIFilterSortMenu : MonoBehaviour
   {
     public enum Type { Filter, Sort, SortOrder }
-    public enum State { Hidden, Shown }  // OnState: 0 while a dialog is open, 1 after it closes
+    public enum State { DialogOpen, DialogClosed }  // What OnState sends: 0 while a dialog is open, 1 after it closes
     public const string InvalidStringFilter = "絞り込みなし";
     public readonly static string InvalidStringSort = MU3Static.SortType_Names[0];
 

@@ -355,9 +355,9 @@ namespace CardMaker.MU3
 
         private void onStateChangedFilterSort(int state)
         {
-            // The card list accepts input only while the filter/sort menu is not Hidden. Init_Proc
+            // The card list accepts input only while no filter or sort dialog is open. Init_Proc
             // then leaves the list enabled.
-            if (state == (int) MU3UIFilterSortMenu.State.Hidden)
+            if (state == (int) MU3UIFilterSortMenu.State.DialogOpen)
             {
                 cardList_.Enable = false;
             }
