@@ -461,8 +461,8 @@ namespace CardMaker.MU3
 				// Generate print query.
 				MU3UserCard card = contextMU3.SelectedCard;
 				// The frame is forced off for SSR, and for SR and SR+ when printing holo. This
-				// must happen before the flag bits below are built, so bit 32 matches what gets
-				// rendered.
+				// must happen before the flag bits below are built, and the preview is refreshed,
+				// so bit 32 matches what gets rendered.
 				if(DataStudio.RarityType.SSR == card.Rarity) {
 					cardData_.hideFrame_ = true;
 				} else if(cardData_.holo_) {
@@ -471,6 +471,7 @@ namespace CardMaker.MU3
 						cardData_.hideFrame_ = true;
 					}
 				}
+				cardPreview_.set(cardData_);
 				
 				card.addLocalPrintedCount(1);
 				card.subLocalPrintableCount(1);
