@@ -204,7 +204,11 @@ namespace CardMaker.Tests {
 				user.getCard(cardId, true).addOwnCount(1);
 			}
 			MU3UserGacha userGacha = user.getUserGacha(1, true);
-			Assert.Equal(PacketBase.State.Done, run(new PacketUpsertUserGacha(user, userGacha, info.NumCards, info.RawGachaCards)));
+			var upsert = new PacketUpsertUserGacha(user, userGacha, info.NumCards, info.RawGachaCards);
+			Assert.Equal(PacketBase.State.Done, run(upsert));
+			// The reply names the upsert that saved it.
+			object apiName = ((UpsertUserGacha)typeof(PacketBase).GetField("query_", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(upsert)).response_.apiName;
+			Assert.Equal("CMUpsertUserGachaApi", apiName);
 			Assert.Equal(5, userGacha.TotalGachaCount);
 			Assert.Equal(5, userGacha.FiveGachaCount);
 			Assert.All(user.Cards, c => Assert.False(c.IsChanged));

@@ -182,10 +182,6 @@ namespace CardMaker.MU3
         }
     }
 
-    /// <summary>
-    /// apiName is an integer here, while the other upsert responses declare it as a string; a
-    /// string value in the reply will not fit this field.
-    /// </summary>
     [Serializable]
     public struct UpsertUserGachaResponse
     {
@@ -198,7 +194,7 @@ namespace CardMaker.MU3
         /// <summary>
         /// 分割アップサートした場合、呼び出したアップサートのapiを返却
         /// </summary>
-        public System.Int32 apiName;
+        public System.String apiName;
 
         /// <summary>
         /// 変異インスタンス取得
@@ -206,7 +202,7 @@ namespace CardMaker.MU3
         /// <returns></returns>
         public static UpsertUserGachaResponse create()
         {
-            // A bare new sets returnCode and apiName to 0.
+            // A bare new sets returnCode to 0 and apiName to null.
             UpsertUserGachaResponse o = new UpsertUserGachaResponse();
             return o;
         }

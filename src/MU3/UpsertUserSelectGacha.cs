@@ -120,7 +120,7 @@ namespace CardMaker.MU3
     {
         public int returnCode;
 
-        public int apiName;
+        public string apiName;
 
         public static UpsertUserSelectGachaResponse create()
         {

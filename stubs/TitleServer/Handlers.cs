@@ -161,7 +161,7 @@ namespace TitleServer
 						if (title == "mu3")
 						{
 							countGacha(user, req);
-							return new JsonObject { ["returnCode"] = 1, ["apiName"] = 0 };
+							return done(api);
 						}
 						// Each drawn card waits to be printed under an order of its own.
 						var states = new JsonArray();
@@ -192,7 +192,7 @@ namespace TitleServer
 						g["selectPoint"] = L(g["selectPoint"]) - L(log["useSelectPoint"]);
 						g["useSelectPoint"] = L(g["useSelectPoint"]) + L(log["useSelectPoint"]);
 					}
-					return new JsonObject { ["returnCode"] = 1, ["apiName"] = 0 };
+					return done(api);
 				case "CMUpsertUserPrintApi":
 					{
 						long orderId = L(req["orderId"]) > 0 ? L(req["orderId"]) : ++lastOrderId_;
